@@ -1,0 +1,8 @@
+/// <summary>
+/// Implemented by views that reload all content, or only the entry for one file path.
+/// </summary>
+internal interface IRefreshable
+{
+	void Refresh();
+	void Refresh(string filePath);
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace CodeSmith.Engine
+{
+    /// <summary>
+    /// Flags values combine; composite members bundle several editions for single checks.
+    /// </summary>
+    [Flags]
+    public enum CodeSmithEditions
+    {
+        None =      0,
+        Standard =  1,
+        Professional = 2,
+        SDK =      4,
+        Server =       8,
+        Beta =      16,
+        Trial =     32,
+        FullTrial = 64,
+        ProfessionalTrial = 128,
+        /// <summary>
+        /// Beta is included in every composite, so beta builds pass all edition checks.
+        /// </summary>
+        StandardOrProfessionalOrTrial = Standard | Professional | Beta | Trial,
+        ProfessionalOrProfessionalTrial = Professional | Beta | ProfessionalTrial,
+        ProfessionalOrProfessionalTrialOrServer = Professional | Server | Beta | ProfessionalTrial,
+        SDKOrProfessionalOrProfessionalTrial = SDK | Professional | Beta | ProfessionalTrial,
+        All = Standard | Professional | Server | Beta | Trial | ProfessionalTrial
+    }
+}

@@ -1,0 +1,7 @@
+namespace CodeSmith.Engine
+{
+    /// <summary>
+    /// Handles the end of a generation.
+    /// </summary>
+    public delegate void GenerateEndEventHandler(object sender, GenerateEndEventArgs e);
+}

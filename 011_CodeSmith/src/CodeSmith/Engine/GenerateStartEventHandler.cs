@@ -1,0 +1,7 @@
+namespace CodeSmith.Engine
+{
+    /// <summary>
+    /// Handles the start of a generation.
+    /// </summary>
+    public delegate void GenerateStartEventHandler(object sender, GenerateStartEventArgs e);
+}

@@ -1,0 +1,17 @@
+using CodeSmith.Engine.Parser.Visitors;
+
+namespace CodeSmith.Engine.Parser.Ast
+{
+	public class ContentNode : AstNodeBase
+	{
+		#region Public Methods
+
+		public override void Accept(ITemplateAstVisitor visitor)
+		{
+			visitor.Visit(this);
+			base.Accept(visitor);
+		}
+
+		#endregion
+	}
+}

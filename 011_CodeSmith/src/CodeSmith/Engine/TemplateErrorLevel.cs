@@ -1,0 +1,12 @@
+namespace CodeSmith.Engine
+{
+    /// <summary>
+    /// Severity of a template error.
+    /// </summary>
+    public enum TemplateErrorLevel
+    {
+        Warning,
+        Error,
+        Message
+    }
+}
