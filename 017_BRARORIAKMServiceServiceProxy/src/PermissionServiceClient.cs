@@ -275,7 +275,7 @@ namespace BRARORIA.KM.Service.ServiceProxy
                                 }
                             }
                         }
-                        else if (info.OwnershipType == OwnerType.Dept)
+                        else if (info.OwnershipType == OwnerType.Organization)
                         {
                             // A null DeptFullName or OwnershipName throws here.
                             if (up.DeptFullName.Contains(info.OwnershipName))

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-using BRARORIA.KM.Service.DataTransferObjects.DocumentReviewInfo;
+using static BRARORIA.KM.Service.DataTransferObjects.DocumentReviewInfo;
 
 namespace BRARORIA.KM.Service.Messages
 {
