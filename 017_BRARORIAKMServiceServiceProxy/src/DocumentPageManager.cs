@@ -107,7 +107,7 @@ namespace BRARORIA.KM.Service.ServiceProxy
         private DocumentInfo GetDocumentInfo(Guid id)
         {
             DocumentServiceClient client = new DocumentServiceClient();
-            GetDocumentInfoResponse response = client.GetDocumentInfo(new GetDocumentInfoRequest { Body = new GetDocumentInfoCriteria { ID = currentID, ViewByID = currentUserID } });
+            GetDocumentInfoResponse response = client.GetDocumentInfo(new GetDocumentInfoRequest { Body = new GetDocumentInfoCriteria { ID = id, ViewByID = currentUserID } });
             if (response.Body != null)
             {
                 response.Body.NextPage = NextPageInfo;
