@@ -587,7 +587,15 @@ namespace WMSConfiger
 
 		private void lblHome_Click(object sender, System.EventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://www.lordavia.example");
+			try
+			{
+				System.Diagnostics.Process.Start("http://www.lordavia.example");
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				// Mono can't shell-execute a web address: the desktop's opener takes it.
+				System.Diagnostics.Process.Start("xdg-open", "http://www.lordavia.example");
+			}
 		}
 
 		private void btnSetup_Click(object sender, System.EventArgs e)

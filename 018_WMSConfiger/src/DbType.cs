@@ -1,0 +1,11 @@
+namespace WMSConfiger
+{
+    /// <summary>
+    /// 数据库类型
+    /// </summary>
+    public enum DbType
+    {
+        SqlServer,
+        Access
+    }
+}
