@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 
 namespace CodeSmith.Core.Extensions
@@ -27,12 +26,16 @@ namespace CodeSmith.Core.Extensions
 		}
 
 		/// <summary>
-		/// The first exception that the aggregate wraps, nested aggregates flattened; the aggregate
-		/// itself when it wraps none.
+		/// The first exception that the aggregate wraps, looking through nested aggregates; the
+		/// aggregate itself when it wraps none.
 		/// </summary>
 		public static Exception GetInnerException(this AggregateException exception)
 		{
-			return exception.Flatten().InnerExceptions.FirstOrDefault() ?? exception;
+			Exception inner = exception;
+			while (inner is AggregateException && inner.InnerException != null)
+				inner = inner.InnerException;
+
+			return inner;
 		}
 	}
 }

@@ -1,12 +1,11 @@
-using System;
 using System.IO;
 using System.Threading;
 
 namespace CodeSmith.Core.IO
 {
 	/// <summary>
-	/// An exclusive lock on a directory, held as an open lock file in it, so that two compiles of
-	/// one cache entry (in threads or in processes) run one after the other.
+	/// An exclusive lock on a directory, held on a lock file in it (which stays behind), so that two
+	/// compiles of one cache entry (in threads or in processes) run one after the other.
 	/// </summary>
 	public sealed class DirectoryLock
 	{
@@ -31,7 +30,19 @@ namespace CodeSmith.Core.IO
 			{
 				try
 				{
-					return new DirectoryLock(new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose));
+					var lockFile = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+					try
+					{
+						// The byte lock also holds between processes where sharing modes do not.
+						lockFile.Lock(0, 1);
+					}
+					catch (IOException)
+					{
+						lockFile.Dispose();
+						throw;
+					}
+
+					return new DirectoryLock(lockFile);
 				}
 				catch (IOException) when (attempt < 600)
 				{
