@@ -14,7 +14,14 @@ namespace CodeSmith.Engine.Parser.Visitors
 			Reader = reader;
 		}
 
+		public PopulateExtraInfoVisitor(ITextBufferReader reader, string filePath) : this(reader)
+		{
+			FilePath = filePath;
+		}
+
 		public ITextBufferReader Reader { get; private set; }
+
+		public string FilePath { get; private set; }
 
 		/// <summary>
 		/// Guards the shared Lines collections, since nodes are processed in parallel and several
@@ -25,6 +32,8 @@ namespace CodeSmith.Engine.Parser.Visitors
 		public override void Visit(TemplateNode node)
 		{
 			node.SetParents();
+
+			node.SetFilePath(FilePath);
 
 			PopulateLineNodes(node);
 		}
@@ -109,6 +118,12 @@ namespace CodeSmith.Engine.Parser.Visitors
 		public static void Accept(ITextBufferReader reader, ITemplateAstNode node)
 		{
 			var visitor = new PopulateExtraInfoVisitor(reader);
+			node.Accept(visitor);
+		}
+
+		public static void Accept(ITextBufferReader reader, ITemplateAstNode node, string filePath)
+		{
+			var visitor = new PopulateExtraInfoVisitor(reader, filePath);
 			node.Accept(visitor);
 		}
 	}
