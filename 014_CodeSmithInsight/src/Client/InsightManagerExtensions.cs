@@ -23,7 +23,7 @@ namespace CodeSmith.Insight.Client
             _errorHandler.HandleError(e.Exception);
         }
 
-        public static void Register(this InsightManager insightManager)
+        public static void Register(InsightManager insightManager)
         {
             insightManager.UpdateConfiguration();
             insightManager.ProcessQueue();
@@ -52,7 +52,7 @@ namespace CodeSmith.Insight.Client
             appDomain.UnhandledException += OnAppDomainUnhandledException;
         }
 
-        public static void Unregister(this InsightManager insightManager)
+        public static void Unregister(InsightManager insightManager)
         {
             Application.ThreadException -= OnApplicationThreadException;
             AppDomain.CurrentDomain.UnhandledException -= OnAppDomainUnhandledException;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using CodeSmith.Core.Data;
 using CodeSmith.Core.Extensions;
+using CodeSmith.Insight.Client.Queue;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

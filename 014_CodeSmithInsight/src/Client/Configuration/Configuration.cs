@@ -41,6 +41,7 @@ namespace CodeSmith.Insight.Client.Configuration
 			}
 		}
 
+		public int ProjectId { get { return GetInt32("ProjectId", 0); } }
 		public string ServerUrl { get; internal set; }
 		public string QueuePath { get; internal set; }
 		public string ApiKey { get; internal set; }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
+using CodeSmith.Core.Helpers;
 using CodeSmith.Core.IO;
 using CodeSmith.Core.Reflection;
 using CodeSmith.Insight.Api.Logging;

@@ -35,7 +35,7 @@ namespace CodeSmith.Insight.Client.Dialogs
         }
 
         /// <summary>
-        /// Rebuilds the list from the queue. Only WindowsCase manifests are shown. A failure part
+        /// Rebuilds the list from the queue. Only Case manifests are shown. A failure part
         /// way leaves the rows added so far, and ResumeLayout still runs because it sits outside
         /// the try.
         /// </summary>
@@ -50,7 +50,7 @@ namespace CodeSmith.Insight.Client.Dialogs
 
                 foreach (Manifest manifest in manifests)
                 {
-                    if (manifest.Type == ManifestType.WindowsCase)
+                    if (manifest.Type == ManifestType.Case)
                     {
                         Model.Case crashReport = _manager.GetMessage<Model.Case>(manifest.FileName);
                         // The loaded case is cached on the manifest so ViewReport can show it

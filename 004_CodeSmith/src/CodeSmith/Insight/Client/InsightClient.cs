@@ -60,8 +60,8 @@ namespace CodeSmith.Insight.Client
 		{
 			this.CaseType = CaseType.CrashReport;
 			
-			if (ex.GetBaseException().GetType().FullName == "System.Web.HttpUnhandledException" && ex.InnerException != null)
-				this.Title = ex.GetBaseException().InnerException.Message;
+			if (ex.GetType().FullName == "System.Web.HttpUnhandledException" && ex.InnerException != null)
+				this.Title = ex.InnerException.Message;
 			else
 				this.Title = ex.GetBaseException().Message;
 			

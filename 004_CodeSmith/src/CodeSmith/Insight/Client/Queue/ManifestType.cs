@@ -25,6 +25,10 @@ namespace CodeSmith.Insight.Client.Queue
 		/// <summary>
 		/// The manifest data is an attachment.
 		/// </summary>
-		[EnumMember]Attachment
+		[EnumMember]Attachment,
+		/// <summary>
+		/// The manifest data is a case of the model.
+		/// </summary>
+		[EnumMember]Case
 	}
 }
