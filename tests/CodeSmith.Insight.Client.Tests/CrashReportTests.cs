@@ -24,13 +24,21 @@ namespace CodeSmith.Insight.Client.Tests
 		[Test]
 		public void UnhandledExceptionOpensTheFormAndSendingDeliversTheCase()
 		{
+			string details = null;
 			InsightManager.Current.Register();
 			try
 			{
 				Fixture.WhenShown<CrashReportForm>(form =>
 				{
-					Fixture.Find<TextBox>(form, t => t.Multiline).Text = "Clicked Save.";
-					Fixture.Find<Button>(form, b => b.Text == "&Send Report").PerformClick();
+					Fixture.WhenShown<CrashDetailsForm>(detailsForm =>
+					{
+						details = Fixture.Find<TextBox>(detailsForm).Text;
+						detailsForm.Close();
+						Fixture.Find<TextBox>(form, t => t.Multiline).Text = "Clicked Save.";
+						Fixture.Find<Button>(form, b => b.Text == "&Send Report").PerformClick();
+					});
+					typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.Invoke(Fixture.Find<LinkLabel>(form), new object[] { new LinkLabelLinkClickedEventArgs(Fixture.Find<LinkLabel>(form).Links[0]) });
 				});
 				InsightManager.Current.ProcessUnhandledException(Throw("Crash one"));
 			}
@@ -39,6 +47,7 @@ namespace CodeSmith.Insight.Client.Tests
 				InsightManager.Current.Unregister();
 			}
 
+			StringAssert.Contains("MachineInfo.xml (text/xml)", details);
 			var report = Fixture.Server.Cases.Last();
 			Assert.AreEqual("CrashReport", (string)report["caseType"]);
 			Assert.AreEqual("Crash one", (string)report["title"]);

@@ -52,7 +52,7 @@ namespace CodeSmith.Insight.Client.Dialogs
 
 			text.AppendLine();
 			text.AppendLine("Attachments:");
-			foreach (Attachment attachment in report.Attachments)
+			foreach (Model.Attachment attachment in report.Attachments)
 				text.AppendLine("  " + attachment.Name + " (" + attachment.ContentType + ")");
 
 			if (report.ExceptionDetail != null)
