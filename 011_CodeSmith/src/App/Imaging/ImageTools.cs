@@ -5,7 +5,7 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using CodeSmith.Engine.Licensing;
 
-namespace App.Imaging
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// A set of utilities for manipulating and examining

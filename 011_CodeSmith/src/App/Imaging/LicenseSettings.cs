@@ -3,12 +3,12 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using CodeSmith.Engine.Licensing;
 
-namespace App.Imaging {
+namespace ZaltaVex.Licensing.v5 {
 
 	/// <summary>
 	/// Holds the options that control how licenses are located and validated.
 	/// </summary>
-	sealed class LicenseSettings
+	sealed class LicenseValidationRequestInfo
 	{
 		private bool isLocked;
 		private SupportDetails supportInfo;
@@ -36,7 +36,7 @@ namespace App.Imaging {
 		private string elevationCommand;
 		private bool dontShowForms;
 		private ShouldValidateLicenseFilter licenseFilter;
-		private LogMessageHandler logger;
+		private LicenseValidationLogger logger;
 		private ShowFormPredicate showFormFilter;
 		private StringCollection searchPaths = new StringCollection();
 		private LicenseValuesDictionary registrationInfo = new LicenseValuesDictionary();
@@ -44,7 +44,7 @@ namespace App.Imaging {
 		private DateTime testDate = DateTime.MinValue;
 		private DateTime testDateSetAt = DateTime.MinValue;
 
-		public LicenseSettings()
+		public LicenseValidationRequestInfo()
 		{
 		}
 
@@ -275,7 +275,7 @@ namespace App.Imaging {
 			set { licenseFilter = value; }
 		}
 
-		public LogMessageHandler Logger
+		public LicenseValidationLogger Logger
 		{
 			get { return logger; }
 			set { logger = value; }
@@ -289,7 +289,7 @@ namespace App.Imaging {
 
 		public void AddSearchPath(string path)
 		{
-			ArgumentGuard.NotNull(path, "path");
+			Check.NotNull(path, "path");
 			// Clears the cached array so that SearchPaths includes the new entry.
 			searchPathsCache = null;
 			searchPaths.Add(path);

@@ -4,10 +4,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using CodeSmith.Engine.Licensing;
 
-namespace App.Imaging;
+namespace ZaltaVex.Licensing.v5;
 
 /// <summary>
-/// Registration step of the licensing wizard. It builds its input fields at run time from the Form2
+/// Registration step of the licensing wizard. It builds its input fields at run time from the RegistrationLimit
 /// limit, checks the required ones, then registers the serial here or through RegisterOnlinePanel,
 /// or hands off to the upgrade step first.
 /// </summary>
@@ -15,23 +15,23 @@ internal class RegistrationPanel : SplitPanel
 {
     private TextBox _nameBox;
     private TextBox _organizationBox;
-    private CodeSmith.Engine.Licensing.LicenseCodeTextBox _serialNumberBox;
+    private LicenseCodeTextBox _serialNumberBox;
     private Button _registerButton;
-    private CodeSmith.Engine.Licensing.ShadowLabel _registerTitle;
-    private CodeSmith.Engine.Licensing.SkinnedPanel _registrationPanel;
-    private CodeSmith.Engine.Licensing.ShadowLabel _registrationNotice;
-    private CodeSmith.Engine.Licensing.BufferedPanel _regControlsPanel;
-    private CodeSmith.Engine.Licensing.ShadowLabel _privacyPolicyLink;
+    private ShadowLabel _registerTitle;
+    private SkinnedPanel _registrationPanel;
+    private ShadowLabel _registrationNotice;
+    private BufferedPanel _regControlsPanel;
+    private ShadowLabel _privacyPolicyLink;
     private CheckBox _activateOption;
-    private ExtensionRequest _registrationRequest;
+    private AsyncValidationRequest _registrationRequest;
     private int _fieldTop;
 
-    public RegistrationPanel(Form2 limit)
+    public RegistrationPanel(RegistrationLimit limit)
         : base(limit)
     {
-        // The limit must not be null: every later method casts Limit back to Form2 and uses it
+        // The limit must not be null: every later method casts Limit back to RegistrationLimit and uses it
         // without a check.
-        ArgumentGuard.smethod_1(limit, "limit");
+        Check.NotNull(limit, "limit");
         this.InitializeComponent_1();
         // Repaints the whole fields panel after each scroll step. Its children have transparent
         // backgrounds drawn over a painted one.
@@ -45,11 +45,11 @@ internal class RegistrationPanel : SplitPanel
 
     private void InitializeComponent_1()
     {
-        this._registerTitle = new CodeSmith.Engine.Licensing.ShadowLabel();
-        this._registrationPanel = new CodeSmith.Engine.Licensing.SkinnedPanel();
-        this._regControlsPanel = new CodeSmith.Engine.Licensing.BufferedPanel();
-        this._registrationNotice = new CodeSmith.Engine.Licensing.ShadowLabel();
-        this._privacyPolicyLink = new CodeSmith.Engine.Licensing.ShadowLabel();
+        this._registerTitle = new ShadowLabel();
+        this._registrationPanel = new SkinnedPanel();
+        this._regControlsPanel = new BufferedPanel();
+        this._registrationNotice = new ShadowLabel();
+        this._privacyPolicyLink = new ShadowLabel();
         this._activateOption = new CheckBox();
         this.SidePanel.SuspendLayout();
         this.BodyPanel.SuspendLayout();
@@ -103,7 +103,7 @@ internal class RegistrationPanel : SplitPanel
         this._registrationNotice.Size = new Size(482, 64);
         this._registrationNotice.TabIndex = 13;
         this._registrationNotice.Text = "UI_RegistrationNotice";
-        this._registrationNotice.ThemeFont = CodeSmith.Engine.Licensing.ThemeFont.Medium;
+        this._registrationNotice.ThemeFont = ThemeFont.Medium;
         this._privacyPolicyLink.Location = new Point(20, 146);
         this._privacyPolicyLink.Name = "_privacyPolicyLink";
         this._privacyPolicyLink.Size = new Size(130, 18);
@@ -126,47 +126,47 @@ internal class RegistrationPanel : SplitPanel
         this.ResumeLayout(false);
     }
 
-    protected internal override void OnContextLoaded(LicenseSession session)
+    protected internal override void LoadPanel(SecureLicenseContext session)
     {
-        base.OnContextLoaded(session);
-        Form2 registrationLimit = Limit as Form2;
+        base.LoadPanel(session);
+        RegistrationLimit registrationLimit = Limit as RegistrationLimit;
         if (registrationLimit.LogoResource != null)
         {
-            Logo = Toolbox.smethod_12(registrationLimit.LogoResource, session);
+            Logo = Toolbox.GetImage(registrationLimit.LogoResource, session);
         }
         // The designer text is used as the resource key, and the lookup result (with the product
         // name) replaces it.
-        this._registerTitle.Text = ResourceStrings.GetString(this._registerTitle.Text, this.OwnerForm.Context.SupportInfo.Product);
+        this._registerTitle.Text = SR.GetString(this._registerTitle.Text, this.SuperForm.Context.SupportInfo.Product);
         if (registrationLimit.IsMandatory)
         {
-            this._registrationNotice.Text = ResourceStrings.GetString("UI_RegistrationMandatoryNotice", this.OwnerForm.Context.SupportInfo.Product);
+            this._registrationNotice.Text = SR.GetString("UI_RegistrationMandatoryNotice", this.SuperForm.Context.SupportInfo.Product);
         }
         else
         {
-            // For non-mandatory registration, the notice depends on whether a Form3 limit exists
+            // For non-mandatory registration, the notice depends on whether a TrialLimit limit exists
             // and whether its trial is still active.
-            Form3 form = registrationLimit.License.Limits.method_16(typeof(Form3), true) as Form3;
+            TrialLimit form = registrationLimit.License.Limits.FindLimitByType(typeof(TrialLimit), true) as TrialLimit;
             if (form != null)
             {
-                if (form.IsTrialActive(this.OwnerForm.Context))
+                if (form.CanContinueTrial(this.SuperForm.Context))
                 {
-                    this._registrationNotice.Text = ResourceStrings.GetString("UI_RegistrationOrTrialNotice", this.OwnerForm.Context.SupportInfo.Product);
+                    this._registrationNotice.Text = SR.GetString("UI_RegistrationOrTrialNotice", this.SuperForm.Context.SupportInfo.Product);
                 }
                 else
                 {
-                    this._registrationNotice.Text = ResourceStrings.GetString("UI_RegistrationMandatoryNotice", this.OwnerForm.Context.SupportInfo.Product);
+                    this._registrationNotice.Text = SR.GetString("UI_RegistrationMandatoryNotice", this.SuperForm.Context.SupportInfo.Product);
                 }
             }
             else
             {
-                this._registrationNotice.Text = ResourceStrings.GetString("UI_RegistrationNotice", this.OwnerForm.Context.SupportInfo.Product);
+                this._registrationNotice.Text = SR.GetString("UI_RegistrationNotice", this.SuperForm.Context.SupportInfo.Product);
             }
         }
         this._regControlsPanel.AutoScroll = true;
         if (registrationLimit.PrivacyPolicyAddress != null)
         {
-            this._privacyPolicyLink.Url = Toolbox.smethod_18(registrationLimit.PrivacyPolicyAddress, this.OwnerForm.Context).ToString();
-            this._privacyPolicyLink.Image = ImageResources.WebLink_png;
+            this._privacyPolicyLink.Url = Toolbox.ResolveUrl(registrationLimit.PrivacyPolicyAddress, this.SuperForm.Context).ToString();
+            this._privacyPolicyLink.Image = Images.WebLink_png;
         }
         else
         {
@@ -176,14 +176,14 @@ internal class RegistrationPanel : SplitPanel
         // Fields are added in this order: name, organization, serial, then custom fields. That
         // order sets their vertical layout and tab order. It also sets the order in which required
         // custom fields are checked.
-        LicenseValuesDictionary registrationInfo = this.OwnerForm.Context.RequestInfo.RegistrationInfo;
+        LicenseValuesDictionary registrationInfo = this.SuperForm.Context.RequestInfo.RegistrationInfo;
         this._nameBox = new TextBox();
         this._nameBox.Text = registrationInfo["name"];
         this.AddField(this._nameBox, "name", "UI_Name", registrationLimit.RequiredFields.Contains("Name"));
         this._organizationBox = new TextBox();
         this._organizationBox.Text = registrationInfo["organization"];
         this.AddField(this._organizationBox, "organization", "UI_Organization", registrationLimit.RequiredFields.Contains("Organization"));
-        this._serialNumberBox = new CodeSmith.Engine.Licensing.LicenseCodeTextBox();
+        this._serialNumberBox = new LicenseCodeTextBox();
         this._serialNumberBox.Mask = registrationLimit.SerialNumberMask;
         this._serialNumberBox.CharacterSet = registrationLimit.License.SerialNumberInfo.CharacterSet;
         this._serialNumberBox.Font = this.SuperForm.FixedFont;
@@ -200,7 +200,7 @@ internal class RegistrationPanel : SplitPanel
         }
         this._serialNumberBox.HideMaskOnLeave = true;
         this.AddField(this._serialNumberBox, "serialNumber", "UI_SerialNumber", registrationLimit.RequiredFields.Contains("SerialNumber"));
-        foreach (CodeSmith.Engine.Licensing.CustomRegistrationField customField in registrationLimit.CustomFields)
+        foreach (CustomRegistrationField customField in registrationLimit.CustomFields)
         {
             this.AddCustomField(customField);
         }
@@ -208,24 +208,24 @@ internal class RegistrationPanel : SplitPanel
 
     protected internal override void InitializePanel()
     {
-        Form2 registrationLimit = Limit as Form2;
+        RegistrationLimit registrationLimit = Limit as RegistrationLimit;
         if (registrationLimit.IsMandatory)
         {
-            Button cancelButton = this.CreateButton("UI_Cancel", 30);
+            Button cancelButton = this.AddBottomButton("UI_Cancel", 30);
             cancelButton.Click += HandleCancelClick;
-            this.OwnerForm.CancelButton = cancelButton;
-            this._registerButton = this.CreateDefaultButton("UI_Register");
+            this.SuperForm.CancelButton = cancelButton;
+            this._registerButton = this.AddBottomButton("UI_Register");
             this._registerButton.Click += HandleRegisterClick;
-            this.OwnerForm.AcceptButton = this._registerButton;
+            this.SuperForm.AcceptButton = this._registerButton;
         }
-        else if (registrationLimit.License.IsTrial && this.OwnerForm.Context.Items["ManualRegistration"] == null)
+        else if (registrationLimit.License.IsTrial && this.SuperForm.Context.Items["ManualRegistration"] == null)
         {
-            Button tryButton = this.CreateButton("UI_Try", 30);
+            Button tryButton = this.AddBottomButton("UI_Try", 30);
             tryButton.Click += HandleLaterClick;
-            this.OwnerForm.CancelButton = tryButton;
-            this._registerButton = this.CreateDefaultButton("UI_Register");
+            this.SuperForm.CancelButton = tryButton;
+            this._registerButton = this.AddBottomButton("UI_Register");
             this._registerButton.Click += HandleRegisterClick;
-            this.OwnerForm.AcceptButton = this._registerButton;
+            this.SuperForm.AcceptButton = this._registerButton;
         }
         else
         {
@@ -233,7 +233,7 @@ internal class RegistrationPanel : SplitPanel
             // serial. If one exists, the user gets a plain Cancel. Otherwise they get Register
             // Later and Don't Register.
             bool hasOtherUnlockable = false;
-            foreach (CodeSmith.Engine.Licensing.SecureLicense license in registrationLimit.License.LicenseFile.Licenses)
+            foreach (SecureLicense license in registrationLimit.License.LicenseFile.Licenses)
             {
                 if (!license.IsStillEncrypted && license.CanUnlockBySerial && license != registrationLimit.License)
                 {
@@ -242,27 +242,27 @@ internal class RegistrationPanel : SplitPanel
             }
             if (hasOtherUnlockable)
             {
-                Button cancelButton = this.CreateButton("UI_Cancel", 30);
+                Button cancelButton = this.AddBottomButton("UI_Cancel", 30);
                 cancelButton.Click += HandleCancelClick;
-                this.OwnerForm.CancelButton = cancelButton;
+                this.SuperForm.CancelButton = cancelButton;
             }
-            this._registerButton = this.CreateButton("UI_Register", hasOtherUnlockable ? 0 : 30);
+            this._registerButton = this.AddBottomButton("UI_Register", hasOtherUnlockable ? 0 : 30);
             this._registerButton.Click += HandleRegisterClick;
-            this.OwnerForm.AcceptButton = this._registerButton;
+            this.SuperForm.AcceptButton = this._registerButton;
             if (!hasOtherUnlockable)
             {
-                Button laterButton = this.CreateDefaultButton("UI_RegisterLater");
+                Button laterButton = this.AddBottomButton("UI_RegisterLater");
                 laterButton.Click += HandleLaterClick;
                 // Register Later replaces Cancel as the form's cancel button, so Escape triggers
                 // the try-limit check.
-                this.OwnerForm.CancelButton = laterButton;
-                Button dontRegisterButton = this.CreateDefaultButton("UI_DontRegister");
+                this.SuperForm.CancelButton = laterButton;
+                Button dontRegisterButton = this.AddBottomButton("UI_DontRegister");
                 dontRegisterButton.Click += HandleDontRegisterClick;
             }
         }
         if (registrationLimit.PurchaseUrl != null)
         {
-            Button buyNowButton = this.CreateDefaultButton("UI_BuyNow");
+            Button buyNowButton = this.AddBottomButton("UI_BuyNow");
             buyNowButton.Click += HandleBuyNowClick;
         }
         this.AddLicenseAgreementLink();
@@ -270,22 +270,22 @@ internal class RegistrationPanel : SplitPanel
 
     protected virtual void OpenPrivacyPolicy()
     {
-        this.AddCommandDefault("PRIVACYPOLICY", null);
+        this.ShowPage("PRIVACYPOLICY", null);
     }
 
     protected virtual void CheckRegisterLater()
     {
-        if (((Form2)Limit).vmethod_15(this.OwnerForm.Context))
+        if (((RegistrationLimit)Limit).CanDeclineRegistration(this.SuperForm.Context))
         {
-            this.Return(DialogOutcome.const_3);
+            this.Return(FormResult.Incomplete);
         }
     }
 
     protected virtual void CheckTryLimit()
     {
-        if (((Form2)Limit).vmethod_14(this.OwnerForm.Context))
+        if (((RegistrationLimit)Limit).CanRegisterLater(this.SuperForm.Context))
         {
-            this.Return(DialogOutcome.const_3);
+            this.Return(FormResult.Incomplete);
         }
     }
 
@@ -298,20 +298,20 @@ internal class RegistrationPanel : SplitPanel
             return;
         }
         LicenseValuesDictionary values = this.CollectValues();
-        Form2 registrationLimit = Limit as Form2;
-        // A null result from method_33 rejects the serial before any upgrade handling or
+        RegistrationLimit registrationLimit = Limit as RegistrationLimit;
+        // A null result from FindLicenseForSerial rejects the serial before any upgrade handling or
         // registration starts.
-        if (registrationLimit.method_33(this.SuperForm.Context, this._serialNumberBox.Text) == null)
+        if (registrationLimit.FindLicenseForSerial(this.SuperForm.Context, this._serialNumberBox.Text) == null)
         {
-            this.ShowNotice("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            this.ShowMessageBox("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
         else if (!this.TryUpgrade(values))
         {
-            if (((Form2)Limit).Servers.Count == 0)
+            if (((RegistrationLimit)Limit).Servers.Count == 0)
             {
                 // With no servers configured, the request is started here and its result arrives
                 // in HandleRegistrationCompleted.
-                this._registrationRequest = registrationLimit.method_32(this.OwnerForm.Context, true, values, this.HandleRegistrationCompleted);
+                this._registrationRequest = registrationLimit.RegisterAsync(this.SuperForm.Context, true, values, this.HandleRegistrationCompleted);
                 // The button stays disabled with a wait cursor until a completion path restores
                 // them. Paths that return from the panel leave them as they are.
                 this._registerButton.Enabled = false;
@@ -319,23 +319,23 @@ internal class RegistrationPanel : SplitPanel
             }
             else
             {
-                this.ShowPanelDefault(new RegisterOnlinePanel(registrationLimit, values), this.HandleRegisterOnlineClosed);
+                this.ShowPanel(new RegisterOnlinePanel(registrationLimit, values), this.HandleRegisterOnlineClosed);
             }
         }
     }
 
-    private void HandleRegisterOnlineClosed(DialogOutcome outcome)
+    private void HandleRegisterOnlineClosed(FormResult outcome)
     {
         switch (outcome)
         {
-            // const_3 from the online panel is reported as failure. Continue2, const_2 and const_5
+            // Incomplete from the online panel is reported as failure. Retry, Failure and Success
             // close this panel with the same outcome. Any other outcome keeps it open.
-            case DialogOutcome.const_3:
-                this.ShowNotice("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            case FormResult.Incomplete:
+                this.ShowMessageBox("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 break;
-            case DialogOutcome.Continue2:
-            case DialogOutcome.const_2:
-            case DialogOutcome.const_5:
+            case FormResult.Retry:
+            case FormResult.Failure:
+            case FormResult.Success:
                 this.Return(outcome);
                 break;
         }
@@ -344,16 +344,16 @@ internal class RegistrationPanel : SplitPanel
         this.Invoke(new MethodInvoker(this.RestoreRegisterButton));
     }
 
-    private void HandleUpgradeClosed(DialogOutcome outcome)
+    private void HandleUpgradeClosed(FormResult outcome)
     {
-        // Continue2 restarts Register from validation. The upgrade step is expected to have left
-        // an upgrade serial, and TryUpgrade opens the step again if none is found. Only const_5 is
+        // Retry restarts Register from validation. The upgrade step is expected to have left
+        // an upgrade serial, and TryUpgrade opens the step again if none is found. Only Success is
         // passed on; other outcomes leave the panel open.
-        if (outcome != DialogOutcome.Continue2)
+        if (outcome != FormResult.Retry)
         {
-            if (outcome == DialogOutcome.const_5)
+            if (outcome == FormResult.Success)
             {
-                this.Return(DialogOutcome.const_5);
+                this.Return(FormResult.Success);
             }
         }
         else
@@ -364,27 +364,27 @@ internal class RegistrationPanel : SplitPanel
 
     private void HandleRegistrationCompleted(object sender, EventArgs e)
     {
-        // const_1 shows the failure notice, const_2 returns const_5, and const_3 returns
-        // Continue2. Anything else is raised as an error event first.
-        switch (this._registrationRequest.method_1())
+        // Canceled shows the failure notice, Valid returns Success, and Retry returns
+        // Retry. Anything else is raised as an error event first.
+        switch (this._registrationRequest.GetResult())
         {
-            case ValidationResult.const_1:
+            case ValidationResult.Canceled:
                 this.Invoke(new MethodInvoker(this.RestoreRegisterButton));
-                this.ShowNotice("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                this.ShowMessageBox("E_InvalidSerialOrFailure", null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 break;
-            case ValidationResult.const_2:
-                this.Return(DialogOutcome.const_5);
+            case ValidationResult.Valid:
+                this.Return(FormResult.Success);
                 break;
             default:
-                ValidationEventArgs2 eventArg = new ValidationEventArgs2(this.Limit.License, this.OwnerForm.Context, this.OwnerForm.Context.LatestValidationRecord);
-                SecureLicenseProvider.RaiseErrorOccurred(eventArg);
+                LicenseEventArgs eventArg = new LicenseEventArgs(this.Limit.License, this.SuperForm.Context, this.SuperForm.Context.LatestValidationRecord);
+                SecureLicenseManager.OnErrorOccurred(eventArg);
                 // The default error report is shown only when no ErrorOccurred handler set
                 // Handled. In that branch the register button is not re-enabled.
                 if (!eventArg.Handled)
                 {
-                    this.ShowPanelDefault(new ErrorReportPanel(null, null, ResourceStrings.GetString("E_CouldNotRegister"), new ValidationRecordCollection(new ValidationRecord[1]
+                    this.ShowPanel(new ErrorReportPanel(null, null, SR.GetString("E_CouldNotRegister"), new ValidationRecordCollection(new ValidationRecord[1]
                     {
-                        this.OwnerForm.Context.LatestValidationRecord
+                        this.SuperForm.Context.LatestValidationRecord
                     })), null);
                 }
                 else
@@ -392,8 +392,8 @@ internal class RegistrationPanel : SplitPanel
                     this.Invoke(new MethodInvoker(this.RestoreRegisterButton));
                 }
                 break;
-            case ValidationResult.const_3:
-                this.Return(DialogOutcome.Continue2);
+            case ValidationResult.Retry:
+                this.Return(FormResult.Retry);
                 break;
         }
     }
@@ -410,7 +410,7 @@ internal class RegistrationPanel : SplitPanel
     /// </summary>
     protected virtual LicenseValuesDictionary CollectValues()
     {
-        LicenseValuesDictionary registrationInfo = this.OwnerForm.Context.RequestInfo.RegistrationInfo;
+        LicenseValuesDictionary registrationInfo = this.SuperForm.Context.RequestInfo.RegistrationInfo;
         registrationInfo["name"] = this.NormalizeValue(this._nameBox.Text);
         registrationInfo["organization"] = this.NormalizeValue(this._organizationBox.Text);
         registrationInfo["serialNumber"] = this.NormalizeValue(this._serialNumberBox.Text);
@@ -423,24 +423,24 @@ internal class RegistrationPanel : SplitPanel
             {
                 switch (field.FieldType)
                 {
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Header:
+                    case CustomFieldType.Header:
                         break;
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Custom:
-                        ((ICustomFieldWriter)control).imethod_1(field.Name, registrationInfo);
+                    case CustomFieldType.Custom:
+                        ((ICustomFormControl)control).AddValues(field.Name, registrationInfo);
                         break;
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Checkbox:
+                    case CustomFieldType.Checkbox:
                         // Checkbox state is stored as bool.ToString().
                         registrationInfo[field.Name] = ((CheckBox)control).Checked.ToString();
                         break;
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Text:
-                    case CodeSmith.Engine.Licensing.CustomFieldType.MultiLine:
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Password:
+                    case CustomFieldType.Text:
+                    case CustomFieldType.MultiLine:
+                    case CustomFieldType.Password:
                         registrationInfo[field.Name] = this.NormalizeValue(((TextBox)control).Text);
                         break;
                 }
             }
         }
-        Form2 registrationLimit = Limit as Form2;
+        RegistrationLimit registrationLimit = Limit as RegistrationLimit;
         if (registrationLimit.ShowActivationOption && this._activateOption.Checked)
         {
             // "_autoactivate" is set only when the option is both shown and checked.
@@ -469,12 +469,12 @@ internal class RegistrationPanel : SplitPanel
 
     protected virtual bool TryUpgrade(LicenseValuesDictionary values)
     {
-        SecureLicense secureLicense = ((Form2)Limit).method_33(this.OwnerForm.Context, this._serialNumberBox.Text);
+        SecureLicense secureLicense = ((RegistrationLimit)Limit).FindLicenseForSerial(this.SuperForm.Context, this._serialNumberBox.Text);
         if (secureLicense != null)
         {
             // Only serials whose license carries UpgradeLimits go through the upgrade path. All
             // others return false and register normally.
-            Limit[] upgradeLimits = secureLicense.Limits.method_14(typeof(UpgradeLimit), true);
+            Limit[] upgradeLimits = secureLicense.Limits.FindLimitsByType(typeof(UpgradeLimit), true);
             if (upgradeLimits != null && upgradeLimits.Length != 0)
             {
                 // An upgrade serial already in the values takes priority. Otherwise the first
@@ -484,7 +484,7 @@ internal class RegistrationPanel : SplitPanel
                 {
                     foreach (UpgradeLimit upgradeLimit in upgradeLimits)
                     {
-                        upgradeSerial = upgradeLimit.FindSerialNumber(this.OwnerForm.Context);
+                        upgradeSerial = upgradeLimit.FindSerialNumber(this.SuperForm.Context);
                         if (upgradeSerial != null && upgradeSerial.Length > 0)
                         {
                             break;
@@ -492,7 +492,7 @@ internal class RegistrationPanel : SplitPanel
                     }
                 }
                 // The target license is stored before deciding, so the upgrade command can see it.
-                this.OwnerForm.Context.Items["TargetLicense"] = secureLicense;
+                this.SuperForm.Context.Items["TargetLicense"] = secureLicense;
                 if (upgradeSerial != null && upgradeSerial.Length != 0)
                 {
                     values["upgradeSerialNumber"] = upgradeSerial;
@@ -501,7 +501,7 @@ internal class RegistrationPanel : SplitPanel
                 {
                     // With no upgrade serial, the upgrade step opens and true tells Register to
                     // stop here.
-                    this.AddCommandDefault("UPGRADE", this.HandleUpgradeClosed);
+                    this.ShowPage("UPGRADE", this.HandleUpgradeClosed);
                     return true;
                 }
             }
@@ -511,12 +511,12 @@ internal class RegistrationPanel : SplitPanel
 
     private void HandleCancelClick(object sender, EventArgs e)
     {
-        this.Return(DialogOutcome.const_2);
+        this.Return(FormResult.Failure);
     }
 
     private void HandleBuyNowClick(object sender, EventArgs e)
     {
-        this.OnOpenPurchasePage();
+        this.HandleBuyNow();
     }
 
     private void _regControlsPanel_Scroll(object sender, ScrollEventArgs e)
@@ -544,9 +544,9 @@ internal class RegistrationPanel : SplitPanel
         this.Register();
     }
 
-    protected internal override void OnActivated(bool firstActivation)
+    protected internal override void PanelShown(bool firstActivation)
     {
-        base.OnActivated(firstActivation);
+        base.PanelShown(firstActivation);
         // Moves focus to the next tab stop starting from the fields panel. With nested search,
         // that is normally its first field.
         this.SelectNextControl(this._regControlsPanel, forward: true, tabStopOnly: true, nested: true, wrap: true);
@@ -559,13 +559,13 @@ internal class RegistrationPanel : SplitPanel
 
     private void FillDetectedSerial()
     {
-        // Fills only an empty serial box. It runs from both OnLoaded and the first activation, so
+        // Fills only an empty serial box. It runs from both FormActivated and the first showing, so
         // the second call does nothing once a serial is present.
         if (this._serialNumberBox == null || this._serialNumberBox.Text.Length != 0)
         {
             return;
         }
-        string serialString = this.SuperForm.Context.FindMatchingSerial();
+        string serialString = this.SuperForm.Context.GetPotentialSerialFromClipboard();
         if (serialString == null)
         {
             return;
@@ -579,9 +579,9 @@ internal class RegistrationPanel : SplitPanel
         }
     }
 
-    protected internal override void OnLoaded()
+    protected internal override void FormActivated()
     {
-        base.OnLoaded();
+        base.FormActivated();
         this.FillDetectedSerial();
     }
 
@@ -590,19 +590,19 @@ internal class RegistrationPanel : SplitPanel
         if (labelKey != null)
         {
             ThemeLabel themeLabel = new ThemeLabel();
-            themeLabel.Text = ResourceStrings.GetString(labelKey);
+            themeLabel.Text = SR.GetString(labelKey);
             themeLabel.AutoSize = true;
             // _fieldTop is the running y position in the fields panel. It grows by label height +
             // 3 and control height + 2 for each field.
             themeLabel.Location = new Point(0, this._fieldTop);
             themeLabel.BackColor = Color.Transparent;
-            themeLabel.Font = this.OwnerForm.BoldFont;
+            themeLabel.Font = this.SuperForm.BoldFont;
             this._regControlsPanel.Controls.Add(themeLabel);
             this._fieldTop += themeLabel.Height + 3;
             if (required)
             {
                 BufferedPictureBox bufferedPictureBox = new BufferedPictureBox();
-                bufferedPictureBox.Image = ImageResources.Required_png;
+                bufferedPictureBox.Image = Images.Required_png;
                 // Centres the 8 px required marker on the label. For a 16 px label, (16 - 8) / 2 =
                 // 4, so the marker sits 4 px below the label's top.
                 bufferedPictureBox.SetBounds(themeLabel.Right + 2, (themeLabel.Height - 8) / 2 + themeLabel.Top, 8, 8);
@@ -628,97 +628,97 @@ internal class RegistrationPanel : SplitPanel
         this._activateOption.Top = this._registrationPanel.Bottom + 4;
     }
 
-    protected void AddCustomField(CodeSmith.Engine.Licensing.CustomRegistrationField field)
+    protected void AddCustomField(CustomRegistrationField field)
     {
         Control control = null;
         switch (field.FieldType)
         {
-            case CodeSmith.Engine.Licensing.CustomFieldType.Custom:
+            case CustomFieldType.Custom:
                 // All three failures throw the same exception: an empty or unresolved type name, a
-                // type that is not an ICustomFieldWriter, or a writer that is not a Control.
+                // type that is not an ICustomFormControl, or a writer that is not a Control.
                 Type type = (((field.CustomTypeName != null && field.CustomTypeName.Length != 0) ? AssemblyHelper.ResolveType(field.CustomTypeName, false) : null) ?? throw new SecureLicenseException("E_CannotCreateCustomControl", field.Name));
-                ICustomFieldWriter fieldWriter = Activator.CreateInstance(type) as ICustomFieldWriter ?? throw new SecureLicenseException("E_CannotCreateCustomControl", field.Name);
+                ICustomFormControl fieldWriter = Activator.CreateInstance(type) as ICustomFormControl ?? throw new SecureLicenseException("E_CannotCreateCustomControl", field.Name);
                 control = (fieldWriter as Control) ?? throw new SecureLicenseException("E_CannotCreateCustomControl", field.Name);
-                control.Font = this.OwnerForm.MediumFont;
+                control.Font = this.SuperForm.MediumFont;
                 // The custom control loads its initial value from the registration info.
-                fieldWriter.imethod_2(field.Name, this.OwnerForm.Context.RequestInfo.RegistrationInfo);
+                fieldWriter.InitializeFields(field.Name, this.SuperForm.Context.RequestInfo.RegistrationInfo);
                 break;
-            case CodeSmith.Engine.Licensing.CustomFieldType.Text:
+            case CustomFieldType.Text:
                 control = new TextBox();
-                control.Font = this.OwnerForm.FieldFont;
-                control.Text = this.OwnerForm.Context.RequestInfo.RegistrationInfo[field.Name];
+                control.Font = this.SuperForm.FieldFont;
+                control.Text = this.SuperForm.Context.RequestInfo.RegistrationInfo[field.Name];
                 break;
-            case CodeSmith.Engine.Licensing.CustomFieldType.MultiLine:
+            case CustomFieldType.MultiLine:
                 TextBox multiLineBox = new TextBox();
-                multiLineBox.Font = this.OwnerForm.FieldFont;
+                multiLineBox.Font = this.SuperForm.FieldFont;
                 multiLineBox.Multiline = true;
                 // Four text lines high. For example, a 15 px font gives 60 px.
                 multiLineBox.Height = multiLineBox.Font.Height * 4;
                 multiLineBox.AcceptsReturn = true;
                 multiLineBox.ScrollBars = ScrollBars.Vertical;
                 control = multiLineBox;
-                control.Text = this.OwnerForm.Context.RequestInfo.RegistrationInfo[field.Name];
+                control.Text = this.SuperForm.Context.RequestInfo.RegistrationInfo[field.Name];
                 break;
-            case CodeSmith.Engine.Licensing.CustomFieldType.Checkbox:
+            case CustomFieldType.Checkbox:
                 CheckBox checkBox = new CheckBox();
                 checkBox.Text = field.DisplayName;
-                checkBox.Font = this.OwnerForm.MediumFont;
+                checkBox.Font = this.SuperForm.MediumFont;
                 checkBox.BackColor = Color.Transparent;
                 checkBox.Tag = field;
-                checkBox.Checked = this.OwnerForm.Context.RequestInfo.RegistrationInfo[field.Name] == "true";
+                checkBox.Checked = this.SuperForm.Context.RequestInfo.RegistrationInfo[field.Name] == "true";
                 // A checkbox shows its own text, so it gets no label above it. It returns early
                 // because its tag is already set.
-                this.AddField(checkBox, field.Name, null, ((Form2)Limit).RequiredFields.Contains(field.Name));
+                this.AddField(checkBox, field.Name, null, ((RegistrationLimit)Limit).RequiredFields.Contains(field.Name));
                 return;
-            case CodeSmith.Engine.Licensing.CustomFieldType.Header:
+            case CustomFieldType.Header:
                 ShadowLabel shadowLabel = new ShadowLabel();
                 shadowLabel.Text = field.DisplayName;
-                shadowLabel.Font = this.OwnerForm.HeaderFont;
+                shadowLabel.Font = this.SuperForm.HeaderFont;
                 shadowLabel.Height = 24;
                 shadowLabel.TextAlign = ContentAlignment.BottomLeft;
                 // Headers get no tag, so value collection and validation both skip them.
                 this.AddField(shadowLabel, field.Name, null, required: false);
                 return;
-            case CodeSmith.Engine.Licensing.CustomFieldType.Password:
+            case CustomFieldType.Password:
                 TextBox passwordBox = new TextBox();
                 passwordBox.PasswordChar = '\u25cf';
-                passwordBox.Font = this.OwnerForm.FieldFont;
+                passwordBox.Font = this.SuperForm.FieldFont;
                 control = passwordBox;
-                control.Text = this.OwnerForm.Context.RequestInfo.RegistrationInfo[field.Name];
+                control.Text = this.SuperForm.Context.RequestInfo.RegistrationInfo[field.Name];
                 break;
         }
         control.Tag = field;
-        this.AddField(control, field.Name, field.DisplayName, ((Form2)Limit).RequiredFields.Contains(field.Name));
+        this.AddField(control, field.Name, field.DisplayName, ((RegistrationLimit)Limit).RequiredFields.Contains(field.Name));
     }
 
-    protected internal override void ApplyThemeColors()
+    protected internal override void UpdateFromTheme()
     {
-        base.ApplyThemeColors();
+        base.UpdateFromTheme();
         this._registerTitle.Font = this.SuperForm.TitleFont;
     }
 
     protected virtual bool ValidateInput()
     {
-        Form2 registrationLimit = Limit as Form2;
+        RegistrationLimit registrationLimit = Limit as RegistrationLimit;
         // Checks run in order: name, organization, serial, then custom fields in panel order. The
         // first empty one is focused and stops validation.
         if (registrationLimit.RequiredFields.Contains("name") && this._nameBox.Text.Trim().Length == 0)
         {
-            this.ShowNotice(ResourceStrings.GetString("UI_FieldRequiredNotice", ResourceStrings.GetString("UI_Name")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            this.ShowMessageBox(SR.GetString("UI_FieldRequiredNotice", SR.GetString("UI_Name")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             this._nameBox.Select();
             return false;
         }
 
         if (registrationLimit.RequiredFields.Contains("organization") && this._organizationBox.Text.Trim().Length == 0)
         {
-            this.ShowNotice(ResourceStrings.GetString("UI_FieldRequiredNotice", ResourceStrings.GetString("UI_Organization")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            this.ShowMessageBox(SR.GetString("UI_FieldRequiredNotice", SR.GetString("UI_Organization")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             this._organizationBox.Select();
             return false;
         }
 
         if (registrationLimit.RequiredFields.Contains("serialNumber") && this._serialNumberBox.Text.Trim().Length == 0)
         {
-            this.ShowNotice(ResourceStrings.GetString("UI_FieldRequiredNotice", ResourceStrings.GetString("UI_SerialNumber")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            this.ShowMessageBox(SR.GetString("UI_FieldRequiredNotice", SR.GetString("UI_SerialNumber")), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             this._serialNumberBox.Select();
             return false;
         }
@@ -739,16 +739,16 @@ internal class RegistrationPanel : SplitPanel
                 bool isFilled = true;
                 switch (customRegistrationField.FieldType)
                 {
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Custom:
-                        ICustomFieldWriter fieldWriter = control as ICustomFieldWriter;
-                        isFilled = fieldWriter.imethod_0(customRegistrationField.Name);
+                    case CustomFieldType.Custom:
+                        ICustomFormControl fieldWriter = control as ICustomFormControl;
+                        isFilled = fieldWriter.ValidateField(customRegistrationField.Name);
                         break;
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Checkbox:
+                    case CustomFieldType.Checkbox:
                         isFilled = ((CheckBox)control).Checked;
                         break;
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Text:
-                    case CodeSmith.Engine.Licensing.CustomFieldType.MultiLine:
-                    case CodeSmith.Engine.Licensing.CustomFieldType.Password:
+                    case CustomFieldType.Text:
+                    case CustomFieldType.MultiLine:
+                    case CustomFieldType.Password:
                         isFilled = ((TextBox)control).Text.Trim().Length > 0;
                         break;
                 }
@@ -756,7 +756,7 @@ internal class RegistrationPanel : SplitPanel
                 {
                     // The display name is looked up as a resource key before being put into the
                     // notice.
-                    this.ShowNotice(ResourceStrings.GetString("UI_FieldRequiredNotice", ResourceStrings.GetString(customRegistrationField.DisplayName)), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    this.ShowMessageBox(SR.GetString("UI_FieldRequiredNotice", SR.GetString(customRegistrationField.DisplayName)), null, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     control.Select();
                     return false;
                 }

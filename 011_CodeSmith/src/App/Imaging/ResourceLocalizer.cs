@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 using CodeSmith.Engine.Licensing;
 
-namespace App.Imaging
+namespace ZaltaVex.Licensing.v5
 {
     /// <summary>
     /// Resolves localized strings by searching the resources of assemblies on the call stack, then
@@ -49,7 +49,7 @@ namespace App.Imaging
             if (name == null)
                 return null;
 
-            ArgumentGuard.smethod_1(_resourceName, "this.ResourceName");
+            Check.NotNull(_resourceName, "this.ResourceName");
 
             if (name == null)
                 throw new ArgumentNullException("name");
@@ -58,7 +58,7 @@ namespace App.Imaging
             if (name.Length > 0 && name[0] == '#')
                 name = name.Substring(1);
 
-            LicenseSession context = SecureLicenseProvider.CurrentContext;
+            SecureLicenseContext context = SecureLicenseManager.CurrentContext;
 
             string result;
 

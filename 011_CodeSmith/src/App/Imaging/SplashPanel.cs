@@ -6,7 +6,7 @@ using System.ComponentModel;
 using CodeSmith.Engine.Licensing;
 
 
-namespace App.Imaging
+namespace ZaltaVex.Licensing.v5
 {
 	internal class SplashPanel : SuperFormPanel
 	{
@@ -37,11 +37,11 @@ namespace App.Imaging
             base.ResumeLayout(false);
 		}
 
-		protected internal override void OnContextLoaded(LicenseSession session)
+		protected internal override void LoadPanel(SecureLicenseContext session)
 		{
-			base.OnContextLoaded(session);
+			base.LoadPanel(session);
 			SplashLimit splashLimit = this.Limit as SplashLimit;
-			Image image = Toolbox.GetResourceImage(splashLimit.SplashResource, session);
+			Image image = Toolbox.GetImage(splashLimit.SplashResource, session);
 			if (image != null)
 			{
 				BufferedPictureBox bufferedPictureBox = new BufferedPictureBox();
@@ -56,7 +56,7 @@ namespace App.Imaging
 			{
 				ShadowLabel shadowLabel = new ShadowLabel();
 				shadowLabel.TextAlign = ContentAlignment.MiddleCenter;
-				shadowLabel.Text = ResourceStrings.GetString("E_CouldNotGetResource", new object[] { splashLimit.SplashResource});
+				shadowLabel.Text = SR.GetString("E_CouldNotGetResource", new object[] { splashLimit.SplashResource});
 				shadowLabel.Dock = DockStyle.Fill;
 				shadowLabel.BackColor = Color.Transparent;
 				this.Controls.Add(shadowLabel);
@@ -65,12 +65,12 @@ namespace App.Imaging
 
 		protected internal override void InitializePanel()
 		{
-			this.continueButton = this.CreateDefaultButton("#UI_Continue");
+			this.continueButton = this.AddBottomButton("#UI_Continue");
 			this.continueButton.Click += new EventHandler(this.continueButton_Click);
-			this.OwnerForm.AcceptButton = this.continueButton;
+			this.SuperForm.AcceptButton = this.continueButton;
 			// The continue button is both the accept and the cancel button, so Enter and Escape
 			// both act on it.
-			this.OwnerForm.CancelButton = this.continueButton;
+			this.SuperForm.CancelButton = this.continueButton;
 			SplashLimit splashLimit = this.Limit  as SplashLimit;
 			if (splashLimit.ContinueDelay > 0)
 			{
@@ -93,7 +93,7 @@ namespace App.Imaging
 
 		private void continueButton_Click(object sender, EventArgs e)
 		{
-			this.Return(DialogOutcome.Continue2);
+			this.Return(FormResult.Retry);
 		}
 
 		/// <summary>
@@ -105,13 +105,13 @@ namespace App.Imaging
 			this.remainingSeconds--;
 			if (this.remainingSeconds > 0)
 			{
-				this.continueButton.Text = string.Format("{0} ({1})", ResourceStrings.GetString("UI_Continue", new object[0]), this.remainingSeconds);
+				this.continueButton.Text = string.Format("{0} ({1})", SR.GetString("UI_Continue", new object[0]), this.remainingSeconds);
 			}
 			else
 			{
 				this.continueTimer.Stop();
 				this.continueButton.Enabled = true;
-				this.continueButton.Text = ResourceStrings.GetString("UI_Continue", new object[0]);
+				this.continueButton.Text = SR.GetString("UI_Continue", new object[0]);
 				this.CanClose = true;
 			}
 		}

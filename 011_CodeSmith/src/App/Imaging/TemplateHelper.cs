@@ -5,7 +5,7 @@ using System.Reflection.Emit;
 using System.Resources;
 using System.Text;
 
-namespace App.Imaging
+namespace ZaltaVex.Licensing.v5
 {
     /// <summary>
     /// Utility methods for string resource parsing
@@ -28,7 +28,7 @@ namespace App.Imaging
 
             // Any template containing '_' is first passed through ResourceStrings.GetString.
             if (s.IndexOf('_') > -1)
-                s = ResourceStrings.GetString(s);
+                s = SR.GetString(s);
 
             StringBuilder sb = new StringBuilder(s);
 
@@ -100,7 +100,7 @@ namespace App.Imaging
                             {
                                 // attempt to convert the key into a localized resource string
                                 if (keys[i].StartsWith("UI_"))
-                                    value = ResourceStrings.GetString(keys[i]);
+                                    value = SR.GetString(keys[i]);
                             }
 
                             if (value == null)
@@ -166,7 +166,7 @@ namespace App.Imaging
         /// A per-session counter kept in Items: the first call returns "1", then "2" and so on. The
         /// stored value must be an int, or the cast throws.
         /// </summary>
-        public static string NextTemplateInstanceId(LicenseSession context)
+        public static string NextTemplateInstanceId(SecureLicenseContext context)
         {
             if (context == null)
                 throw new ArgumentNullException(nameof(context));

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using CodeSmith.Engine.Licensing;
 
 
-namespace App.Imaging
+namespace ZaltaVex.Licensing.v5
 {
 	internal class TextImageRenderer
 	{

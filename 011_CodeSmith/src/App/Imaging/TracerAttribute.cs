@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Security.Permissions;
 using CodeSmith.Engine.Licensing;
 
-namespace App.Imaging {
+namespace ZaltaVex.Licensing.v5 {
 	/// <summary>
 	/// Provides information about where and how to submit feedback about the software.
 	/// </summary>
@@ -201,13 +201,13 @@ namespace App.Imaging {
 					if (companyAttribute != null && companyAttribute.Company != null && companyAttribute.Company.Length > 0)
 						settings.Company = companyAttribute.Company;
 					else
-						settings.Company = ResourceStrings.GetString("M_TheManufacturer");
+						settings.Company = SR.GetString("M_TheManufacturer");
 				}
 			} catch {
 				// If reading the attributes fails, partial results are discarded and defaults
 				// restored, and Company becomes the manufacturer string.
 				settings.ResetDefaults();
-				settings.Company = ResourceStrings.GetString("M_TheManufacturer");
+				settings.Company = SR.GetString("M_TheManufacturer");
 			}
 
 			// Product falls back in order to AssemblyProductAttribute, then

@@ -18,12 +18,24 @@ namespace CodeSmith.Engine
         FullTrial = 64,
         ProfessionalTrial = 128,
         /// <summary>
+        /// Editions of other versions; no license of this version sets them.
+        /// </summary>
+        Enterprise = 256,
+        Team = 512,
+        Subscription = 1024,
+        CodeSmith = 2048,
+        CodeSmithSQL = 4096,
+        /// <summary>
         /// Beta is included in every composite, so beta builds pass all edition checks.
         /// </summary>
         StandardOrProfessionalOrTrial = Standard | Professional | Beta | Trial,
         ProfessionalOrProfessionalTrial = Professional | Beta | ProfessionalTrial,
         ProfessionalOrProfessionalTrialOrServer = Professional | Server | Beta | ProfessionalTrial,
         SDKOrProfessionalOrProfessionalTrial = SDK | Professional | Beta | ProfessionalTrial,
-        All = Standard | Professional | Server | Beta | Trial | ProfessionalTrial
+        All = Standard | Professional | Server | Beta | Trial | ProfessionalTrial,
+        /// <summary>
+        /// The editions that include the IDE integration.
+        /// </summary>
+        PRODUCTION = Professional | Enterprise | Team | Subscription | Beta | ProfessionalTrial
     }
 }

@@ -100,7 +100,7 @@ namespace CodeSmith.Engine
                 DontShowForms = !showForms,
                 LicenseFilter = delegate (SecureLicense l, SecureLicenseContext c)
                 {
-                    return l.LicenseFile.Location.EndsWith("CodeSmith65.lic", StringComparison.OrdinalIgnoreCase);
+                    return l.LicenseFile.Location.EndsWith(Configuration.LICENSE_FILE, StringComparison.OrdinalIgnoreCase);
                 }
             };
 
@@ -331,7 +331,7 @@ namespace CodeSmith.Engine
         /// <summary>
         /// Never shows forms, regardless of the current app domain.
         /// </summary>
-        internal static void DeleteLicense()
+        internal static void DeleteLicenseFile()
         {
             using (SecureLicense license = GetSecureLicense(false))
             {
@@ -456,6 +456,11 @@ namespace CodeSmith.Engine
 
                 return _licenseName;
 			}
+		}
+
+		public static string GetLicenseName()
+		{
+			return LicenseName;
 		}
 
 		public static string LicensedUser

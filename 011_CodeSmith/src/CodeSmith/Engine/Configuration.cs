@@ -11,7 +11,7 @@ using System.Windows.Forms.Design;
 using System.ComponentModel.Design;
 using System.Xml.Serialization;
 using CodeSmith.Engine.Design;
-using CodeSmith.Engine.Licensing;
+using ZaltaVex.Licensing.v5;
 using CodeSmith.Engine.Utility;
 using Microsoft.Win32;
 
@@ -918,7 +918,7 @@ namespace CodeSmith.Engine
 		[Browsable(false)]
 		public bool CustomerExperienceImprovementProgramEnabled
 		{
-			get { return GetValue("CustomerExperienceImprovementProgram", LoadDefaults); }
+			get { return GetValue<bool>("CustomerExperienceImprovementProgram", LoadDefaults); }
 			set { SetValue("CustomerExperienceImprovementProgram", value); }
 		}
 

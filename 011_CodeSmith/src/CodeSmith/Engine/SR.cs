@@ -10,11 +10,11 @@ namespace CodeSmith.Engine
 	/// </summary>
 	internal sealed class SR
 	{
-		private static readonly StaticResources _sr = new StaticResources("CodeSmith.Engine.Properties.Resources");
+		private static readonly ResourceLocalizer _sr = new ResourceLocalizer("CodeSmith.Engine.Properties.Resources");
 
 		private SR() {}
 
-		public static StaticResources Resources
+		public static ResourceLocalizer Resources
 		{
 			get
 			{

@@ -1,4 +1,4 @@
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
   using App.Imaging;
 
@@ -127,7 +127,7 @@ namespace CodeSmith.Engine.Licensing
         {
           GraphicsState gfxState = e.Graphics.Save();
           e.Graphics.TranslateTransform(-Left, -Top);
-          superPanel.PaintPanel(e);
+          superPanel.PaintPanelBackground(e);
           e.Graphics.Restore(gfxState);
           return;
         }

@@ -6,8 +6,10 @@ using System.Threading;
 using System.Xml;
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
+	// Bag stands again in ZaltaVex/Licensing/v5/Bag.cs, the copy that is built.
+#if false
 	/// <summary>
 	/// Keyed store for one section of a theme; keys are case-insensitive, so "base" and "Base" are
 	/// the same entry.
@@ -145,6 +147,7 @@ namespace CodeSmith.Engine.Licensing
 		internal abstract bool ReadXmlContent(XmlReader xmlReader);
 		#endregion
 	}
+#endif
 	[Serializable]
 	internal sealed class ColorBag : Bag
 	{
@@ -190,9 +193,9 @@ namespace CodeSmith.Engine.Licensing
 		}
 
 		#region IThemeSerializable Members
-		internal override bool WriteXmlContent(XmlWriter xmlWriter, SerializationMode filter)
+		internal override bool WriteToXml(XmlWriter xmlWriter, LicenseSaveType filter)
 		{
-			if(!this.HasItems())
+			if(!this.ShouldSerialize())
 				return true;
 
 			//Useful: Creating a new temp colorbag forces the "base" calculations, and lets us see
@@ -225,7 +228,7 @@ namespace CodeSmith.Engine.Licensing
 		/// Fills in the default base when missing, then is true only if the base or some entry
 		/// differs from the derived default palette.
 		/// </summary>
-		internal override bool HasItems()
+		internal override bool ShouldSerialize()
 		{
 			if(this["Base"] == Color.Empty)
 				this["Base"] = SuperFormTheme.DefaultBaseColor;
@@ -244,10 +247,10 @@ namespace CodeSmith.Engine.Licensing
 			}
 			return false;
 		}
-		internal override bool ReadXmlContent(XmlReader xmlReader)
+		internal override bool ReadFromXml(XmlReader xmlReader)
 		{
-			ArgumentGuard.NotNull(xmlReader, "reader");
-			EnsureWritable();
+			Check.NotNull(xmlReader, "reader");
+			AssertNotReadOnly();
 			this.Dictionary.Clear();
 
 			if(xmlReader.Name != "Colors")
@@ -277,7 +280,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				ColorBag temp = new ColorBag();
 				temp.GeneratePalette(this["Base"], true);
-				this.SuspendUpdates();
+				this.BeginUpdate();
 				foreach(DictionaryEntry item in temp.Dictionary)
 				{
 					if(string.Compare(item.Key as string, "Base", true) == 0)
@@ -285,7 +288,7 @@ namespace CodeSmith.Engine.Licensing
 					if(this[item.Key as string] == temp[item.Key as string])
 						this[item.Key as string] = Color.Empty;
 				}
-				this.ResumeUpdates();
+				this.EndUpdate();
 			}
 			this.SetValue("Base", color);
 

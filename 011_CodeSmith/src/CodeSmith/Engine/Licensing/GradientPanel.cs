@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// A gradient display panel.

@@ -2,13 +2,13 @@ using System;
 using System.Net;
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// Inclusive address range. Freeze makes it permanently read-only.
 	/// </summary>
 	[Serializable]
-	internal sealed class IPRange : IFreezable
+	internal sealed class IPRange : IChange
 	{
 		internal IPRangeCollection _collection;
 
@@ -30,8 +30,8 @@ namespace CodeSmith.Engine.Licensing
 
 		public IPRange(IPAddress first, IPAddress last)
 		{
-			ArgumentGuard.AssertNotNull(first, "first");
-			ArgumentGuard.AssertNotNull(last, "last");
+			Check.NotNull(first, "first");
+			Check.NotNull(last, "last");
 
 			// Both bounds must share a family so that comparisons stay within one byte length.
 			if (first.AddressFamily != last.AddressFamily)
@@ -42,7 +42,7 @@ namespace CodeSmith.Engine.Licensing
 				throw new SecureLicenseException("E_InvalidIPRange");
 
 			// If the last is lower than the first, then swap so the last is greater
-			if (IPAddressLimit.CompareAddresses(first, last) > 0)
+			if (IPAddressLimit.CompareIPAddresses(first, last) > 0)
 			{
 				_first = last;
 				_last = first;
@@ -96,7 +96,7 @@ namespace CodeSmith.Engine.Licensing
 
 		public bool Contains(IPAddress ipaddress)
 		{
-			if (IPAddressLimit.CompareAddresses(ipaddress, _first) >= 0 && IPAddressLimit.CompareAddresses(ipaddress, _last) <= 0)
+			if (IPAddressLimit.CompareIPAddresses(ipaddress, _first) >= 0 && IPAddressLimit.CompareIPAddresses(ipaddress, _last) <= 0)
 			{
 				return true;
 			}
@@ -114,7 +114,7 @@ namespace CodeSmith.Engine.Licensing
 		/// <summary>
 		/// One-way: no member clears the flag.
 		/// </summary>
-		void IFreezable.Freeze()
+		void IChange.MakeReadOnly()
 		{
 			_isReadOnly = true;
 		}

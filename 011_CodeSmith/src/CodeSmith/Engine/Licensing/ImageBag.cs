@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Xml;
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// Each value is an image or a string asset location; locations are resolved on read and cached
@@ -50,10 +50,10 @@ namespace CodeSmith.Engine.Licensing
 		#endregion
 
 		#region IThemeSerializable Members
-		internal override bool WriteXmlContent(XmlWriter xmlWriter, SerializationMode filter)
+		internal override bool WriteToXml(XmlWriter xmlWriter, LicenseSaveType filter)
 		{
-			ArgumentGuard.NotNull(xmlWriter, "writer");
-			if(!this.HasItems())
+			Check.NotNull(xmlWriter, "writer");
+			if(!this.ShouldSerialize())
 				return true;
 			
 			xmlWriter.WriteStartElement("Images");
@@ -86,10 +86,10 @@ namespace CodeSmith.Engine.Licensing
 			xmlWriter.WriteEndElement();
 			return true;
 		}
-		internal override bool ReadXmlContent(XmlReader xmlReader)
+		internal override bool ReadFromXml(XmlReader xmlReader)
 		{
-			ArgumentGuard.NotNull(xmlReader, "reader");
-			EnsureWritable();
+			Check.NotNull(xmlReader, "reader");
+			AssertNotReadOnly();
 			this.Dictionary.Clear();
 
 			if(xmlReader.Name != "Images")

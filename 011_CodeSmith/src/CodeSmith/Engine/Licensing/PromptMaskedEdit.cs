@@ -9,7 +9,7 @@ using System.Collections;
 
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// Inherits from Control.
@@ -74,7 +74,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				_back.Dispose();
 			}
-			MouseMessageFilter.DeleteObject(_backBrush);
+			SafeNativeMethods.DeleteObject(_backBrush);
 		}
 
 
@@ -776,8 +776,8 @@ namespace CodeSmith.Engine.Licensing
 					// not paint an opaque background.
 					if (_backBrush != IntPtr.Zero) 
 					{
-						MouseMessageFilter.SelectObject(m.WParam, _backBrush);
-						MouseMessageFilter.SetBkMode(m.WParam, 1);
+						SafeNativeMethods.SelectObject(m.WParam, _backBrush);
+						SafeNativeMethods.SetBkMode(m.WParam, 1);
 						m.Result = _backBrush;
 					}
 					else
@@ -803,7 +803,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				_back.Dispose();
 			}
-			MouseMessageFilter.DeleteObject(_backBrush);
+			SafeNativeMethods.DeleteObject(_backBrush);
 			_back = null;
 		}
 
@@ -943,7 +943,7 @@ namespace CodeSmith.Engine.Licensing
 							// The device context is filled with a pattern brush of the bitmap
 							// painted so far, so the GDI text drawn next sits on the same
 							// background.
-							IntPtr hbrush = MouseMessageFilter.CreatePatternBrush(_back.GetHbitmap());
+							IntPtr hbrush = SafeNativeMethods.CreatePatternBrush(_back.GetHbitmap());
 							if (hbrush != new IntPtr(-1)) 
 							{
 								// Construct a RECT structure from scratch so we don't have to pinvoke twice
@@ -956,8 +956,8 @@ namespace CodeSmith.Engine.Licensing
 								// Height.
 								Array.Copy(BitConverter.GetBytes(Height), 0, rect, 12, 4);
 
-								MouseMessageFilter.FillRect(hdc, rect, hbrush);
-								MouseMessageFilter.DeleteObject(hbrush);
+								SafeNativeMethods.FillRect(hdc, rect, hbrush);
+								SafeNativeMethods.DeleteObject(hbrush);
 							}
 
 							Color maskColor = _maskColor;
@@ -973,20 +973,20 @@ namespace CodeSmith.Engine.Licensing
 							}
 							// Win32 color values put blue in the high byte and red in the low
 							// byte.
-							MouseMessageFilter.SetTextColor(hdc, (int)maskColor.B << 16 | (int)maskColor.G << 8 | (int)maskColor.R);
-							MouseMessageFilter.SelectObject(hdc, hFont);
-							MouseMessageFilter.SetBkMode(hdc, 1);
+							SafeNativeMethods.SetTextColor(hdc, (int)maskColor.B << 16 | (int)maskColor.G << 8 | (int)maskColor.R);
+							SafeNativeMethods.SelectObject(hdc, hFont);
+							SafeNativeMethods.SetBkMode(hdc, 1);
 
 							// Get the metrics on the value already entered
 							byte[] size = new byte[8];
-							MouseMessageFilter.GetTextExtentPoint32(hdc, value, value.Length, size);
+							SafeNativeMethods.GetTextExtentPoint32(hdc, value, value.Length, size);
 							// The first four bytes of the size are the width of the entered text,
 							// so the remaining placeholders start just after it.
 							int cx = BitConverter.ToInt32(size, 0);
 							// Draw the remaining portion of the mask
-							MouseMessageFilter.TextOut(hdc, cx + textOffset, textOffsetY, _displayMask.Substring(value.Length), _displayMask.Length - value.Length);
+							SafeNativeMethods.TextOut(hdc, cx + textOffset, textOffsetY, _displayMask.Substring(value.Length), _displayMask.Length - value.Length);
 
-							MouseMessageFilter.DeleteObject(hFont);
+							SafeNativeMethods.DeleteObject(hFont);
 							g.ReleaseHdc(hdc);
 						}
 					}
@@ -996,10 +996,10 @@ namespace CodeSmith.Engine.Licensing
 			// paint; the old handle is freed first.
 			if (_backBrush != IntPtr.Zero) 
 			{
-				MouseMessageFilter.DeleteObject(_backBrush);
+				SafeNativeMethods.DeleteObject(_backBrush);
 			}
 
-			_backBrush = MouseMessageFilter.CreatePatternBrush(_back.GetHbitmap());
+			_backBrush = SafeNativeMethods.CreatePatternBrush(_back.GetHbitmap());
 
 			pevent.Graphics.DrawImage(_back, 0, 0);
 		}
@@ -1548,10 +1548,10 @@ namespace CodeSmith.Engine.Licensing
 						wasMask = false;
 						break;
 					default:
-						// Any other character is a literal unless GetCharValidator supplies a
+						// Any other character is a literal unless ParseMaskCharacter supplies a
 						// validator. A validated position takes the case of the mask character as
 						// its casing.
-						PromptMaskedEdit.IsValidCharDelegate del = GetCharValidator(value[i], i);
+						PromptMaskedEdit.IsValidCharDelegate del = ParseMaskCharacter(value[i], i);
 						if (del != null) 
 						{
 							pos.Add(new MaskPosition(value[i], false, char.IsUpper(value[i]) ? CharacterCasing.Upper : CharacterCasing.Normal, del));
@@ -1745,7 +1745,7 @@ namespace CodeSmith.Engine.Licensing
 		/// <summary>
 		/// Returns the validator for a custom mask character, or null to treat the character as a literal.
 		/// </summary>
-		internal virtual PromptMaskedEdit.IsValidCharDelegate GetCharValidator(char c, int i) 
+		internal virtual PromptMaskedEdit.IsValidCharDelegate ParseMaskCharacter(char c, int i) 
 		{
 			return null;
 		}
@@ -2299,11 +2299,11 @@ namespace CodeSmith.Engine.Licensing
 				// An empty selection passes null rather than an empty string.
 				if (clip.Length == 0) 
 				{
-					AddressValidator.SetClipboardData(DataFormats.Text, null);
+					SharedToolbox.SetClipboard(DataFormats.Text, null);
 				} 
 				else 
 				{
-					AddressValidator.SetClipboardData(DataFormats.Text, clip);
+					SharedToolbox.SetClipboard(DataFormats.Text, clip);
 				}
 				return true;
 			}
@@ -2312,7 +2312,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				if (!ReadOnly) 
 				{
-					string input = AddressValidator.GetClipboardData(DataFormats.Text) as string;
+					string input = SharedToolbox.GetClipboard(DataFormats.Text) as string;
 					if (input != null && TryReplaceSelection(input)) 
 					{
 						_lastItemLength = input == null ? 0 : input.Length;
@@ -2326,7 +2326,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				if (_maskedEdit._beepOnError)
 				{
-					MouseMessageFilter.MessageBeep(-1);
+					SafeNativeMethods.MessageBeep(-1);
 				}
 			}
 

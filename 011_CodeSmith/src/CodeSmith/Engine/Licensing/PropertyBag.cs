@@ -3,7 +3,7 @@ using System.Collections;
 using System.Xml;
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	[Serializable]
 	internal sealed class PropertyBag : Bag
@@ -34,10 +34,10 @@ namespace CodeSmith.Engine.Licensing
 		}
 
 		#region IThemeSerializable Members
-		internal override bool WriteXmlContent(XmlWriter xmlWriter, SerializationMode filter)
+		internal override bool WriteToXml(XmlWriter xmlWriter, LicenseSaveType filter)
 		{
-			ArgumentGuard.NotNull(xmlWriter, "writer");
-			if(!this.HasItems())
+			Check.NotNull(xmlWriter, "writer");
+			if(!this.ShouldSerialize())
 				return true;
 			
 			xmlWriter.WriteStartElement("Properties");
@@ -55,10 +55,10 @@ namespace CodeSmith.Engine.Licensing
 
 			return true;
 		}
-		internal override bool ReadXmlContent(XmlReader xmlReader)
+		internal override bool ReadFromXml(XmlReader xmlReader)
 		{
-			ArgumentGuard.NotNull(xmlReader, "reader");
-			EnsureWritable();
+			Check.NotNull(xmlReader, "reader");
+			AssertNotReadOnly();
 			this.Dictionary.Clear();
 
 			if(xmlReader.Name != "Properties")

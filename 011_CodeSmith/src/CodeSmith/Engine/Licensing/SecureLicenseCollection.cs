@@ -1,4 +1,4 @@
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	#region Using
 
@@ -97,12 +97,12 @@ namespace CodeSmith.Engine.Licensing
 		/// Base handling runs first. Then the inserted license is pointed at this collection's
 		/// license file, so a license always refers to the file of the collection that holds it.
 		/// </summary>
-		protected override void OnElementInserted(CollectionItemEventArgs eventArgs)
+		protected override void OnElementInserted(CollectionEventArgs eventArgs)
 		{
 			base.OnElementInserted(eventArgs);
 			var license = eventArgs.Element as SecureLicense;
 			if(license != null)
-				license.licenseFile_0 = _licenseFile;
+				license._licenseFile = _licenseFile;
 		}
 
 		#endregion

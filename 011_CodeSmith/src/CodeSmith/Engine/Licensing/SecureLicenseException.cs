@@ -11,7 +11,7 @@ using App.Imaging;
 
 using System.Globalization;
 
-namespace CodeSmith.Engine.Licensing {
+namespace ZaltaVex.Licensing.v5 {
 	/// <summary>
 	/// An exception that Client Libraries use when licensing errors occur that they need to notify the application of.
 	/// </summary>

@@ -9,7 +9,7 @@ using System.Security.Principal;
 using System.Xml.Serialization;
 using CodeSmith.Engine;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	[Serializable]
 	sealed class ServerResult

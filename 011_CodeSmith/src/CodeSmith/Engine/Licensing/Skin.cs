@@ -6,7 +6,7 @@ using System.IO;
 using System.Xml;
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// Appearance for a skinned control. Every setter raises Changed, and only values that differ
@@ -14,7 +14,7 @@ namespace CodeSmith.Engine.Licensing
 	/// </summary>
 	[Serializable]
 	[TypeConverter(typeof(ExpandableObjectConverter))]
-	sealed class Skin : IThemeSerializable
+	sealed class Skin : IXmlPersistable
 	{
 		bool _isReadOnly = false;
 		Bitmap _image = null;
@@ -317,18 +317,18 @@ namespace CodeSmith.Engine.Licensing
 		/// default. Enum values are written as integers, so renumbering EdgeScaling changes how
 		/// saved files read back.
 		/// </summary>
-		public bool WriteXml(XmlWriter writer, SerializationMode protectLevel)
+		public bool WriteToXml(XmlWriter writer, LicenseSaveType protectLevel)
 		{
-			ArgumentGuard.ArgumentNotNull(writer, "writer");
+			Check.NotNull(writer, "writer");
 
-			if (!HasCustomValues(true))
+			if (!ShouldSerialize(true))
 				return false;
 
 			writer.WriteStartElement("Skin"); // Skin
 
 			// A skin whose only non-default part is the shadow still gets a Skin element, with no
 			// attributes and just the Shadow child.
-			if (HasCustomValues(false))
+			if (ShouldSerialize(false))
 			{
 				if (_textColor != Color.Black)
 					writer.WriteAttributeString("tc", ImageTools.ToHexString(_textColor));
@@ -400,7 +400,7 @@ namespace CodeSmith.Engine.Licensing
 		/// Checks the cached encoding and URL, not the bitmap itself. includeSubObjects also counts
 		/// a non-default shadow as custom.
 		/// </summary>
-		public bool HasCustomValues(bool includeSubObjects)
+		public bool ShouldSerialize(bool includeSubObjects)
 		{
 			if (TextColor == Color.Black
 			&& EdgeLeftWidth == 1
@@ -434,9 +434,9 @@ namespace CodeSmith.Engine.Licensing
 		/// attribute resets its field to the default, which matches WriteXml leaving defaults out
 		/// and means no value from an earlier read survives.
 		/// </summary>
-		public bool ReadXml(XmlReader reader)
+		public bool ReadFromXml(XmlReader reader)
 		{
-			ArgumentGuard.ArgumentNotNull(reader, "reader");
+			Check.NotNull(reader, "reader");
 
 			if (reader.Name != "Skin")
 				return false;
@@ -449,70 +449,70 @@ namespace CodeSmith.Engine.Licensing
 
 			value = reader.GetAttribute("elw");
 			if (value != null)
-				_edgeLeftWidth = Toolbox.ParseInt32(value);
+				_edgeLeftWidth = Toolbox.FastParseInt32(value);
 			else
 				_edgeLeftWidth = 1;
 			value = reader.GetAttribute("erw");
 			if (value != null)
-				_edgeRightWidth = Toolbox.ParseInt32(value);
+				_edgeRightWidth = Toolbox.FastParseInt32(value);
 			else
 				_edgeRightWidth = 1;
 			value = reader.GetAttribute("eth");
 			if (value != null)
-				_edgeTopHeight = Toolbox.ParseInt32(value);
+				_edgeTopHeight = Toolbox.FastParseInt32(value);
 			else
 				_edgeTopHeight = 1;
 			value = reader.GetAttribute("ebh");
 			if (value != null)
-				_edgeBottomHeight = Toolbox.ParseInt32(value);
+				_edgeBottomHeight = Toolbox.FastParseInt32(value);
 			else
 				_edgeBottomHeight = 1;
 
 			value = reader.GetAttribute("els");
 			if (value != null)
-				_edgeScalingLeft = (EdgeScaling)Toolbox.ParseInt32(value);
+				_edgeScalingLeft = (EdgeScaling)Toolbox.FastParseInt32(value);
 			else
 				_edgeScalingLeft = EdgeScaling.Stretch;
 			value = reader.GetAttribute("ers");
 			if (value != null)
-				_edgeScalingRight = (EdgeScaling)Toolbox.ParseInt32(value);
+				_edgeScalingRight = (EdgeScaling)Toolbox.FastParseInt32(value);
 			else
 				_edgeScalingRight = EdgeScaling.Stretch;
 			value = reader.GetAttribute("ets");
 			if (value != null)
-				_edgeScalingTop = (EdgeScaling)Toolbox.ParseInt32(value);
+				_edgeScalingTop = (EdgeScaling)Toolbox.FastParseInt32(value);
 			else
 				_edgeScalingTop = EdgeScaling.Stretch;
 			value = reader.GetAttribute("ebs");
 			if (value != null)
-				_edgeScalingBottom = (EdgeScaling)Toolbox.ParseInt32(value);
+				_edgeScalingBottom = (EdgeScaling)Toolbox.FastParseInt32(value);
 			else
 				_edgeScalingBottom = EdgeScaling.Stretch;
 			value = reader.GetAttribute("ecs");
 			if (value != null)
-				_edgeScalingCenter = (EdgeScaling)Toolbox.ParseInt32(value);
+				_edgeScalingCenter = (EdgeScaling)Toolbox.FastParseInt32(value);
 			else
 				_edgeScalingCenter = EdgeScaling.Stretch;
 
 			value = reader.GetAttribute("ox");
 			if (value != null)
-				_textOffsetX = Toolbox.ParseInt32(value);
+				_textOffsetX = Toolbox.FastParseInt32(value);
 			else
 				_textOffsetX = 0;
 			value = reader.GetAttribute("oy");
 			if (value != null)
-				_textOffsetY = Toolbox.ParseInt32(value);
+				_textOffsetY = Toolbox.FastParseInt32(value);
 			else
 				_textOffsetY = 0;
 
 			value = reader.GetAttribute("dox");
 			if (value != null)
-				_downTextDeltaX = Toolbox.ParseInt32(value);
+				_downTextDeltaX = Toolbox.FastParseInt32(value);
 			else
 				_downTextDeltaX = 1;
 			value = reader.GetAttribute("doy");
 			if (value != null)
-				_downTextDeltaY = Toolbox.ParseInt32(value);
+				_downTextDeltaY = Toolbox.FastParseInt32(value);
 			else
 				_downTextDeltaY = 1;
 

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using App.Imaging;
 
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	/// <summary>
 	/// Panel that paints a nine-part background. The corners are drawn at their native size, and
@@ -18,7 +18,7 @@ namespace CodeSmith.Engine.Licensing
 		/// <summary>
 		/// Shared by every panel that has no image of its own; the Skin getter falls back to it.
 		/// </summary>
-		static readonly Bitmap _defaultSkin = ImageResources.PanelBack_png as Bitmap;
+		static readonly Bitmap _defaultSkin = Images.PanelBack_png as Bitmap;
 		Bitmap _skin;
 
 		public SkinnedPanel()

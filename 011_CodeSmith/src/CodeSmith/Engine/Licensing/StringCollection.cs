@@ -1,4 +1,4 @@
-namespace CodeSmith.Engine.Licensing
+namespace ZaltaVex.Licensing.v5
 {
 	using System;
 	using App.Imaging;
@@ -109,12 +109,12 @@ namespace CodeSmith.Engine.Licensing
 			return (this.IndexOf(value) >= 0);
 		}
 
-		public void WriteXml(XmlWriter writer, string collectionElementName, string itemElementName, string itemElementValueAttributeName)
+		public void WriteToXml(XmlWriter writer, string collectionElementName, string itemElementName, string itemElementValueAttributeName)
 		{
-				WriteXml(writer, collectionElementName, itemElementName, itemElementValueAttributeName, 0, Count);
+				WriteToXml(writer, collectionElementName, itemElementName, itemElementValueAttributeName, 0, Count);
 		}
 
-		public virtual void WriteXml(XmlWriter writer, string collectionElementName, string itemElementName, 
+		public virtual void WriteToXml(XmlWriter writer, string collectionElementName, string itemElementName, 
 			string itemElementValueAttributeName, int startIndex, int countAfterIndex)
 		{
 			// Nothing is written, not even the collection element, when the list is empty or the
@@ -123,7 +123,7 @@ namespace CodeSmith.Engine.Licensing
 			{
 				return;
 			}
-			ArgumentGuard.smethod_1(writer, "writer");
+			Check.NotNull(writer, "writer");
 			if (null == itemElementName)
 			{
 				itemElementName = "Item";
@@ -155,9 +155,9 @@ namespace CodeSmith.Engine.Licensing
 		/// anything is cleared. Without one, at most one item is read. Items lacking the attribute
 		/// are skipped.
 		/// </summary>
-		public virtual bool ReadXml(XmlReader reader, string collectionElementName, string itemElementName, string itemElementValueAttributeName, bool clear)
+		public virtual bool ReadFromXml(XmlReader reader, string collectionElementName, string itemElementName, string itemElementValueAttributeName, bool clear)
 		{
-			ArgumentGuard.smethod_1(reader, "reader");
+			Check.NotNull(reader, "reader");
 			if (null == itemElementName)
 			{
 				itemElementName = "Item";

@@ -1,5 +1,5 @@
 using System;
-using CodeSmith.Engine.Licensing;
+using ZaltaVex.Licensing.v5;
 
 namespace CodeSmith.Engine.Utility;
 

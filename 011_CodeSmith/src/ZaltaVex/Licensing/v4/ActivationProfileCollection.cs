@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ZaltaVex.Licensing.v4
+namespace ZaltaVex.Licensing.v5
 {
 	[Serializable]
 	internal sealed class ActivationProfileCollection : WithEventsCollection

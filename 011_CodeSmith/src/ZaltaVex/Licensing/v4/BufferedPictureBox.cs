@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace ZaltaVex.Licensing.v4
+namespace ZaltaVex.Licensing.v5
 {
 	[Serializable]
 	internal class BufferedPictureBox : PictureBox

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-namespace ZaltaVex.Licensing.v4 {
+namespace ZaltaVex.Licensing.v5 {
 	[Serializable]
 	internal sealed class IPRangeCollection : WithEventsCollection {
 		

@@ -17,7 +17,7 @@ using System.ComponentModel.Design;
 using System.Security.AccessControl;
 using System.Security.Permissions;
 
-namespace ZaltaVex.Licensing.v4
+namespace ZaltaVex.Licensing.v5
 {
 	[global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
 	internal sealed partial class Images

@@ -1,5 +1,5 @@
 #pragma warning disable 0618
-namespace ZaltaVex.Licensing.v4 {
+namespace ZaltaVex.Licensing.v5 {
 	/// <summary>
 	/// Returning false presumably skips validating this license.
 	/// </summary>

@@ -34,6 +34,10 @@ namespace ZaltaVex.Licensing.v5
 		/// </summary>
 		Closed,
 		/// <summary>
+		/// The user closed the form.
+		/// </summary>
+		Cancel,
+		/// <summary>
 		/// Used in winform based licensing forms to determine state machine.
 		/// </summary>
 		DontReshowPanel = 0x00080000,

@@ -14,7 +14,7 @@ namespace ZaltaVex.Licensing.v5
     internal class HtmlBrandedLimit : Limit
     {
         /// <summary>
-        /// TemplateFormatter.Format pairs these names with the array from MakeTemplateVariables by
+        /// TemplateHelper.FormatTemplate pairs these names with the array from MakeTemplateVariables by
         /// position. A new name needs a value at the same index there.
         /// </summary>
         public static readonly string[] TemplateVariables = new string[]
@@ -159,7 +159,7 @@ namespace ZaltaVex.Licensing.v5
                 url = url + "&__activate=" + this.LimitId;
                 
             string[] variables = MakeTemplateVariables(context, url, false);
-            html = TemplateFormatter.Format(html, TemplateVariables, variables);
+            html = TemplateHelper.FormatTemplate(html, TemplateVariables, variables);
 
             return context.RenderHtml(html, this.LimitId, topLevelControl, _htmlLocation, false);
         }
@@ -198,17 +198,17 @@ namespace ZaltaVex.Licensing.v5
                 sample ? "(123) 456-7890" : context.SupportInfo.Phone,
                 sample ? "support@company.com" : context.SupportInfo.Email,
                 website,
-                ImageEffects.ToRGBHex(theme.Colors["buttonface", new string[] {"WebPanel", "WebBase", "Panel", "Back", "Base"}]),
-                ImageEffects.ToRGBHex(theme.Colors["button", new string[] { "WebText", "Text" }]),
-                ImageEffects.ToRGBHex(theme.Colors["blue", new string[] { "WebLinkText", "WebText", "LinkText", "Text" }]),
-                ImageEffects.ToRGBHex(theme.Colors["buttonface", new string[] {"WebSide", "WebPanel", "WebBase", "Panel", "Back", "Base"}]),
-                ImageEffects.ToRGBHex(theme.Colors["buttonface", new string[] { "WebSideText", "WebText", "Text" }]),
-                ImageEffects.ToRGBHex(theme.Colors["buttonface", new string[] { "WebSideLinkText", "WebLinkText", "LinkText", "Text" }]),
-                ImageEffects.ToRGBHex(theme.Colors["white", new string[] { "WebSideSplitterFade", "SideSplitterFade", "BaseHighlight" }]),
-                ImageEffects.ToRGBHex(theme.Colors["button", new string[] { "WebSupportTitleText", "SupportTitleText", "HeaderText", "Text" }]),
-                ImageEffects.ToRGBHex(theme.Colors["button", new string[] { "WebHeaderColor", "WebPanel", "WebBase", "Panel", "Back", "Base" }]),
-                ImageEffects.ToRGBHex(theme.Colors["button", new string[] { "WebHeaderTextColor", "WebText", "Text" }]),  
-                TemplateFormatter.CreateInstanceId(context)              
+                ImageTools.ToHexString(theme.Colors["buttonface", new string[] {"WebPanel", "WebBase", "Panel", "Back", "Base"}]),
+                ImageTools.ToHexString(theme.Colors["button", new string[] { "WebText", "Text" }]),
+                ImageTools.ToHexString(theme.Colors["blue", new string[] { "WebLinkText", "WebText", "LinkText", "Text" }]),
+                ImageTools.ToHexString(theme.Colors["buttonface", new string[] {"WebSide", "WebPanel", "WebBase", "Panel", "Back", "Base"}]),
+                ImageTools.ToHexString(theme.Colors["buttonface", new string[] { "WebSideText", "WebText", "Text" }]),
+                ImageTools.ToHexString(theme.Colors["buttonface", new string[] { "WebSideLinkText", "WebLinkText", "LinkText", "Text" }]),
+                ImageTools.ToHexString(theme.Colors["white", new string[] { "WebSideSplitterFade", "SideSplitterFade", "BaseHighlight" }]),
+                ImageTools.ToHexString(theme.Colors["button", new string[] { "WebSupportTitleText", "SupportTitleText", "HeaderText", "Text" }]),
+                ImageTools.ToHexString(theme.Colors["button", new string[] { "WebHeaderColor", "WebPanel", "WebBase", "Panel", "Back", "Base" }]),
+                ImageTools.ToHexString(theme.Colors["button", new string[] { "WebHeaderTextColor", "WebText", "Text" }]),  
+                TemplateHelper.NextTemplateInstanceId(context)              
             };
 
             return values;

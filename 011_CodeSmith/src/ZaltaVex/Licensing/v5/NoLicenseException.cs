@@ -50,7 +50,7 @@ namespace ZaltaVex.Licensing.v5
 
         private static string MakeReportString( SecureLicenseContext context )
         {
-            SupportInfo info = context.SupportInfo;
+            SupportDetails info = context.SupportInfo;
 
             StringBuilder sb = new StringBuilder( );
 

@@ -67,9 +67,9 @@ namespace ZaltaVex.Licensing.v5
 
 		#region Overrides
 
-		internal override TextImagePainter GetPainter()
+		internal override TextImageRenderer GetPainter()
 		{
-			TextImagePainter painter = base.GetPainter();
+			TextImageRenderer painter = base.GetPainter();
 			painter.Shadow = this._dropShadow;
 			return painter;
 		}

@@ -1112,7 +1112,7 @@ namespace ZaltaVex.Licensing.v5
 			using (Toolbox.ThreadBoost(System.Threading.ThreadPriority.Highest))
 			{
 				Bitmap bmp = GetClientBitmap();
-				Bitmap blurred = ImageEffects.Convolution(bmp, ImageEffects.CreateGaussianMatrix(6));
+				Bitmap blurred = ImageTools.ApplyConvolution(bmp, ImageTools.CreateGaussianKernel(6));
 				// An alpha of 64 darkens the blurred copy by about a quarter.
 				using (Graphics g = Graphics.FromImage(blurred))
 				using (SolidBrush brush = new SolidBrush(Color.FromArgb(64, this.Theme.Colors["BaseDarkDark"])))

@@ -184,7 +184,7 @@ namespace ZaltaVex.Licensing.v5
 
 		public void SetBaseColor(Color color, bool overwriteExisting)
 		{
-			_colors.SetBaseColor(color, overwriteExisting);
+			_colors.GeneratePalette(color, overwriteExisting);
 		}
 
 		private bool _isReadOnly;
@@ -293,9 +293,9 @@ namespace ZaltaVex.Licensing.v5
 			// overwritten.
 			Color baseColor = _colors["Base"];
 			if (baseColor == Color.Empty)
-				_colors.SetBaseColor(DefaultBaseColor, false);
+				_colors.GeneratePalette(DefaultBaseColor, false);
 			else
-				_colors.SetBaseColor(baseColor, false);
+				_colors.GeneratePalette(baseColor, false);
 
 			return true;
 		}

@@ -244,7 +244,7 @@ namespace ZaltaVex.Licensing.v5
 			// the text and image.
 			this.OnPaintBackground(e);
 
-			TextImagePainter painter = this.GetPainter();
+			TextImageRenderer painter = this.GetPainter();
 			painter.Draw(e.Graphics);
 
 			// Only the underlined font built in GetPainter differs from this.Font. Dispose it
@@ -256,7 +256,7 @@ namespace ZaltaVex.Licensing.v5
 		}
         #endregion
 
-        internal virtual TextImagePainter GetPainter()
+        internal virtual TextImageRenderer GetPainter()
 		{
 			Font font;
 
@@ -269,7 +269,7 @@ namespace ZaltaVex.Licensing.v5
 				font = this.Font;
 			}
 
-			TextImagePainter painter = new TextImagePainter();
+			TextImageRenderer painter = new TextImageRenderer();
 			painter.Bounds = this.ClientRectangle;
 			painter.TextImageRelation = this.TextImageRelation;
 			painter.Txt.Value = this.Text;
@@ -327,7 +327,7 @@ namespace ZaltaVex.Licensing.v5
 		internal System.Windows.Forms.TextFormatFlags MakeStringFormat()
 		{
 			// With AutoSize the text is always laid out MiddleLeft, whatever TextAlign says.
-			TextFormatFlags flags = ImageEffects.BuildTextFormatFlags(this.AutoSize ? ContentAlignment.MiddleLeft : this.TextAlign, this.AutoSize);
+			TextFormatFlags flags = ImageTools.ToTextFormatFlags(this.AutoSize ? ContentAlignment.MiddleLeft : this.TextAlign, this.AutoSize);
 			
 			if (!this.UseMnemonic)
 			{

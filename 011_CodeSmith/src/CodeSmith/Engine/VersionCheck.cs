@@ -1,0 +1,30 @@
+using System;
+
+namespace CodeSmith.Engine
+{
+	/// <summary>
+	/// The version numbers of this engine, taken from its assembly. Settings, the registry key and
+	/// the license file are kept per major.minor version.
+	/// </summary>
+	public static class VersionCheck
+	{
+		public static Version GetCurrentVersion()
+		{
+			return typeof(VersionCheck).Assembly.GetName().Version;
+		}
+
+		/// <summary>Major.minor, e.g. "8.0".</summary>
+		public static string GetVersionNumber()
+		{
+			Version version = GetCurrentVersion();
+			return string.Format("{0}.{1}", version.Major, version.Minor);
+		}
+
+		/// <summary>Major.minor.build, e.g. "8.0.1".</summary>
+		public static string GetShortBuild()
+		{
+			Version version = GetCurrentVersion();
+			return string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
+		}
+	}
+}
