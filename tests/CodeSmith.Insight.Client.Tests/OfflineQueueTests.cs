@@ -60,6 +60,33 @@ namespace CodeSmith.Insight.Client.Tests
 		}
 
 		[Test]
+		public void IsolatedStorageQueueKeepsACaseWithItsAttachments()
+		{
+			var queue = new Queue.QueueManager(true);
+			Case report = InsightManager.Current.CreateCase();
+			report.Title = "Kept in isolated storage";
+			report.AddFile("notes.txt", new byte[] { 7, 8 });
+			var manifest = new Manifest(report);
+			queue.Save(manifest);
+			try
+			{
+				Manifest saved = queue.GetManifests().Single(m => m.Identifier == manifest.Identifier);
+				Assert.AreEqual("Kept in isolated storage", queue.GetMessage<Case>(saved.FileName).Title);
+				using (var stream = queue.OpenRead(saved.Attachments.Single().FileName))
+					Assert.AreEqual(2, stream.ReadStream.Length);
+			}
+			finally
+			{
+				queue.Delete(manifest);
+			}
+
+			Assert.IsFalse(queue.GetManifests().Any(m => m.Identifier == manifest.Identifier));
+			var next = new Case();
+			next.AddDefaultInformation();
+			Assert.AreEqual("Test", next.CustomFields["Edition"], "the config file's section still reads");
+		}
+
+		[Test]
 		public void LargeAttachmentArrivesWholeInChunks()
 		{
 			var data = new byte[200 * 1024];

@@ -1,7 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Web.Hosting;
 using CodeSmith.Insight.Model;
 using CodeSmith.Insight.Serialization;
 
@@ -48,7 +48,7 @@ namespace CodeSmith.Insight.Client.Queue
 				ModelSerialization.Current.Serialize(writer, value, JsonContentType, ModelFormatting.HumanReadable);
 		}
 
-		private object Read(string file, System.Type type)
+		private object Read(string file, Type type)
 		{
 			using (var reader = new StreamReader(Open(file, FileMode.Open, FileAccess.Read)))
 				return ModelSerialization.Current.Deserialize(reader, type, JsonContentType);
@@ -107,7 +107,7 @@ namespace CodeSmith.Insight.Client.Queue
 				{
 					manifests.Add((Manifest)Read(file, typeof(Manifest)));
 				}
-				catch (System.Exception ex)
+				catch (Exception ex)
 				{
 					Logger.Error(this, ex, "Unable to read the manifest '{0}'.", file);
 				}
@@ -127,7 +127,7 @@ namespace CodeSmith.Insight.Client.Queue
 	/// </summary>
 	internal class IsolatedStorageStore : FileStore
 	{
-		private readonly IsolatedStorageFile _storage = HostingEnvironment.IsHosted
+		private readonly IsolatedStorageFile _storage = Hosting.IsHosted
 			? IsolatedStorageFile.GetMachineStoreForAssembly()
 			: IsolatedStorageFile.GetUserStoreForAssembly();
 
@@ -160,6 +160,25 @@ namespace CodeSmith.Insight.Client.Queue
 		public override void Dispose()
 		{
 			_storage.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Whether this is a hosted web application. Under Mono, HostingEnvironment is not touched:
+	/// its first use puts the web configuration system in place, after which the application's
+	/// own config sections (the client's among them) read as null.
+	/// </summary>
+	internal static class Hosting
+	{
+		public static bool IsHosted
+		{
+			get
+			{
+				if (Type.GetType("Mono.Runtime") != null)
+					return AppDomain.CurrentDomain.GetData(".appVPath") != null;
+
+				return System.Web.Hosting.HostingEnvironment.IsHosted;
+			}
 		}
 	}
 }

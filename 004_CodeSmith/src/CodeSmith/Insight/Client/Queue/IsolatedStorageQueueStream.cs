@@ -19,7 +19,7 @@ namespace CodeSmith.Insight.Client.Queue
 			_fileName = fileName;
 			// Hosted web apps use the machine store, since there may be no user profile; other
 			// apps use the per-user store.
-			if (HostingEnvironment.IsHosted)
+			if (Hosting.IsHosted)
 				_queueStorage = IsolatedStorageFile.GetMachineStoreForAssembly();
 			else
 				_queueStorage = IsolatedStorageFile.GetUserStoreForAssembly();
