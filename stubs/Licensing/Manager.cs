@@ -119,7 +119,11 @@ namespace ZaltaVex.Licensing.v5
 		}
 	}
 
-	/// <summary>Runs a validation step off the caller's thread, then calls the completed handler.</summary>
+	/// <summary>
+	/// Runs a validation step off the caller's thread, then calls the completed handler: through
+	/// the caller's synchronization context (a form's message loop) where it has one, so the
+	/// handler runs after the caller has kept this request.
+	/// </summary>
 	internal sealed class AsyncValidationRequest
 	{
 		private readonly ManualResetEvent _done = new ManualResetEvent(false);
@@ -127,6 +131,7 @@ namespace ZaltaVex.Licensing.v5
 
 		public AsyncValidationRequest(AsyncValidationMethod method, SecureLicenseContext context, bool reportError, object[] args, EventHandler completed)
 		{
+			SynchronizationContext caller = SynchronizationContext.Current;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				try
@@ -138,7 +143,9 @@ namespace ZaltaVex.Licensing.v5
 					_result = context.ReportError("E_UnexpectedValidateError", null, ex, ErrorSeverity.High);
 				}
 				_done.Set();
-				if (completed != null)
+				if (completed != null && caller != null)
+					caller.Post(delegate { completed(this, EventArgs.Empty); }, null);
+				else if (completed != null)
 					completed(this, EventArgs.Empty);
 			});
 		}
