@@ -13,9 +13,6 @@ namespace ZaltaVex.Licensing.v5
 	{
 		None = 0,
 		Flag1 = 1,
-		Flag2 = 2,
-		Flag3 = 4,
-		Flag4 = 8,
 	}
 
 	/// <summary>How the serial numbers of a license look: the characters they use and their prefix.</summary>
@@ -93,15 +90,13 @@ namespace ZaltaVex.Licensing.v5
 			new SecureLicenseContext(type, instance, requestInfo ?? new LicenseValidationRequestInfo()).ShowForm(limit, null, null, false);
 		}
 
-		/// <summary>Passes the changes of an element added to one of the license's collections on to the license.</summary>
+		/// <summary>
+		/// Would pass the changes of an element added to one of the license's collections on to the
+		/// license, to be saved; a license of the stand-in is never saved.
+		/// </summary>
 		public void AttachChangeBubbler(CollectionEventArgs e)
 		{
-			IChange change = e.Element as IChange;
-			if (change != null && e.Action == System.ComponentModel.CollectionChangeAction.Add)
-				change.Changed += delegate { IsModified = true; };
 		}
-
-		public bool IsModified { get; private set; }
 
 		public void Dispose()
 		{

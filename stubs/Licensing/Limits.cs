@@ -203,11 +203,6 @@ namespace ZaltaVex.Licensing.v5
 			_owner = owner;
 		}
 
-		public Limit this[int index]
-		{
-			get { return (Limit)List[index]; }
-		}
-
 		/// <summary>The first limit of exactly this type among the direct children, or null.</summary>
 		public Limit this[Type type]
 		{

@@ -183,7 +183,6 @@ namespace ZaltaVex.Licensing.v5
 		public bool ShowHelpButton { get; set; }
 		public bool IsWebServiceRequest { get { return false; } }
 		public DateTime CurrentDateAndTime { get { return DateTime.UtcNow; } }
-		internal LicenseFile RetryFile { get; private set; }
 
 		public SupportDetails SupportInfo
 		{
@@ -206,10 +205,9 @@ namespace ZaltaVex.Licensing.v5
 			return ValidationResult.Invalid;
 		}
 
-		/// <summary>Asks for the validation to start again with another license file.</summary>
+		/// <summary>Asks for the validation to start again with another license file; the stand-in's validation starts no second time.</summary>
 		public ValidationResult RetryWith(LicenseFile licenseFile, string licenseId)
 		{
-			RetryFile = licenseFile;
 			return ValidationResult.Retry;
 		}
 
