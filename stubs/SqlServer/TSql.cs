@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
-    public static class TSql
+    public static partial class TSql
     {
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Multiline;
 

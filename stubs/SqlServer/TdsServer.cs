@@ -1,14 +1,15 @@
 // Stand-in for Microsoft SQL Server: a TDS 7.4 server for the System.Data.SqlClient that Mono
 // ships. It answers pre-login without encryption, accepts only the SQL Server login it was started
 // with (no integrated security), opens the login's database on MariaDB and runs each SQL batch
-// there, translated by TSql; it replies with the row count or the error. Result rows are not sent
-// yet (its callers so far only run statements); RPC requests get an error.
+// there, translated by TSql; it replies with the result sets (TdsResults), the row count or the
+// error. Remote procedure calls (sp_executesql, stored procedures) run the same way.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MySqlConnector;
 
@@ -16,7 +17,7 @@ namespace SqlServerStandIn
 {
     public class TdsServer
     {
-        private const byte SqlBatch = 0x01, Reply = 0x04, Login7 = 0x10, PreLogin = 0x12;
+        private const byte SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04, Login7 = 0x10, PreLogin = 0x12;
         private const string ServerName = "SqlServerStandIn";
         private readonly Dictionary<string, string> settings;
         private TcpListener listener;
@@ -65,6 +66,7 @@ namespace SqlServerStandIn
             private readonly Stream stream;
             private MySqlConnection db;
             private string loginDb;
+            private bool fmtOnly;
 
             public Session(TdsServer server, TcpClient client)
             {
@@ -93,6 +95,11 @@ namespace SqlServerStandIn
                             if ((status & 0x18) != 0) UseDatabase(loginDb);
                             int headers = BitConverter.ToInt32(message, 0);
                             Send(Batch(Encoding.Unicode.GetString(message, headers, message.Length - headers)));
+                        }
+                        else if (type == Rpc)
+                        {
+                            if ((status & 0x18) != 0) UseDatabase(loginDb);
+                            Send(Batch(null, message));
                         }
                         else
                             Send(Failure(0, 16, "The SQL Server stand-in does not handle TDS requests of type " + type + "."));
@@ -166,18 +173,27 @@ namespace SqlServerStandIn
                 }
             }
 
-            private byte[] Batch(string sql)
+            /// <param name="rpc">An RPC request (in place of the SQL); null for a SQL batch.</param>
+            private byte[] Batch(string sql, byte[] rpc = null)
             {
                 try
                 {
+                    List<MySqlParameter> parameters = rpc == null ? null : new List<MySqlParameter>();
+                    if (rpc != null) sql = TdsResults.Call(rpc, parameters);
+                    // SET FMTONLY ON: later requests return their columns alone (see TdsResults).
+                    sql = Regex.Replace(sql, @"\bSET\s+FMTONLY\s+(ON|OFF)\b\s*;?", m => { fmtOnly = m.Groups[1].Value.ToUpperInvariant() == "ON"; return ""; }, RegexOptions.IgnoreCase);
                     string translated = TSql.Translate(sql);
-                    int count = -1;
-                    if (translated.Trim() != "")
-                    {
-                        using (MySqlCommand cmd = new MySqlCommand(translated, db)) count = cmd.ExecuteNonQuery();
-                    }
                     MemoryStream reply = new MemoryStream();
-                    Done(new BinaryWriter(reply), count >= 0 ? 0x10 : 0, Math.Max(count, 0));
+                    if (translated.Trim() == "")
+                        Done(new BinaryWriter(reply), 0, 0);
+                    else
+                    {
+                        using (MySqlCommand cmd = new MySqlCommand(translated, db))
+                        {
+                            if (parameters != null) cmd.Parameters.AddRange(parameters.ToArray());
+                            TdsResults.Write(new BinaryWriter(reply), cmd, parameters != null, fmtOnly);
+                        }
+                    }
                     return reply.ToArray();
                 }
                 catch (MySqlException e)

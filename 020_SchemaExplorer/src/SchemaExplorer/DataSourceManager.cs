@@ -15,7 +15,7 @@ namespace SchemaExplorer
 	{
 		/// <summary>
 		/// The data sources of the file that the appSettings key "SchemaExplorer.DataSources" names
-		/// (else DataSources.xml in the user's SchemaExplorer folder):
+		/// (relative to the program's folder; else DataSources.xml in the user's SchemaExplorer folder):
 		/// &lt;DataSources&gt;&lt;DataSource Name="..." Provider="type name" ConnectionString="..." /&gt;&lt;/DataSources&gt;.
 		/// Read anew on each call; none when the file is missing.
 		/// </summary>
@@ -23,8 +23,9 @@ namespace SchemaExplorer
 		{
 			get
 			{
-				string path = ConfigurationManager.AppSettings["SchemaExplorer.DataSources"]
-					?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SchemaExplorer", "DataSources.xml");
+				string setting = ConfigurationManager.AppSettings["SchemaExplorer.DataSources"];
+				string path = setting != null ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, setting)
+					: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SchemaExplorer", "DataSources.xml");
 				if (!File.Exists(path))
 					return new List<DataSource>();
 				return XDocument.Load(path).Root.Elements("DataSource")

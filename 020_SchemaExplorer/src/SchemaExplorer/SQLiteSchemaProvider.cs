@@ -20,12 +20,12 @@ namespace SchemaExplorer
 
 		public TableSchema[] GetTables(string connectionString, DatabaseSchema database)
 		{
-			return Objects(connectionString, "table").Select(name => new TableSchema(database, null, name)).ToArray();
+			return Objects(connectionString, "table").Select(name => new TableSchema(database, "", name)).ToArray();
 		}
 
 		public ViewSchema[] GetViews(string connectionString, DatabaseSchema database)
 		{
-			return Objects(connectionString, "view").Select(name => new ViewSchema(database, null, name)).ToArray();
+			return Objects(connectionString, "view").Select(name => new ViewSchema(database, "", name)).ToArray();
 		}
 
 		public CommandSchema[] GetCommands(string connectionString, DatabaseSchema database)
@@ -45,7 +45,7 @@ namespace SchemaExplorer
 		{
 			return Rows(connectionString, "SELECT id, \"table\", \"from\", \"to\" FROM pragma_foreign_key_list(@name) ORDER BY id, seq", "@name", table.Name)
 				.GroupBy(row => (long)row[0])
-				.Select(key => new TableKeySchema(table, "FK_" + table.Name + "_" + key.Key, key.Select(row => (string)row[2]), null, (string)key.First()[1], key.Where(row => row[3] != null).Select(row => (string)row[3])))
+				.Select(key => new TableKeySchema(table, "FK_" + table.Name + "_" + key.Key, key.Select(row => (string)row[2]), "", (string)key.First()[1], key.Where(row => row[3] != null).Select(row => (string)row[3])))
 				.ToArray();
 		}
 
