@@ -8,6 +8,9 @@ using ZaltaVex.Licensing.v5;
 
 namespace CodeSmith.Engine.Tests
 {
+	// The window controls, not the engine's template control CodeSmith.Engine.Control.
+	using Control = System.Windows.Forms.Control;
+
 	/// <summary>
 	/// The generator's trial page, shown in the licensing library's form as the registration page
 	/// of an evaluation licence (behind the check: the licence is made here, not validated).

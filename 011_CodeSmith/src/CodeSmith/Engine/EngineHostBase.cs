@@ -46,6 +46,16 @@ namespace CodeSmith.Engine
 
     public abstract string GetContent(string basePath, string path, bool useRegisteredContent = true);
 
+    public string GetFileContent(string path)
+    {
+      return this.GetContent(path);
+    }
+
+    public string GetFileContent(string basePath, string path)
+    {
+      return this.GetContent(basePath, path);
+    }
+
     public string GetFullPath(string path)
     {
       return this.GetFullPath(null, path);

@@ -20,5 +20,12 @@ namespace CodeSmith.Engine {
         string GetFileContent(string basePath, string path);
         string GetFullPath(string path);
         string GetFullPath(string basePath, string path);
+        /// <summary>
+        /// Text registered in place of files; GetContent serves it before the disk, and
+        /// ContentExists finds it.
+        /// </summary>
+        RegisteredContent RegisteredContent { get; }
+        string GetContent(string path, bool useRegisteredContent = true);
+        bool ContentExists(string path);
     }
 }

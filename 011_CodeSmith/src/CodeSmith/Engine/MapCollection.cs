@@ -415,6 +415,16 @@ namespace CodeSmith.Engine
             InnerDictionary.Clear();
         }
 
+        /// <summary>
+        /// Copies the other map's entries into this one; an entry of the other map replaces one
+        /// with the same key here.
+        /// </summary>
+        public void Merge(MapCollection map)
+        {
+            foreach (KeyValuePair<string, string> entry in map)
+                InnerDictionary[entry.Key] = entry.Value;
+        }
+
         bool System.Collections.IDictionary.Contains(object key)
         {
             return ((System.Collections.IDictionary)InnerDictionary).Contains(key);

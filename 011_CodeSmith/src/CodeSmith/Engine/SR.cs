@@ -36,7 +36,7 @@ namespace CodeSmith.Engine
 			_sr.LocalizeObject(root, true, includeChildren, args);
 		}
 
-		public static void LocalizeControl(Control root, bool includeChildren, params object[] args)
+		public static void LocalizeControl(System.Windows.Forms.Control root, bool includeChildren, params object[] args)
 		{
 			_sr.LocalizeControl(root, true, includeChildren, args);
 		}

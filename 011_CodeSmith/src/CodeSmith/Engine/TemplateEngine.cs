@@ -381,6 +381,7 @@ namespace CodeSmith.Engine
 			{
 				var message = string.Format("Unable to find file \"{0}\".", fullPath);
 				parent.Errors.Add(new CompilerError(fullPath, 0, 0, null, message));
+				parent.ParseStack.Pop();
 
 				return result;
 			}

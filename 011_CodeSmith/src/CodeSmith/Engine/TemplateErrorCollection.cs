@@ -123,9 +123,9 @@ namespace CodeSmith.Engine
                 return;
             }
 
-            // This binds to the inherited parameterless Clear, not this params overload, so it
-            // does not recurse.
-            Clear();
+            // The inherited parameterless Clear; a bare Clear() would bind to this params overload
+            // and call itself.
+            base.Clear();
         }
 
         public void Clear(string filePath, TemplateErrorType? errorType = null)

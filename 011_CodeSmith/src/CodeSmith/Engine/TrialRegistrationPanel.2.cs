@@ -182,7 +182,7 @@ namespace CodeSmith.Engine
 
 			// Only controls tagged with a CustomRegistrationField are collected, keyed by that
 			// field's name. Labels and markers are skipped.
-			foreach (Control control in _regControlsPanel.Controls)
+			foreach (System.Windows.Forms.Control control in _regControlsPanel.Controls)
 			{
 				CustomRegistrationField field = control.Tag as CustomRegistrationField;
 
@@ -269,7 +269,7 @@ namespace CodeSmith.Engine
 		/// a 25px control starting at 0 leave _nextFieldTop at 45, giving an outer height of
 		/// min(45+32, 247) = 77. Past 247 the inner panel scrolls.
 		/// </summary>
-		protected void AddRegistrationField(Control ctrl, string field, string displayName, bool required)
+		protected void AddRegistrationField(System.Windows.Forms.Control ctrl, string field, string displayName, bool required)
 		{
 			if (displayName != null)
 			{

@@ -26,5 +26,14 @@ namespace CodeSmith.Engine
 			Version version = GetCurrentVersion();
 			return string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
 		}
+
+		/// <summary>
+		/// The version a compiled template and a cached build record, to tell builds of another
+		/// engine version apart: major.minor.build, as GetShortBuild.
+		/// </summary>
+		public static string GetShortVersion()
+		{
+			return GetShortBuild();
+		}
 	}
 }

@@ -27,7 +27,7 @@ namespace ActiproSoftware.Text.Implementation
 		public void NotifyParseComplete(IParseRequest request, IParseData result) { }
 	}
 
-	public class TextSnapshot
+	public class TextSnapshot : ITextSnapshot
 	{
 		internal TextSnapshot(string text)
 		{

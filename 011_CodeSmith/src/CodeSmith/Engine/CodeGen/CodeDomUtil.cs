@@ -696,7 +696,7 @@ namespace CodeSmith.Engine.CodeGen
         /// Comparison is case-insensitive, so names that differ only in case count as already
         /// present.
         /// </summary>
-        private static bool HasName(this CodeNamespaceTypeCollection types, string name)
+        private static bool HasName(this CodeTypeDeclarationCollection types, string name)
         {
             return types.Cast<CodeTypeDeclaration>().Any(type => String.Equals(type.Name, name, StringComparison.OrdinalIgnoreCase));
         }

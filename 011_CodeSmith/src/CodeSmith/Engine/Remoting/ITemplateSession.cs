@@ -10,6 +10,9 @@ namespace CodeSmith.Engine.Remoting
     {
         string TemplatePath { get; }
 
+        /// <summary>The key the runner keeps the session under (its resolved template path).</summary>
+        string Key { get; }
+
         string BasePath { get; }
 
         string FileName { get; }

@@ -5,6 +5,7 @@ namespace CodeSmith.Core.Component
 	/// <summary>
 	/// IDisposable done once: the first Dispose calls DisposeManagedResources, later calls do nothing.
 	/// </summary>
+	[Serializable]
 	public abstract class DisposableBase : IDisposable
 	{
 		private bool _disposed;
