@@ -167,14 +167,19 @@ namespace CodeSmith.Engine.Tests
 		[Test]
 		public void CompileTurnsTheTemplateIntoAnAssembly()
 		{
+			// The code behind (Src) holds the base class; an assembly the framework resolves is
+			// referenced and its namespace imported.
 			_folder.Write("Hello.cst",
-				"<%@ Template Language=\"C#\" TargetLanguage=\"Text\" Namespace=\"Gen\" Description=\"Greets\" %>",
+				"<%@ Template Language=\"C#\" TargetLanguage=\"Text\" Namespace=\"Gen\" Description=\"Greets\" Src=\"Hello.cst.cs\" Inherits=\"GreetingBase\" %>",
+				"<%@ Assembly Name=\"System.Xml.Linq\" %>",
+				"<%@ Import Namespace=\"System.Xml.Linq\" %>",
 				"<%@ Property Name=\"Name\" Type=\"System.String\" %>",
-				"Hello <%= Name %>!");
+				"<%= Loud(\"Hello\") %> <%= new XElement(\"name\", Name) %>!");
+			_folder.Write("Hello.cst.cs", "public class GreetingBase : CodeSmith.Engine.CodeTemplate { public string Loud(string text) { return text.ToUpper(); } }");
 
 			string source = _folder.Engine.GenerateTemplateSource(_folder.Engine.Parse("Hello.cst"));
 			StringAssert.Contains("namespace Gen", source);
-			StringAssert.Contains("public partial class Hello_cst : CodeSmith.Engine.CodeTemplate", source);
+			StringAssert.Contains("public partial class Hello_cst : GreetingBase", source);
 
 			CompileTemplateResult result = _folder.Compile("Hello.cst");
 
@@ -184,7 +189,10 @@ namespace CodeSmith.Engine.Tests
 			Assert.IsFalse(result.IsFromCache);
 			Type type = result.CompiledAssembly.GetType("Gen.Hello_cst");
 			Assert.IsTrue(typeof(CodeTemplate).IsAssignableFrom(type));
-			Assert.AreEqual(Path.Combine(_folder.Path, "Hello.cst"), result.CreateTemplateInstance().CodeTemplateInfo.FullPath);
+			CodeTemplate template = result.CreateTemplateInstance();
+			Assert.AreEqual(Path.Combine(_folder.Path, "Hello.cst"), template.CodeTemplateInfo.FullPath);
+			template.GetPropertyInfo("Name", false).SetValue(template, "World", null);
+			Assert.AreEqual("HELLO <name>World</name>!", template.RenderToString());
 		}
 
 		[Test]

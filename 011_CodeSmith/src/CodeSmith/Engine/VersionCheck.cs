@@ -28,6 +28,15 @@ namespace CodeSmith.Engine
 		}
 
 		/// <summary>
+		/// The latest release and where to get it. No release feed is named anywhere in the code,
+		/// so there is none to ask: the result is the callers' "no information available", null.
+		/// </summary>
+		public static VersionInfo GetLatestVersionInfo()
+		{
+			return null;
+		}
+
+		/// <summary>
 		/// The version a compiled template and a cached build record, to tell builds of another
 		/// engine version apart: major.minor.build, as GetShortBuild.
 		/// </summary>
