@@ -70,9 +70,21 @@ namespace CodeSmith.Engine.Tests
 			return typeof(TemplateEngine).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Engine, args);
 		}
 
+		/// <summary>The cache manager may still be writing its record of a build in the background.</summary>
 		public void Dispose()
 		{
-			Directory.Delete(Path, true);
+			for (int attempt = 0; ; attempt++)
+			{
+				try
+				{
+					Directory.Delete(Path, true);
+					return;
+				}
+				catch (IOException) when (attempt < 20)
+				{
+					System.Threading.Thread.Sleep(100);
+				}
+			}
 		}
 	}
 
