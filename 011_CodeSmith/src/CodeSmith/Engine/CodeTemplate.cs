@@ -208,8 +208,25 @@ namespace CodeSmith.Engine
             if (!overwrite && File.Exists(outputFile.OutputFileName))
                 throw new IOException(string.Format("The file \"{0}\" already exists.", outputFile.OutputFileName));
 
-            string output = RenderToString();
+            WriteOutput(outputFile, RenderToString());
+        }
 
+        /// <summary>
+        /// Renders and writes the output merged by the strategy into the file's present content; a
+        /// file that does not exist yet gets the output as it is.
+        /// </summary>
+        public void RenderToFile(string path, IMergeStrategy strategy)
+        {
+            var outputFile = new OutputFile(path);
+            string output = RenderToString();
+            if (File.Exists(outputFile.OutputFileName))
+                output = strategy.Merge(new MergeContext(this, outputFile, File.ReadAllText(outputFile.OutputFileName), output));
+
+            WriteOutput(outputFile, output);
+        }
+
+        private void WriteOutput(OutputFile outputFile, string output)
+        {
             var args = new OutputCancelEventArgs(outputFile);
             PreOutputWritten?.Invoke(this, args);
             if (args.Cancel)
