@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -120,6 +121,24 @@ namespace CodeSmith.Engine
                 return value;
 
             return value.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\r\n");
+        }
+
+        /// <summary>
+        /// The options of a merge init string: "RegionName=Generated; Language=C#" gives
+        /// RegionName and Language (names ignore case, blanks around names and values are
+        /// trimmed). A part without '=' is skipped; null or empty gives no options.
+        /// </summary>
+        public static Dictionary<string, string> ParseConfigString(string value)
+        {
+            var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string part in (value ?? string.Empty).Split(';'))
+            {
+                int index = part.IndexOf('=');
+                if (index > 0)
+                    options[part.Substring(0, index).Trim()] = part.Substring(index + 1).Trim();
+            }
+
+            return options;
         }
 
         /// <summary>
