@@ -57,10 +57,9 @@ namespace CodeSmith.Engine
 
 			//compile master template if it exists
 			CodeTemplateCompiler compiler = null;
-			var masterTemplateXmlElement = document.SelectSingleNode("BatchTemplateCompiler/MasterTemplate");
-			// The value is read from the node itself, so it is non-empty only for attribute or
-			// text nodes; for an element node Value is null. An empty path means no master
-			// template.
+			// The path is the element's own text (its Table elements follow it). An empty path
+			// means no master template.
+			var masterTemplateXmlElement = document.SelectSingleNode("BatchTemplateCompiler/MasterTemplate/text()");
 			var masterTemplatePath = (masterTemplateXmlElement != null) && (masterTemplateXmlElement.Value.Length > 0)
 				              ? Path.Combine(inputFileInfo.DirectoryName, masterTemplateXmlElement.Value)
 				              : string.Empty;
@@ -94,8 +93,8 @@ namespace CodeSmith.Engine
 			// compiled.
 			for (var ii = 0; ii < templateNodeList.Count && !hasError; ii++)
 			{
-				var templatePath = (templateNodeList[ii] != null) && (templateNodeList[ii].Value.Length > 0)
-						   ? Path.Combine(inputFileInfo.DirectoryName, templateNodeList[ii].Value)
+				var templatePath = (templateNodeList[ii] != null) && (templateNodeList[ii].InnerText.Length > 0)
+						   ? Path.Combine(inputFileInfo.DirectoryName, templateNodeList[ii].InnerText)
 						   : string.Empty;
 				// Blank entries and paths already in the cache are skipped, so each template
 				// compiles at most once per generator instance.
@@ -124,10 +123,9 @@ namespace CodeSmith.Engine
 
 				// Check the verbose flag
 			    var verboseXmlElement = document.SelectSingleNode("BatchTemplateCompiler/Verbose");
-				// The parsed result is discarded, so Verbose is unchanged, but text that is not a
-				// boolean throws here.
+				// Text that is not a boolean throws here.
 				if(verboseXmlElement != null)
-					bool.Parse(verboseXmlElement.InnerText);
+					Verbose = bool.Parse(verboseXmlElement.InnerText);
 
 				// Setup the variable dictionary
 				var variableDictionary = GetVariables(document);
@@ -162,14 +160,14 @@ namespace CodeSmith.Engine
 						// Without its own template a job uses the master; with neither,
 						// codeTemplate stays null and the next property call throws into the
 						// general catch.
-						if ((templateXmlElement == null) || (templateXmlElement.Value.Length == 0))
+						if ((templateXmlElement == null) || (templateXmlElement.InnerText.Length == 0))
 						{
 							if (masterTemplatePath.Length > 0)
 								codeTemplate = ((CodeTemplateCompiler) _templates[masterTemplatePath]).CreateInstance();
 						}
 						else
 						{
-							var templatePath = Path.Combine(inputFileInfo.DirectoryName, templateXmlElement.Value);
+							var templatePath = Path.Combine(inputFileInfo.DirectoryName, templateXmlElement.InnerText);
 							// The path must be one compiled above; otherwise the cast lookup
 							// returns null and CreateInstance throws.
 							codeTemplate = ((CodeTemplateCompiler) _templates[templatePath]).CreateInstance();
@@ -200,8 +198,8 @@ namespace CodeSmith.Engine
 
 						// set the output directory
 						var outputDirectoryXmlElement = renderJobNodeList[jj].SelectSingleNode("OutputDirectory");
-						var outputDirectory = ((outputDirectoryXmlElement != null) && (outputDirectoryXmlElement.Value.Length > 0))
-							                      ? Path.Combine(inputFileInfo.DirectoryName, outputDirectoryXmlElement.Value)
+						var outputDirectory = ((outputDirectoryXmlElement != null) && (outputDirectoryXmlElement.InnerText.Length > 0))
+							                      ? Path.Combine(inputFileInfo.DirectoryName, outputDirectoryXmlElement.InnerText)
 							                      : string.Empty;
 
 						if (outputDirectory.Length == 0)
@@ -212,18 +210,18 @@ namespace CodeSmith.Engine
 						}
 
 						var mergeTypeXmlElement = renderJobNodeList[jj].SelectSingleNode("MergeType");
-						var mergeType = ((mergeTypeXmlElement != null) && (mergeTypeXmlElement.Value.Length > 0))
-							                ? mergeTypeXmlElement.Value
+						var mergeType = ((mergeTypeXmlElement != null) && (mergeTypeXmlElement.InnerText.Length > 0))
+							                ? mergeTypeXmlElement.InnerText
 							                : string.Empty;
 
 						var codeBlockStartXmlElement = renderJobNodeList[jj].SelectSingleNode("MergeRegionStart");
-						var codeBlockStart = ((codeBlockStartXmlElement != null) && (codeBlockStartXmlElement.Value.Length > 0))
-							                     ? codeBlockStartXmlElement.Value
+						var codeBlockStart = ((codeBlockStartXmlElement != null) && (codeBlockStartXmlElement.InnerText.Length > 0))
+							                     ? codeBlockStartXmlElement.InnerText
 							                     : string.Empty;
 
 						var mergeSourceXmlElement = renderJobNodeList[jj].SelectSingleNode("MergeSource");
-						var mergeSource = ((mergeSourceXmlElement != null) && (mergeSourceXmlElement.Value.Length > 0))
-							                  ? Path.Combine(inputFileInfo.DirectoryName, mergeSourceXmlElement.Value)
+						var mergeSource = ((mergeSourceXmlElement != null) && (mergeSourceXmlElement.InnerText.Length > 0))
+							                  ? Path.Combine(inputFileInfo.DirectoryName, mergeSourceXmlElement.InnerText)
 							                  : string.Empty;
 						// With no separate merge source the output path is used; this value is not
 						// passed to the render calls below.

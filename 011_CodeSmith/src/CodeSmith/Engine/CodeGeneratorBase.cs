@@ -68,6 +68,12 @@ namespace CodeSmith.Engine
 			OnGeneratorError(file, false, 1, ex.GetAllMessages(true), 0, 0);
 		}
 
+		/// <summary>The messages of the exception and of the exceptions it wraps, one a line.</summary>
+		protected string CreateExceptionMessage(Exception ex)
+		{
+			return ex.GetAllMessages();
+		}
+
 		#endregion
 
 		#region Progress Methods/Events

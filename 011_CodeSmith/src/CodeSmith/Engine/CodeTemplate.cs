@@ -446,12 +446,29 @@ namespace CodeSmith.Engine
 
         /// <summary>
         /// Restores from a project's text (as SavePropertiesToXml writes it): its default
-        /// properties, then its first property set. Relative paths in it resolve against
+        /// properties, then its first property set. Any other element, such as a batch file's
+        /// RenderJob or Table, gives its child elements as the properties of their names (the
+        /// text, or the child elements of each). Relative paths in it resolve against
         /// workingDirectory.
         /// </summary>
         public void RestorePropertiesFromXml(string xml, string workingDirectory)
         {
-            RestorePropertiesFromProject(CodeSmithProject.LoadFromString(xml), workingDirectory);
+            var document = new XmlDocument { XmlResolver = null };
+            document.LoadXml(xml);
+            if (document.DocumentElement.LocalName == "codeSmith")
+            {
+                RestorePropertiesFromProject(CodeSmithProject.LoadFromString(xml), workingDirectory);
+                return;
+            }
+
+            var propertySet = PropertySet.CreateInstance();
+            foreach (XmlElement element in document.DocumentElement.ChildNodes.OfType<XmlElement>())
+            {
+                List<XmlNode> children = element.ChildNodes.OfType<XmlElement>().Cast<XmlNode>().ToList();
+                propertySet.Properties.Add(children.Count > 0 ? new Property { Name = element.LocalName, ChildNodes = children } : new Property(element.LocalName, element.InnerText));
+            }
+
+            RestorePropertiesFromPropertySet(propertySet, workingDirectory);
         }
 
         public void RestorePropertiesFromXmlFile(string path)

@@ -132,7 +132,7 @@ namespace CodeSmith.Engine
 		{
 			if (directory.Length == 0)
 			{
-				string directoryPath = Configuration.GetApplicationConfigurationDirectory() + "Cache\\";
+				string directoryPath = Path.Combine(Configuration.ApplicationConfigurationDirectory, "Cache") + Path.DirectorySeparatorChar;
 				
 				directory = directoryPath;
 				
