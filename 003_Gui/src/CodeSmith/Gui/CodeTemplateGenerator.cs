@@ -617,7 +617,7 @@ namespace CodeSmith.Gui
 
 		private void RefreshTemplate(bool debug)
 		{												
-			this.RefreshTemplate(null, null, null, false, debug);
+			this.RefreshTemplate(null, null, null, debug, false);
 		}
 
     /// <summary>

@@ -4,7 +4,7 @@ using CodeSmith.Engine;
 
 namespace CodeSmith.Gui
 {
-	public class CodeTemplateInfoTreeNode : TreeNode, IRefreshable
+	public class CodeTemplateInfoTreeNode : TreeNode, ITemplateTreeNode
 	{
 		private ICodeTemplateInfo 	_info;
 

@@ -5,6 +5,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using CodeSmith.Engine;
+using CodeSmith.Engine.Utility;
+using Microsoft.Win32;
 
 namespace CodeSmith.Gui
 {
@@ -58,10 +60,8 @@ namespace CodeSmith.Gui
                         ErrorDialog.Show(null, StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑ"), GetConfigurationFileName() + StringDecryptor.Decrypt("ᑶᑳᑶᑳᒽᓑᓎᓛᓎᒉᓠᓊᓜᒉᓊᓗᒉᓎᓛᓛᓘᓛᒉᓕᓘᓊᓍᓒᓗᓐᒉᓢᓘᓞᓛᒉᓌᓘᓗᓏᓒᓐᓞᓛᓊᓝᓒᓘᓗᒉᓏᓒᓕᓎᒗ"), ex.ToString());
 
                         _instance = GetDefaultConfiguration();
-                        // Save reopens the same path with FileMode.Create while fs is still open
-                        // for reading. The FileShare.Read on that stream refuses write access, so
-                        // this Save may hit its IOException retries before the finally block
-                        // closes fs.
+                        // The file read is closed first, as Save reopens the same path to write.
+                        if (fs != null) fs.Close();
                         _instance.Save();
                     }
                     finally
@@ -87,7 +87,7 @@ namespace CodeSmith.Gui
         {
             Configuration configuration = new Configuration();
 
-            string templateDirectory = CodeSmith.Engine.Configuration.GetApplicationDirectory() + StringDecryptor.Decrypt("ᒼᓊᓖᓙᓕᓎᒽᓎᓖᓙᓕᓊᓝᓎᓜ");
+            string templateDirectory = GetApplicationDirectory() + StringDecryptor.Decrypt("ᒼᓊᓖᓙᓕᓎᒽᓎᓖᓙᓕᓊᓝᓎᓜ");
             // Major and minor version joined by a one-character separator, for example 3 and 1
             // give a two-part label; it is formatted into the folder's display name.
             string sDir = Engine.VersionCheck.GetCurrentVersion().Major.ToString() + StringDecryptor.Decrypt("ᒗ") + Engine.VersionCheck.GetCurrentVersion().Minor.ToString();
@@ -101,9 +101,30 @@ namespace CodeSmith.Gui
             return configuration;
         } // GetDefaultConfiguration
 
+        /// <summary>
+        /// The engine's folders, each with a closing separator, as the names here are joined onto
+        /// them; an application directory the engine can't resolve is empty.
+        /// </summary>
+        private static string GetApplicationDirectory()
+        {
+            try
+            {
+                return CodeSmith.Engine.Configuration.Instance.ApplicationDirectory + Path.DirectorySeparatorChar;
+            }
+            catch (ApplicationException)
+            {
+                return string.Empty;
+            }
+        }
+
+        private static string GetUserConfigurationDirectory()
+        {
+            return CodeSmith.Engine.Configuration.UserConfigurationDirectory + Path.DirectorySeparatorChar;
+        }
+
         private static string GetConfigurationFileName()
         {
-            return CodeSmith.Engine.Configuration.GetUserConfigurationDirectory() + StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑᒰᓞᓒᒗᓌᓘᓗᓏᓒᓐ");
+            return GetUserConfigurationDirectory() + StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑᒰᓞᓒᒗᓌᓘᓗᓏᓒᓐ");
         } // GetConfigurationFileName
 
         public Configuration()
@@ -173,7 +194,7 @@ namespace CodeSmith.Gui
         /// </summary>
         public string GetDefaultEditApplication()
         {
-            if (CodeSmith.Engine.Configuration.GetApplicationDirectory().Trim().Length == 0)
+            if (GetApplicationDirectory().Trim().Length == 0)
             {
                 FolderBrowserDialog dialog = new FolderBrowserDialog();
 
@@ -186,8 +207,8 @@ namespace CodeSmith.Gui
                 // through to the error message, and Cancel does nothing.
                 if (result == DialogResult.OK && File.Exists(dialog.SelectedPath + StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑᒗᓎᓡᓎ")))
                 {
-                    CodeSmith.Engine.Configuration.GetConfiguration().ApplicationDirectory = dialog.SelectedPath;
-                    CodeSmith.Engine.Configuration.GetConfiguration().Save();
+                    using (RegistryKey key = RegistryUtil.Key)
+                        RegistryUtil.SetString(key, "Installer", "ApplicationDirectory", dialog.SelectedPath);
                 }
                 else if (result == DialogResult.OK)
                 {
@@ -195,7 +216,7 @@ namespace CodeSmith.Gui
                 }
             }
 
-            return CodeSmith.Engine.Configuration.GetApplicationDirectory() + StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑᒼᓝᓞᓍᓒᓘᒗᓎᓡᓎ");
+            return GetApplicationDirectory() + StringDecryptor.Decrypt("ᒬᓘᓍᓎᒼᓖᓒᓝᓑᒼᓝᓞᓍᓒᓘᒗᓎᓡᓎ");
         } // GetDefaultEditApplication
 
         [XmlElement("editApplicationConfirmed")]
