@@ -200,7 +200,7 @@ namespace CodeSmith.Engine
 
 		public override void LoadDefaults()
 		{
-			var removeList = SnippetMappings.Where(s => s.Validate()).ToArray();
+			var removeList = SnippetMappings.Where(s => !s.Validate()).ToArray();
 			foreach (ActiveSnippetMapping snippetMapping in removeList)
 				SnippetMappings.Remove(snippetMapping);
 
