@@ -40,8 +40,9 @@ namespace CodeSmith.Engine
 		/// </summary>
 		public HiResTimer()
 		{
-			// Initialize CPU status
-			QueryPerformanceFrequency(out ClockFrequency);
+			// Initialize CPU status (Mono has no kernel32: the Stopwatch's counter instead)
+			try { QueryPerformanceFrequency(out ClockFrequency); }
+			catch (EntryPointNotFoundException) { ClockFrequency = System.Diagnostics.Stopwatch.Frequency; }
 
 			// A zero frequency means no performance counter, and every elapsed-time division would
 			// fail.
@@ -116,7 +117,8 @@ namespace CodeSmith.Engine
 		/// </summary>
 		public void Start()
 		{
-			QueryPerformanceCounter (out timerStart);
+			try { QueryPerformanceCounter (out timerStart); }
+			catch (EntryPointNotFoundException) { timerStart = System.Diagnostics.Stopwatch.GetTimestamp(); }
 		}
 
 		/// <summary>
@@ -126,7 +128,8 @@ namespace CodeSmith.Engine
 		/// <returns>Elapsed ticks.</returns>
 		public long Stop()
 		{
-			QueryPerformanceCounter (out timerStop);
+			try { QueryPerformanceCounter (out timerStop); }
+			catch (EntryPointNotFoundException) { timerStop = System.Diagnostics.Stopwatch.GetTimestamp(); }
 			
 			return ElapsedTicks;
 		}
