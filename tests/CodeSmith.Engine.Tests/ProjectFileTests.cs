@@ -166,6 +166,7 @@ namespace CodeSmith.Engine.Tests
 			CodeSmithProject project = CodeSmithProject.LoadFile(upgraded);
 			Assert.AreEqual("ContosoOrder", project.PropertySets[0].Properties["Name"].Value);
 			Assert.AreEqual("Id", project.PropertySets[0].Properties["Columns"].ChildNodes[0].InnerText);
+			Assert.AreEqual("", project.PropertySets[0].Properties["Columns"].ChildNodes[0].NamespaceURI, "a value's XML is kept as written");
 			Assert.AreEqual("Entity.cst", project.DefaultTemplate.Path);
 			Assert.IsFalse(project.ShouldSerializeSingleOutput());
 			StringAssert.DoesNotContain("import", File.ReadAllText(upgraded));
