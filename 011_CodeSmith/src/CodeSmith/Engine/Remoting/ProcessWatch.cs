@@ -35,6 +35,8 @@ namespace CodeSmith.Engine.Remoting
                 // like a normal exit.
                 var process = Process.GetProcessById(ProcessId);
                 process.WaitForExit();
+                // Under Mono the untimed wait returns at once for a process that is not its child.
+                while (!process.HasExited) Thread.Sleep(500);
             }
             catch (ArgumentException)
             {

@@ -26,6 +26,15 @@ namespace CodeSmith.Engine.Remoting
       using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
         properties["authorizedGroup"] = identity.Name;
 
+      // Under Mono the unix IPC channel takes its name from this other constructor only (else it
+      // is "unix", the name of the client channel that a process may register already).
+      if (Type.GetType("Mono.Runtime") != null)
+      {
+        IpcServerChannel unixChannel = new IpcServerChannel(string.Empty, portName, sinkProvider);
+        ChannelServices.RegisterChannel(unixChannel, false);
+        return unixChannel;
+      }
+
       IpcServerChannel chanel = new IpcServerChannel(properties, sinkProvider);
       ChannelServices.RegisterChannel(chanel, false);
 
