@@ -101,6 +101,13 @@ namespace CodeSmith.Engine.Tests
 			template.RestorePropertiesFromHashtable(new Hashtable { { "Order", Path.Combine(_folder.Path, "Order.xml") } });
 			Assert.AreEqual("Order 3: pen", template.RenderToString());
 
+			// The values carried over a recompile (as a template session does) are kept in their
+			// serializer's stored form, as the schema's classes are compiled anew.
+			CodeTemplate recompiled = _folder.Create("Order.cst");
+			Assert.AreNotEqual(template.GetType().Assembly, recompiled.GetType().Assembly);
+			recompiled.RestorePropertiesFromHashtable(template.SavePropertiesToHashtable());
+			Assert.AreEqual("Order 3: pen", recompiled.RenderToString());
+
 			// A schema that does not read is the template's error.
 			_folder.Write("Order.xsd", OrderSchema.Replace("</xs:sequence>", ""));
 			TemplateParseResult result = _folder.Engine.Parse("Order.cst");

@@ -356,12 +356,20 @@ namespace CodeSmith.Engine
             }
         }
 
-        /// <summary>The values of the template's properties, by name, as they are.</summary>
+        /// <summary>
+        /// The values of the template's properties, by name: as they are, or in the stored form of
+        /// the property's serializer, which RestorePropertiesFromHashtable loads again (so a value
+        /// of a type the template compiles itself survives a recompile).
+        /// </summary>
         public Hashtable SavePropertiesToHashtable()
         {
             var values = new Hashtable(StringComparer.OrdinalIgnoreCase);
             foreach (PropertyInfo property in GetTemplateProperties())
-                values[property.Name] = property.GetValue(this, null);
+            {
+                IPropertySerializer serializer = GetPropertySerializer(property);
+                object value = property.GetValue(this, null);
+                values[property.Name] = serializer != null ? serializer.SaveProperty(GetSerializerContext(property, GetTemplateDirectory()), value) : value;
+            }
 
             return values;
         }
