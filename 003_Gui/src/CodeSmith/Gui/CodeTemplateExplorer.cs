@@ -145,12 +145,14 @@ namespace CodeSmith.Gui
 
         private void CodeTemplateExplorer_Load(object sender, EventArgs e)
         {
-            //add system menu item
+            //add system menu item (Mono has no user32: no menu item there)
+            try {
             IntPtr hMenu = GetSystemMenu(Handle, false);
             // GetSystemMenu with false returns the window's live menu, so these items are appended
             // to it directly.
             AppendMenu(hMenu, MENU_SEPARATOR, 0, String.Empty);
             AppendMenu(hMenu, MENU_STRING, ABOUT_MENU_ID, StringDecryptor.Decrypt("ᒏᒪᓋᓘᓞᓝᒉᒬᓘᓍᓎᒼᓖᓒᓝᓑᒗᒗᒗ"));
+            } catch (TypeLoadException) { }
 
             if (codeTemplatesExplorerControl1 != null)
                 this.codeTemplatesExplorerControl1.ScrollBarFix();

@@ -1112,8 +1112,10 @@ namespace CodeSmith.Gui
             
 			// Asks the shell for the small icon of this particular file; the handle comes back in
 			// shellFileInfo.Context.
+			try {
 			ShellInterop.SHGetFileInfo( fileInfo.FullName, 0, ref shellFileInfo, (uint)Marshal.SizeOf( shellFileInfo ), 
 				SHGFI_ICON | SHGFI_SMALLICON );
+			} catch (TypeLoadException) { shellFileInfo.Context = SystemIcons.WinLogo.Handle; } // Mono has no shell32: one icon for all files
 
 			Icon icon = System.Drawing.Icon.FromHandle(shellFileInfo.Context);
 

@@ -591,11 +591,14 @@ namespace CodeSmith.Gui
 		/// </summary>
 		private void CodeTemplateGenerator_Load(object sender, System.EventArgs e)
 		{									
+			// Mono has no user32: no menu item there.
+			try {
 			IntPtr sysMenuHandle = GetSystemMenu(this.Handle, false);
 			
 			// The same id, 1000, must match the check in WndProc.
 			AppendMenu(sysMenuHandle, 0x800, 0, string.Empty);
 			AppendMenu(sysMenuHandle, 0x000, 1000, "Preferences...");
+			} catch (TypeLoadException) { }
 			
 			this.tabControl.TabPages.Remove(this.tabTemplate);
 

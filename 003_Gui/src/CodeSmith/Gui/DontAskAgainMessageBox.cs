@@ -297,6 +297,13 @@ namespace CodeSmith.Gui
 								messageBoxHanlde = IntPtr.Zero;
 								// 0x00F0 queries the check state, and 1 means checked. The ticked
 								// flag is only ever set to true here, never cleared.
+								// On Mono the check box is a control of this program (see unHookMessage).
+								CheckBox checkBox = Control.FromHandle(btnDontAskAgainHanlde) as CheckBox;
+								if (checkBox != null)
+								{
+										if (checkBox.Checked) dontAskAgainChanged = true;
+								}
+								else
 								if (1 == (int)SendMessage(btnDontAskAgainHanlde, 0x00F0, IntPtr.Zero, IntPtr.Zero))
 								{
 										dontAskAgainChanged = true;
@@ -315,6 +322,7 @@ namespace CodeSmith.Gui
 								return;
 						if (recursing) return;
 						recursing = true;
+						try {
 						IntPtr hFont;
 						// Dialog item 0xffff is read first for the font, with the dialog's own
 						// font as the fallback, so the checkbox text uses the font of the message
@@ -383,6 +391,19 @@ namespace CodeSmith.Gui
 						// 0x0030 sets the button's font to the dialog font, and the 1 in lParam
 						// asks it to redraw at once.
 						SendMessage(btnDontAskAgainHanlde, 0x0030, hFont, new IntPtr(1));
+						}
+						catch (TypeLoadException)
+						{
+								// Mono has no user32, and its message box is a form of this
+								// program: it gets the same check box below its contents.
+								Form form = (Form)Control.FromHandle(messageBoxHanlde);
+								CheckBox checkBox = new CheckBox();
+								checkBox.Text = dontAskAgainMessage;
+								checkBox.SetBounds(form.Font.Height, form.ClientSize.Height, form.ClientSize.Width - form.Font.Height, form.Font.Height + 4);
+								form.Height += form.Font.Height * 2;
+								form.Controls.Add(checkBox);
+								btnDontAskAgainHanlde = checkBox.Handle;
+						}
 				}
 
 				#region Win32

@@ -133,7 +133,7 @@ namespace CodeSmith.Gui
 			// categorized property is collected.
 			GridItem parentGridItem = this.SelectedGridItem.Parent;
 				
-			while (parentGridItem.GetType().Name != "PropertyGridView")
+			while (parentGridItem.Parent != null && parentGridItem.GetType().Name != "PropertyGridView")
 			{
 				parentGridItem = parentGridItem.Parent;
 			}

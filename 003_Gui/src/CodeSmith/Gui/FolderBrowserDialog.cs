@@ -175,11 +175,13 @@ namespace CodeSmith.Gui {
 			if (owner != null)
 				hwnd = owner.Handle;
 			else
-				hwnd = ShellInterop2.GetActiveWindow();
+				try { hwnd = ShellInterop2.GetActiveWindow(); } catch (TypeLoadException) { hwnd = IntPtr.Zero; }
 			
 			// If the start location cannot be resolved the dialog is never shown and Cancel is
 			// returned.
+			try {
 			ShellInterop2.BrowseFolderNative.SHGetSpecialFolderLocation(hwnd, (int)this.location, out root);
+			} catch (TypeLoadException) { return ShowFrameworkDialog(owner); }
 			if (root == IntPtr.Zero)
 				return DialogResult.Cancel;
 
@@ -236,6 +238,19 @@ namespace CodeSmith.Gui {
 			return DialogResult.OK;
 		}
 		
+		/// <summary>
+		/// The framework's folder dialog, where the shell's is missing (Mono has no shell32).
+		/// </summary>
+		private DialogResult ShowFrameworkDialog(IWin32Window owner) {
+			using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog()) {
+				dialog.Description = description;
+				DialogResult result = dialog.ShowDialog(owner);
+				if (result == DialogResult.OK)
+					selectedPath = dialog.SelectedPath;
+				return result;
+			}
+		}
+
 		// Nested Types
 		public enum FolderID {
 			Desktop = 0, 
