@@ -16,7 +16,7 @@ for proj in $(dotnet sln All.sln list | grep -E 'Tests\.csproj$'); do
   name=$(basename "$proj" .csproj)
   dlls+=("$(dirname "$proj")/bin/Release/net48/$name.dll")
 done
-xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --noheader --result=TestResult.xml
+xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --agents=1 --noheader --result=TestResult.xml
 status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
