@@ -117,7 +117,7 @@ namespace MelnoRix
 
 				// Only the first unquoted '=' switches to the value; any later '=' is kept as part
 				// of the value.
-				if (c == '=' && (!inBraces))
+				if (c == '=' && (!inBraces) && isKey)
 					isKey = false;
 				else if (c == ';' && (!inBraces))
 				{

@@ -11,6 +11,7 @@ using CodeSmith.Engine;
 using CodeSmith.Engine.Schema;
 using CodeSmith.Engine.Compiler;
 using CodeSmith.Core.CommandLine;
+using Configuration = CodeSmith.Engine.Configuration;
 
 namespace MelnoRix
 {
