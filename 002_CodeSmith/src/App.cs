@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
+using CodeSmith.Engine;
 using CodeSmith.Gui;
 
 namespace CodeSmith

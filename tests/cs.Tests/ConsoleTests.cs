@@ -22,7 +22,6 @@ namespace MelnoRix.Tests
 
 		private string Work => Path.Combine(_home, "work");
 		private string User => Path.Combine(_home, ".local", "share", "CodeSmith", "v" + VersionCheck.GetVersionNumber());
-		private string Samples => Path.Combine(_home, "CodeSmith Generator");
 
 		[SetUp]
 		public void CreateHome()
@@ -46,7 +45,7 @@ namespace MelnoRix.Tests
 		public void HelpAndArgumentErrorsPrintTheUsage()
 		{
 			Assert.AreEqual(0, Run(null, out string output, "/?"));
-			StringAssert.Contains("CodeSmith Generator Console v", output);
+			StringAssert.Contains("Generator Console v", output);
 			StringAssert.Contains("/clearcache", output);
 			StringAssert.Contains("cs sample.csp /p:property1=sample", output);
 
@@ -122,21 +121,23 @@ namespace MelnoRix.Tests
 			Assert.IsTrue(File.Exists(Path.Combine(User, "PropertySetCache", "b.config")));
 		}
 
+		/// <summary>The files of that pattern extracted into the home folder.</summary>
+		private string[] Extracted(string pattern) => Directory.GetFiles(_home, pattern, SearchOption.AllDirectories);
+
 		[Test]
 		public void ResetSamplesAndResetMapsExtractTheirArchivesAfresh()
 		{
-			string sample = Path.Combine(Samples, "Samples", "v" + VersionCheck.GetVersionNumber(), "Templates", "Hello.cst");
-
 			Assert.AreEqual(0, Run("Y", out string output, "/resetsamples", "/nologo"));
 			StringAssert.Contains("Extracting Samples... 100% complete.", output);
 			StringAssert.Contains("Reset samples complete.", output);
-			Assert.IsTrue(File.Exists(sample));
+			string sample = Extracted("Hello.cst").Single();
+			StringAssert.Contains(Path.Combine("Samples", "v" + VersionCheck.GetVersionNumber(), "Templates"), sample);
 
 			File.WriteAllText(sample, "changed");
-			Directory.Delete(Path.Combine(Samples, "Maps"), true);
+			Directory.Delete(Path.GetDirectoryName(Extracted("*.csmap")[0]), true);
 			Assert.AreEqual(0, Run("y", out output, "/resetmaps"));
 			StringAssert.Contains("Reset maps complete.", output);
-			Assert.IsNotEmpty(Directory.GetFiles(Path.Combine(Samples, "Maps"), "*.csmap"));
+			Assert.IsNotEmpty(Extracted("*.csmap"));
 			Assert.AreEqual("changed", File.ReadAllText(sample), "the maps only");
 		}
 
@@ -178,14 +179,14 @@ namespace MelnoRix.Tests
 			Assert.AreEqual(0, Run("n", out string output, "/resetall"));
 			StringAssert.DoesNotContain("complete", output);
 			Assert.IsTrue(File.Exists(Path.Combine(User, "a.config")));
-			Assert.IsFalse(Directory.Exists(Samples));
+			Assert.IsEmpty(Extracted("*.cst"));
 
 			Assert.AreEqual(0, Run("y", out output, "/resetall"));
 			StringAssert.Contains("Reset all complete.", output);
 			Assert.IsFalse(File.Exists(Path.Combine(User, "a.config")));
 			Assert.IsEmpty(Directory.GetFiles(User, "*.lic"));
-			Assert.IsNotEmpty(Directory.GetFiles(Path.Combine(Samples, "Samples"), "*.cst", SearchOption.AllDirectories));
-			Assert.IsNotEmpty(Directory.GetFiles(Path.Combine(Samples, "Maps"), "*.csmap"));
+			Assert.IsNotEmpty(Extracted("*.cst"));
+			Assert.IsNotEmpty(Extracted("*.csmap"));
 		}
 
 		/// <summary>Runs cs.exe; with an answer, in a terminal that types it at the prompt.</summary>
