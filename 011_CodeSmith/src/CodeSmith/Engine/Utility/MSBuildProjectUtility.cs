@@ -13,6 +13,12 @@ public class MSBuildProjectUtility
     public const string GenerateItemType = "Generate";
 
     /// <summary>
+    /// The import that generating on build adds to a project: the task's targets, installed under
+    /// the MSBuild extensions folder.
+    /// </summary>
+    public const string CodeSmithSafeImport = @"$(MSBuildExtensionsPath)\CodeSmith\CodeSmith.targets";
+
+    /// <summary>
     /// Maps a file's extension, compared case-insensitively, to its default MSBuild item type.
     /// Paths with no extension or an unlisted one get "None".
     /// </summary>

@@ -901,7 +901,7 @@ namespace CodeSmith.Engine.Utility
 			{
 				// Opens the version-specific key, which is null when it does not exist yet, for
 				// instance before CreateCodeSmithKey runs.
-				return Registry.CurrentUser.OpenSubKey(@"Software\CodeSmith\v" + VersionCheck.GetVersionNumber(), true);
+				return Registry.CurrentUser?.OpenSubKey(@"Software\CodeSmith\v" + VersionCheck.GetVersionNumber(), true);
 			}
 		}
 
