@@ -145,7 +145,7 @@ namespace CodeSmith.Gui
 
         private void CodeTemplateExplorer_Load(object sender, EventArgs e)
         {
-            //add system menu item (Mono has no user32: no menu item there)
+            //add system menu item (not under Mono, whose user32 lacks these calls)
             try {
             IntPtr hMenu = GetSystemMenu(Handle, false);
             // GetSystemMenu with false returns the window's live menu, so these items are appended

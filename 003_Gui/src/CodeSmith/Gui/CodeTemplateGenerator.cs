@@ -591,7 +591,7 @@ namespace CodeSmith.Gui
 		/// </summary>
 		private void CodeTemplateGenerator_Load(object sender, System.EventArgs e)
 		{									
-			// Mono has no user32: no menu item there.
+			// Not under Mono, whose user32 lacks these calls.
 			try {
 			IntPtr sysMenuHandle = GetSystemMenu(this.Handle, false);
 			

@@ -394,7 +394,7 @@ namespace CodeSmith.Gui
 						}
 						catch (TypeLoadException)
 						{
-								// Mono has no user32, and its message box is a form of this
+								// Mono's user32 lacks these calls, and its message box is a form of this
 								// program: it gets the same check box below its contents.
 								Form form = (Form)Control.FromHandle(messageBoxHanlde);
 								CheckBox checkBox = new CheckBox();
