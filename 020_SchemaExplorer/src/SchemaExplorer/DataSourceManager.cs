@@ -23,14 +23,34 @@ namespace SchemaExplorer
 		{
 			get
 			{
-				string setting = ConfigurationManager.AppSettings["SchemaExplorer.DataSources"];
-				string path = setting != null ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, setting)
-					: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SchemaExplorer", "DataSources.xml");
+				string path = DataSourcesFile;
 				if (!File.Exists(path))
 					return new List<DataSource>();
 				return XDocument.Load(path).Root.Elements("DataSource")
 					.Select(e => new DataSource((string)e.Attribute("Name"), new SchemaProvider((string)e.Attribute("Provider")), (string)e.Attribute("ConnectionString")))
 					.ToList();
+			}
+		}
+
+		/// <summary>
+		/// Writes the data sources to the file that DataSources reads (the Visual Studio package's
+		/// data-source manager saves there).
+		/// </summary>
+		public static void Save(IEnumerable<DataSource> dataSources)
+		{
+			string path = DataSourcesFile;
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			new XDocument(new XElement("DataSources", dataSources.Select(source => new XElement("DataSource",
+				new XAttribute("Name", source.Name), new XAttribute("Provider", source.Provider.TypeName), new XAttribute("ConnectionString", source.ConnectionString ?? ""))))).Save(path);
+		}
+
+		private static string DataSourcesFile
+		{
+			get
+			{
+				string setting = ConfigurationManager.AppSettings["SchemaExplorer.DataSources"];
+				return setting != null ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, setting)
+					: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SchemaExplorer", "DataSources.xml");
 			}
 		}
 

@@ -145,13 +145,13 @@ namespace CodeSmith.VisualStudio.Package
 
 			// Sample directory creation is wrapped separately so a file-system failure is logged
 			// and does not abort package initialization.
-			if (Configuration.Instance.ShouldCreateSamples())
+			if (CodeSmith.Gui.SamplesManager.ShouldExtractSamplesAndMaps())
 			{
 				try
 				{
 					Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "Package.Initialize(): Creating Samples.");
 
-					Configuration.Instance.CreateDocumentDirectories();
+					CodeSmith.Gui.SamplesManager.ExtractSamplesAndMaps(false, null);
 
 					Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "Package.Initialize(): Finished creating Samples.");
 				}

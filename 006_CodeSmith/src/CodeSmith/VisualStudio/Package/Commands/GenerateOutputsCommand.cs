@@ -289,11 +289,11 @@ namespace CodeSmith.VisualStudio.Package.Commands
                     if (!e.Result || e.RegisteredOutputs == null || e.RegisteredOutputs.Count == 0)
                         return;
 
-                    if (string.IsNullOrEmpty(e.CSPFileName) && !File.Exists(e.CSPFileName))
+                    if (string.IsNullOrEmpty(e.ProjectFile) || !File.Exists(e.ProjectFile))
                         return;
 
                     Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "GenerateOutputsCommand.generator_GeneratorComplete: Get selected project.");
-                    ProjectItem selectedItem = GetItemFromGeneratedCodeSmithProject(e.CSPFileName);
+                    ProjectItem selectedItem = GetItemFromGeneratedCodeSmithProject(e.ProjectFile);
                     if (selectedItem == null || selectedItem.Kind == "{66A26722-8FB5-11D2-AA7E-00C04F688DDE}")
                         return;
 
@@ -353,7 +353,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
         /// <summary>
         /// A failure to add one reference is logged and the loop moves on to the next reference.
         /// </summary>
-        private void AddReferences(IList<String> references, Project project)
+        private void AddReferences(ICollection<String> references, Project project)
         {
             var vsProject = project.Object as VSLangProj.VSProject;
             if(vsProject == null)
@@ -394,7 +394,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
         /// Maps each output already present in the solution to its project item. Dictionary.Add
         /// throws if the same output appears twice in the list.
         /// </summary>
-        private Dictionary<string, ProjectItem> FindAllOutputs(IList<OutputFile> outputs)
+        private Dictionary<string, ProjectItem> FindAllOutputs(ICollection<OutputFile> outputs)
         {
             Solution sln = ServiceFactory.Application.Solution;
             var allItems = new Dictionary<string, ProjectItem>();
@@ -415,7 +415,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
         /// added at project root. An output already in the solution but under a different parent is
         /// removed and re-nested under the selected file.
         /// </summary>
-        private void AddHiddenItems(IList<OutputFile> outputs, ProjectItem selectedItem, Project project)
+        private void AddHiddenItems(ICollection<OutputFile> outputs, ProjectItem selectedItem, Project project)
         {
             var allItems = FindAllOutputs(outputs);
             
@@ -455,7 +455,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
         /// Outputs with DependentUpon are nested under that parent. The parent is added from disk
         /// at project root if it is not yet in the solution.
         /// </summary>
-        private void AddItems(IList<OutputFile> outputs, ProjectItem selectedItem, Project project)
+        private void AddItems(ICollection<OutputFile> outputs, ProjectItem selectedItem, Project project)
         {
             var allItems = FindAllOutputs(outputs);
 

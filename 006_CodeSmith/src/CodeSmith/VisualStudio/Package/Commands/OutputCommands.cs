@@ -48,8 +48,8 @@ namespace CodeSmith.VisualStudio.Package.Commands
 
 		private void manageOutputsCallbacks_PreProjectSave(object sender, PreSaveEventArgs e)
 		{
-			// Cancel receives the result of CanEditFile directly.
-			e.Cancel = ProjectService.CanEditFile(e.FilePath);
+			// The save goes ahead only when the project file may be edited.
+			e.Cancel = !ProjectService.CanEditFile(e.FilePath);
 		}
 
 		public override void Invoke()

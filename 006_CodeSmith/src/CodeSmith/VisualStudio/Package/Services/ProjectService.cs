@@ -27,7 +27,6 @@ namespace CodeSmith.VisualStudio.Package.Services
     using IVsSolutionBuildManager2 = Microsoft.VisualStudio.Shell.Interop.IVsSolutionBuildManager2;
     using Marshal = System.Runtime.InteropServices.Marshal;
     using Package = Microsoft.VisualStudio.Shell.Package;
-    using PackageServices = Microsoft.VisualStudio.Shell.PackageServices;
     using Path = System.IO.Path;
     using Project = EnvDTE.Project;
     using Property = EnvDTE.Property;
@@ -562,7 +561,7 @@ namespace CodeSmith.VisualStudio.Package.Services
                     {
                         // A SafeImport registry value named "CodeSmith" overrides the default path
                         // under Program Files\MSBuild\CodeSmith.
-                        result = RegistryUtil.GetString(HKLM, @"\Microsoft\VisualStudio\10.0\MSBuild\SafeImport", "CodeSmith", codeSmithTargets) ?? codeSmithTargets;
+                        result = RegistryUtil.GetString(HKLM, @"Microsoft\VisualStudio\10.0\MSBuild\SafeImports", "CodeSmith", codeSmithTargets) ?? codeSmithTargets;
                         HKLM.Close();
                     }
                 }

@@ -102,6 +102,25 @@ namespace CodeSmith.VisualStudio.Package.Services
                 return _statusService;
             }
         }
+        /// <summary>
+        /// The application domain of the package's generators and dialogs, created on first use
+        /// and disposed when Visual Studio shuts down.
+        /// </summary>
+        public static CodeSmithDomainFactory CodeSmithDomain
+        {
+            get
+            {
+                if (_codeSmithDomain == null)
+                {
+                    _codeSmithDomain = new CodeSmithDomainFactory("VisualStudioCodeSmithDomain");
+                    if (Application != null)
+                        Application.Events.DTEEvents.OnBeginShutdown += DTEEvents_OnBeginShutdown;
+                }
+
+                return _codeSmithDomain;
+            }
+        }
+
         #endregion
 
         #region Private Methods
