@@ -9,18 +9,6 @@ namespace CodeSmith.Insight.Client.Tests
 	[TestFixture, Apartment(System.Threading.ApartmentState.STA)]
 	public class CrashReportTests
 	{
-		private static Exception Throw(string message)
-		{
-			try
-			{
-				throw new InvalidOperationException(message);
-			}
-			catch (Exception ex)
-			{
-				return ex;
-			}
-		}
-
 		[Test]
 		public void UnhandledExceptionOpensTheFormAndSendingDeliversTheCase()
 		{
@@ -40,7 +28,7 @@ namespace CodeSmith.Insight.Client.Tests
 					typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 						.Invoke(Fixture.Find<LinkLabel>(form), new object[] { new LinkLabelLinkClickedEventArgs(Fixture.Find<LinkLabel>(form).Links[0]) });
 				});
-				InsightManager.Current.ProcessUnhandledException(Throw("Crash one"));
+				InsightManager.Current.ProcessUnhandledException(Fixture.Thrown("Crash one"));
 			}
 			finally
 			{

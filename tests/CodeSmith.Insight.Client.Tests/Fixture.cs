@@ -86,6 +86,19 @@ namespace CodeSmith.Insight.Client.Tests
 			});
 		}
 
+		/// <summary>An exception that was thrown, so that it carries a stack trace.</summary>
+		public static Exception Thrown(string message)
+		{
+			try
+			{
+				throw new InvalidOperationException(message);
+			}
+			catch (Exception ex)
+			{
+				return ex;
+			}
+		}
+
 		public static T Find<T>(Control root, Func<T, bool> match = null) where T : Control
 		{
 			foreach (Control control in root.Controls)

@@ -11,25 +11,13 @@ namespace CodeSmith.Insight.Client.Tests
 	[TestFixture]
 	public class MonitorTests
 	{
-		private static Exception Throw(string message)
-		{
-			try
-			{
-				throw new InvalidOperationException(message);
-			}
-			catch (Exception ex)
-			{
-				return ex;
-			}
-		}
-
 		[Test]
 		public void ConsoleProgramsCrashIsSentWithoutAFormAndTagged()
 		{
 			CodeSmith.Engine.Insight.MonitorUnhandledExceptions("Console", false);
 			try
 			{
-				InsightManager.Current.ProcessUnhandledException(Throw("Console crash"));
+				InsightManager.Current.ProcessUnhandledException(Fixture.Thrown("Console crash"));
 				InsightManager.Current.ProcessUnhandledException(new InvalidOperationException("Not from user code"));
 			}
 			finally
@@ -46,7 +34,7 @@ namespace CodeSmith.Insight.Client.Tests
 		[Test]
 		public void SendCrashReportSendsTheHandledExceptionWithItsMessage()
 		{
-			CodeSmith.Engine.Insight.SendCrashReport(Throw("Save failed"), "SaveAll(): could not be saved.", new List<string> { "Package" });
+			CodeSmith.Engine.Insight.SendCrashReport(Fixture.Thrown("Save failed"), "SaveAll(): could not be saved.", new List<string> { "Package" });
 
 			var report = Fixture.Server.Cases.Last();
 			Assert.AreEqual("Save failed", (string)report["title"]);
