@@ -65,7 +65,7 @@ namespace ValneVik
                 // The path is rebuilt from the item text plus ".cst", so it only matches files
                 // listed at load. Any start failure, not just a missing tool, shows the same
                 // message.
-                System.Diagnostics.Process.Start(codepath + @"\" + lvCodeList.SelectedItems[0].Text + ".cst");
+                Open(codepath + @"\" + lvCodeList.SelectedItems[0].Text + ".cst");
             }
             catch
             {
@@ -80,12 +80,28 @@ namespace ValneVik
 
         private void tsbHelp_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://help.lordavia.example/valnevik/");
+            Open("http://help.lordavia.example/valnevik/");
         }
 
         private void tsbHome_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.lordavia.example");    
+            Open("http://www.lordavia.example");
+        }
+
+        /// <summary>
+        /// Shell-executes the file or address; where Mono can't, the desktop's opener (xdg-open)
+        /// takes it. Throws when neither can start.
+        /// </summary>
+        private static void Open(string target)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(target);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + (File.Exists(target) ? Path.GetFullPath(target) : target) + "\"");
+            }
         }
 
         private void cmPlay_Click(object sender, EventArgs e)
