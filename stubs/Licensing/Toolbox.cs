@@ -34,10 +34,13 @@ namespace ZaltaVex.Licensing.v5
 	{
 		private const string SortableDate = "yyyy-MM-ddTHH:mm:ss";
 
-		/// <summary>Drawing effects are left out under a remote session, and by this stand-in altogether.</summary>
+		/// <summary>
+		/// Drawing effects are left out under a remote session (Windows names its session RDP-...),
+		/// and by this stand-in altogether. Read without System.Windows.Forms, which .NET's MSBuild lacks.
+		/// </summary>
 		public static bool IsTerminalServices
 		{
-			get { return SystemInformation.TerminalServerSession; }
+			get { return (Environment.GetEnvironmentVariable("SESSIONNAME") ?? "").StartsWith("RDP-", StringComparison.OrdinalIgnoreCase); }
 		}
 
 		public static bool IsWebRequest
