@@ -215,6 +215,29 @@ namespace CodeSmith.Engine.Tests
 		}
 
 		[Test]
+		public void EachOutputRendersWithTheProjectsDefaultsUnderItsOwnProperties()
+		{
+			_folder.Write("Entity.cst", "<%@ Template Language=\"C#\" %>", "<%@ Property Name=\"Namespace\" Type=\"System.String\" %>",
+				"<%@ Property Name=\"Name\" Type=\"System.String\" %>", "<%= Namespace %>.<%= Name %>");
+			CodeSmithProject project = CodeSmithProject.LoadFile(Project("Two.csp",
+				"<defaultTemplate path=\"Entity.cst\" /><defaultProperties><property name=\"Namespace\">Contoso.Data</property></defaultProperties><propertySets>" +
+				"<propertySet><property name=\"Name\">Order</property></propertySet>" +
+				"<propertySet><property name=\"Name\">Line</property><property name=\"Namespace\">Contoso.Lines</property></propertySet></propertySets>"));
+			ProjectCodeGenerator generator = CreateGenerator(new List<string>());
+			var restore = typeof(ProjectCodeGenerator).GetMethod("RestoreProperties", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+			// What the render loop does for each output after the edition check, which refuses here.
+			string[] rendered = project.PropertySets.Select(set =>
+			{
+				CodeTemplate template = _folder.Create("Entity.cst");
+				restore.Invoke(generator, new object[] { template, project, set, _folder.Path });
+				return template.RenderToString().Trim();
+			}).ToArray();
+
+			Assert.AreEqual(new[] { "Contoso.Data.Order", "Contoso.Lines.Line" }, rendered);
+		}
+
+		[Test]
 		public void AnAsynchronousRunReportsItsEndThroughGeneratorComplete()
 		{
 			var messages = new List<string>();

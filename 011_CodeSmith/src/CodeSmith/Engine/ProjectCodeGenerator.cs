@@ -97,6 +97,16 @@ namespace CodeSmith.Engine
         }
 
         /// <summary>
+        /// The project's default properties first, then the set's own over them, then the
+        /// generator's Properties, which win.
+        /// </summary>
+        private void RestoreProperties(CodeTemplate codeTemplate, CodeSmithProject project, PropertySet propertySet, string workingDirectory)
+        {
+            codeTemplate.RestorePropertiesFromPropertySet(new PropertySet { Properties = project.DefaultProperties }, workingDirectory);
+            codeTemplate.RestorePropertiesFromPropertySet(propertySet, workingDirectory, Properties);
+        }
+
+        /// <summary>
         /// Generates code for all properties sets in the project
         /// </summary>
         /// <param name="project">The project object.</param>
@@ -238,7 +248,7 @@ namespace CodeSmith.Engine
                         codeTemplate.ReferenceRegistered += Generator_ReferenceRegistered;
 
                         // Properties are restored before GetFileName is called below.
-                        codeTemplate.RestorePropertiesFromPropertySet(propertySet, currentTemplateDirectory, Properties);
+                        RestoreProperties(codeTemplate, processedProject, propertySet, currentTemplateDirectory);
 
                         string outputFileName = propertySet.Output;
 
