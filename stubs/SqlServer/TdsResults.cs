@@ -2,7 +2,8 @@
 // calls. Result sets go out as COLMETADATA and ROW tokens (integers as INTN, bit as BITN, floats as
 // FLTN, dates as DATETIMN, binary as varbinary(max), everything else as nvarchar(max)). An RPC is
 // sp_executesql (its statement with named parameters) or a stored procedure, which MariaDB CALLs
-// with the parameters in the order given; output parameters are passed in but not sent back.
+// with the parameters in the order given; output parameters are passed in (through variables of
+// a block) but not sent back.
 // Under SET FMTONLY ON a request runs in a transaction that is rolled back, and only its columns
 // are sent (MariaDB can't describe a result without running it; what it can't roll back stays).
 using System;
@@ -66,10 +67,11 @@ namespace SqlServerStandIn
             int length = r.ReadUInt16();
             string procedure = length == 0xFFFF ? "#" + r.ReadUInt16() : Encoding.Unicode.GetString(r.ReadBytes(length * 2));
             r.ReadUInt16();
+            List<string> outputs = new List<string>();
             while (r.BaseStream.Position < m.Length)
             {
                 string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
-                r.ReadByte();
+                if ((r.ReadByte() & 0x01) != 0) outputs.Add(name);
                 parameters.Add(new MySqlParameter(name, Read(r)));
             }
             if (procedure == "#10" || procedure.EndsWith("sp_executesql", StringComparison.OrdinalIgnoreCase))
@@ -78,7 +80,10 @@ namespace SqlServerStandIn
                 parameters.RemoveRange(0, Math.Min(2, parameters.Count));
                 return sql;
             }
-            return "CALL " + procedure + "(" + string.Join(", ", parameters.ConvertAll(p => p.ParameterName)) + ")";
+            string call = "CALL " + procedure + "(" + string.Join(", ", parameters.ConvertAll(p => outputs.Contains(p.ParameterName) ? "`" + p.ParameterName + "`" : p.ParameterName)) + ")";
+            // MariaDB takes an OUT or INOUT argument only as a variable: a local one of a block holds its value.
+            if (outputs.Count == 0) return call;
+            return "BEGIN NOT ATOMIC " + string.Concat(outputs.ConvertAll(o => "DECLARE `" + o + "` LONGTEXT DEFAULT " + o + "; ")) + call + "; END";
         }
 
         /// <summary>A parameter's TYPE_INFO and value.</summary>

@@ -148,6 +148,8 @@ namespace SchemaExplorer.Tests
 			Assert.AreEqual("1", result.Name);
 			Assert.AreEqual(new[] { "Id", "Summary" }, Names(result.Columns));
 			Assert.AreEqual("int", result.Columns["Id"].NativeType);
+			// A procedure with an OUTPUT parameter too.
+			Assert.AreEqual(1, database.Commands["Task_Count"].CommandResults.Single().Columns.Count);
 
 			ExtendedProperty description = database.Tables["Task"].ExtendedProperties.Single();
 			Assert.AreEqual("MS_Description", description.Name);

@@ -93,8 +93,9 @@ WHERE OBJECT_SCHEMA_NAME(i.object_id) = @owner AND OBJECT_NAME(i.object_id) = @n
 			using (SqlConnection connection = new SqlConnection(connectionString))
 			using (SqlCommand sql = new SqlCommand(Quote(command.Owner) + "." + Quote(command.Name), connection) { CommandType = CommandType.StoredProcedure })
 			{
+				// Untyped nulls, as nvarchar(max): an output parameter needs a size.
 				foreach (ParameterSchema parameter in command.Parameters.Where(parameter => parameter.Direction != ParameterDirection.ReturnValue))
-					sql.Parameters.AddWithValue(parameter.Name, DBNull.Value).Direction = parameter.Direction;
+					sql.Parameters.Add(new SqlParameter(parameter.Name, DBNull.Value) { Direction = parameter.Direction, Size = -1 });
 				connection.Open();
 				using (SqlDataReader reader = sql.ExecuteReader(CommandBehavior.SchemaOnly))
 				{
