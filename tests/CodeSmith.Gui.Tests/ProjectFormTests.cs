@@ -163,7 +163,9 @@ namespace CodeSmith.Gui.Tests
 			ListBox errors = Get<ListBox>(progress, "listBoxErrors");
 			Assert.IsTrue(errors.Items.Cast<string>().Any(e => e.ToLower().Contains("licen")), string.Join("\n", errors.Items.Cast<string>()));
 			Assert.Catch<LicenseException>(() => new ProjectProgress(_project));
-			progress.Dispose();
+			// Shown as Application.Run shows it, Close closes it.
+			close.PerformClick();
+			Assert.IsTrue(progress.IsDisposed);
 		}
 	}
 }

@@ -74,6 +74,22 @@ namespace CodeSmith.Gui.Tests
 		}
 
 		[Test]
+		public void CancelOrCloseClosesTheFormsAProgramRuns()
+		{
+			string folder = Fixture.Folder("Forms");
+			string map = Fixture.Write(folder, "Types.csmap", "<codeSmith xmlns=\"http://schemas.example/schema/csmap.xsd\"><map /></codeSmith>");
+			string project = Fixture.Write(folder, "Outputs.csp", "<codeSmith xmlns=\"http://www.codesmithtools.com/schema/csp.xsd\" />");
+
+			// Shown modeless, as Application.Run shows them; Escape clicks the same button.
+			foreach (Form form in new Form[] { new UninstallDialog(), new MapEdit(map), new ManageOutputs(project) })
+			{
+				form.Show();
+				((Button)form.CancelButton).PerformClick();
+				Assert.IsTrue(form.IsDisposed, form.GetType().Name);
+			}
+		}
+
+		[Test]
 		public void TheMapEditorSavesTheMapAndRefusesAKeyTwice()
 		{
 			string path = Fixture.Write(Fixture.Folder("Maps"), "Types.csmap",

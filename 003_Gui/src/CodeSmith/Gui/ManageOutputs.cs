@@ -74,6 +74,8 @@ namespace CodeSmith.Gui
 			this.buttonOk.Click += new EventHandler(this.buttonOk_Click);
 			this.buttonCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			this.buttonCancel.DialogResult = DialogResult.Cancel;
+			// Close too: shown by Application.Run, a button's DialogResult closes nothing.
+			this.buttonCancel.Click += (sender, e) => this.Close();
 			this.buttonCancel.Location = new System.Drawing.Point(456, 272);
 			this.buttonCancel.Text = "&Cancel";
 			this.CancelButton = this.buttonCancel;

@@ -72,6 +72,8 @@ namespace CodeSmith.Gui
 			this.buttonSave.Click += new EventHandler(this.buttonSave_Click);
 			this.buttonClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			this.buttonClose.DialogResult = DialogResult.Cancel;
+			// Close too: shown by Application.Run, a button's DialogResult closes nothing.
+			this.buttonClose.Click += (sender, e) => this.Close();
 			this.buttonClose.Location = new System.Drawing.Point(397, 308);
 			this.buttonClose.Text = "&Close";
 			this.CancelButton = this.buttonClose;

@@ -49,6 +49,8 @@ namespace CodeSmith.Gui
 			this.listBoxErrors.Size = new System.Drawing.Size(464, 80);
 			this.buttonClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			this.buttonClose.DialogResult = DialogResult.Cancel;
+			// Close too: shown by Application.Run, a button's DialogResult closes nothing.
+			this.buttonClose.Click += (sender, e) => this.Close();
 			this.buttonClose.Enabled = false;
 			this.buttonClose.Location = new System.Drawing.Point(397, 312);
 			this.buttonClose.Text = "&Close";

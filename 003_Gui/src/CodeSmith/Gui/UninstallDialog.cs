@@ -33,6 +33,8 @@ namespace CodeSmith.Gui
 			this.buttonRemove.Text = "&Remove";
 			this.buttonRemove.Click += new EventHandler(this.buttonRemove_Click);
 			this.buttonCancel.DialogResult = DialogResult.Cancel;
+			// Close too: shown by Application.Run, a button's DialogResult closes nothing.
+			this.buttonCancel.Click += (sender, e) => this.Close();
 			this.buttonCancel.Location = new System.Drawing.Point(297, 80);
 			this.buttonCancel.Text = "&Cancel";
 			this.AcceptButton = this.buttonRemove;
