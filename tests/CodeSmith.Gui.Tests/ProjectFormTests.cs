@@ -28,7 +28,7 @@ namespace CodeSmith.Gui.Tests
 			_project = Fixture.Write(_folder, "Outputs.csp",
 				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<codeSmith xmlns=\"http://www.codesmithtools.com/schema/csp.xsd\"><propertySets>" +
 				"<propertySet name=\"Greeting\" output=\"Out/Greeting.txt\" template=\"Hello.cst\"><property name=\"Name\">World</property></propertySet>" +
-				"<propertySet name=\"Other\" output=\"Out/Other.txt\" template=\"Hello.cst\" />" +
+				"<propertySet name=\"Other\" output=\"Out/Other.txt\" template=\"Hello.cst\"><property name=\"Name\">Bob</property></propertySet>" +
 				"</propertySets></codeSmith>");
 		}
 
@@ -84,6 +84,7 @@ namespace CodeSmith.Gui.Tests
 			Assert.That(saved.PropertySets.Select(p => p.Name), Is.EqualTo(new[] { "Other", "Added" }));
 			Assert.IsFalse(saved.PropertySets[0].Enabled);
 			Assert.AreEqual(Path.Combine("Out", "Changed.txt"), saved.PropertySets[0].Output.Replace('/', Path.DirectorySeparatorChar));
+			Assert.AreEqual("Bob", saved.PropertySets[0].Properties["Name"].Value, "the changed output keeps its values without a compiled template");
 			Assert.IsTrue(saved.PropertySets[1].Enabled);
 		}
 

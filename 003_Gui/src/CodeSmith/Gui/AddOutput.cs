@@ -211,6 +211,9 @@ namespace CodeSmith.Gui
 			}
 
 			PropertySet propertySet = _codeTemplate != null ? _codeTemplate.SavePropertiesToPropertySet() : PropertySet.CreateInstance();
+			// Without a compiled template to take them from, a changed output keeps its own values.
+			if (_codeTemplate == null && _propertySet != null)
+				propertySet.Properties = _propertySet.Properties;
 			propertySet.Name = this.textBoxName.Text;
 			propertySet.Template = this.textBoxTemplate.Text;
 			propertySet.Output = this.textBoxOutput.Text;
