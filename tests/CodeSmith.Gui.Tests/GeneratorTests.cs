@@ -223,7 +223,7 @@ namespace CodeSmith.Gui.Tests
 			while (Grid.MoveToNextProperty())
 				labels.Add(Grid.SelectedGridItem.Label);
 
-			CollectionAssert.IsSubsetOf(new[] { "Count", "Name" }, labels);
+			CollectionAssert.AreEquivalent(new[] { "Count", "Name" }, labels, "the template's own properties alone");
 			CollectionAssert.AllItemsAreUnique(labels, "each property once, up to the last");
 			Assert.IsTrue(Grid.MoveToPreviousProperty());
 			Assert.AreEqual(labels[labels.Count - 2], Grid.SelectedGridItem.Label);

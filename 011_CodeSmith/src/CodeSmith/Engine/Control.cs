@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 
 namespace CodeSmith.Engine
@@ -13,8 +14,9 @@ namespace CodeSmith.Engine
 
         /// <summary>
         /// Created on first use through CreateControlCollection, so a control type can limit its
-        /// children.
+        /// children. Not one of a template's properties: the property grid leaves it out.
         /// </summary>
+        [Browsable(false)]
         public ControlCollection Controls
         {
             get
