@@ -169,6 +169,28 @@ namespace CodeSmith.Gui.Tests
 		}
 
 		[Test]
+		public void TheNewTemplateSkeletonsAreFoundFromEachHostsFolderAndOpen()
+		{
+			Show();
+			string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", ".."));
+			// The Explorer's build output and the package's host: the menu looks at ..\ and ..\..\..\..\ from there.
+			foreach (string program in new[] { Path.Combine(root, "002_CodeSmith", "bin", "Release", "net48"), Path.Combine(root, "examples", "VisualStudioHost", "bin", "Release", "net48") })
+			{
+				foreach (var (file, language) in new[] { ("CSharpTemplate.cst", "C#"), ("VBTemplate.cst", "VB"), ("JScriptTemplate.cst", "JScript") })
+				{
+					string skeleton = new[] { "..", Path.Combine("..", "..", "..", "..") }.Select(up => Path.GetFullPath(Path.Combine(program, up, "Templates", "SystemTemplates", file))).FirstOrDefault(File.Exists);
+					Assert.IsNotNull(skeleton, program + ": " + file);
+
+					Fixture.Invoke(_control, "AddNewCodeTemplate", Root, _folder, StringUtil.GetFileContent(skeleton));
+					var created = (CodeTemplateInfoTreeNode)Tree.SelectedNode;
+					created.EndEdit(true);
+					Assert.AreEqual(language, created.CodeTemplateInfo.Language);
+					Assert.AreEqual("Text", created.CodeTemplateInfo.TargetLanguage);
+				}
+			}
+		}
+
+		[Test]
 		public void ExcludedItemsStayOutOfTheTree()
 		{
 			Show();
