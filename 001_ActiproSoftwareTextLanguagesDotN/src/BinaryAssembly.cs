@@ -63,6 +63,10 @@ namespace ActiproSoftware.Text.Languages.DotNet.Cecil.Implementation {
 			finally {
 				// Ensure the resolver is detached
 				resolver.Detach();
+
+				// Release the module and any assemblies cached by the Cecil resolver
+				module.Dispose();
+				cecilAssemblyResolver.Dispose();
 			}
 
 			// This runs only after the resolver has been detached, and copies references and
