@@ -157,10 +157,9 @@ namespace ActiproSoftware.Text.Languages.DotNet.Cecil.Implementation
 					}
 
 					// Create an empty collection
-					if (this.extensionMethods != null)
-						this.extensionMethods.IsReadOnlyCore = true;
-					else
-						this.extensionMethods = (TypeMemberDefinitionCollection)TypeMemberDefinitionCollection.Empty;
+					if (this.extensionMethods == null)
+						this.extensionMethods = new TypeMemberDefinitionCollection();
+					this.extensionMethods.IsReadOnlyCore = true;
 				}
 
 				return this.extensionMethods;
@@ -201,10 +200,9 @@ namespace ActiproSoftware.Text.Languages.DotNet.Cecil.Implementation
 					}
 
 					// Create an empty collection
-					if (this.standardModules != null)
-						this.standardModules.IsReadOnlyCore = true;
-					else
-						this.standardModules = (TypeDefinitionCollection)TypeDefinitionCollection.Empty;
+					if (this.standardModules == null)
+						this.standardModules = new TypeDefinitionCollection();
+					this.standardModules.IsReadOnlyCore = true;
 				}
 
 				return this.standardModules;
