@@ -219,6 +219,14 @@ namespace CodeSmith.Gui.Tests
 
 			File.Delete(Path.Combine(_folder, "sub", "B.cst"));
 			Assert.IsTrue(Fixture.WaitFor(() => Node("B.cst") == null), "a deleted one goes");
+
+			// A delete that fails leaves the watching on.
+			TreeNode sub = Node("sub");
+			Directory.Delete(Path.Combine(_folder, "sub"), true);
+			Fixture.Answer("Yes");
+			Assert.Catch(() => Menu("contextMenuDelete_Click", sub));
+			Fixture.Write(_folder, "D.cst", "<%@ Template Language=\"C#\" %>\r\nD");
+			Assert.IsTrue(Fixture.WaitFor(() => Node("D.cst") != null), "a template written after it is listed");
 		}
 
 		[Test]

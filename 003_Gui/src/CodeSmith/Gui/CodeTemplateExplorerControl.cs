@@ -368,6 +368,12 @@ namespace CodeSmith.Gui
 
             // The node is found by its old path; only known template or file nodes are updated in
             // place, anything else triggers a full rebuild.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new RenamedEventHandler(ItemRenamedEventHandler), new object[] { source, e });
+                return;
+            }
+
             TreeNode FoundTreeNode = FindTreeNode(e.OldFullPath);
             if (FoundTreeNode != null && FoundTreeNode is ITemplateTreeNode)
             {
@@ -1487,8 +1493,14 @@ namespace CodeSmith.Gui
 					// Watching is paused so the delete does not trigger a full rebuild; the node
 					// is removed directly instead.
 					PauseWatchingFolders();
-					File.Delete(codeTemplateInfoTreeNode.CodeTemplateInfo.FullPath);
-					ResumeWatchingFolders();
+					try
+					{
+						File.Delete(codeTemplateInfoTreeNode.CodeTemplateInfo.FullPath);
+					}
+					finally
+					{
+						ResumeWatchingFolders();
+					}
 					codeTemplateInfoTreeNode.Remove();
 				}
 			}
@@ -1499,8 +1511,14 @@ namespace CodeSmith.Gui
 					DirectoryNode directoryNode = (DirectoryNode)CodeTemplateExplorerTreeView.SelectedNode;
 					PauseWatchingFolders();
 					// Deletes the folder with all its content.
-					Directory.Delete(directoryNode.GetDirectoryPath(), true);
-					ResumeWatchingFolders();
+					try
+					{
+						Directory.Delete(directoryNode.GetDirectoryPath(), true);
+					}
+					finally
+					{
+						ResumeWatchingFolders();
+					}
 					directoryNode.Remove();
 				}
 			}
@@ -1510,8 +1528,14 @@ namespace CodeSmith.Gui
 				{
 					FileInfoTreeNode fileInfoTreeNode = (FileInfoTreeNode)CodeTemplateExplorerTreeView.SelectedNode;
 					PauseWatchingFolders();
-					File.Delete(fileInfoTreeNode.FileInfo.FullName);
-					ResumeWatchingFolders();
+					try
+					{
+						File.Delete(fileInfoTreeNode.FileInfo.FullName);
+					}
+					finally
+					{
+						ResumeWatchingFolders();
+					}
 					fileInfoTreeNode.Remove();
 				}
 			}
