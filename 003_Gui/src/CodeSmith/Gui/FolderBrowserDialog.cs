@@ -130,10 +130,11 @@ namespace CodeSmith.Gui {
 		/// </summary>
 		[Description("Contains the directory path of the folder the user picked.")]
 		public string SelectedPath {
-			// The path-discovery demand runs on every read; with an empty path before any
-			// selection it still runs against that empty string.
+			// The path-discovery demand runs on every read of a non-empty path; an empty path
+			// before any selection is returned without a demand.
 			get {
-				(new FileIOPermission(FileIOPermissionAccess.PathDiscovery, selectedPath)).Demand();
+				if (selectedPath.Length != 0)
+					(new FileIOPermission(FileIOPermissionAccess.PathDiscovery, selectedPath)).Demand();
 				return selectedPath;
 			}
 		}
@@ -197,9 +198,9 @@ namespace CodeSmith.Gui {
 			try {
 				// Setting up the BROWSEINFO struct
 				bi = new ShellInterop2.BrowseFolderNative.BrowseInfo();
-				// The shell writes the display name of the chosen item into this buffer; 260 bytes
-				// are allocated.
-				IntPtr pszTitle = Marshal.AllocHGlobal(MaxPath);
+				// The shell writes the display name of the chosen item into this buffer; room for
+				// 260 characters is allocated.
+				IntPtr pszTitle = Marshal.AllocHGlobal(MaxPath * Marshal.SystemDefaultCharSize);
 				bi.RootFolder = root;
 				bi.Owner = hwnd;
 				bi.DisplayName = pszTitle;
@@ -280,7 +281,7 @@ internal class ShellInterop2 {
 		public static extern int SHGetMalloc(out IMalloc ppMalloc);
 		[DllImport("Shell32.DLL")]
 		public static extern int SHGetSpecialFolderLocation(IntPtr hwnd, int csidl, out IntPtr ppidl);
-		[DllImport("Shell32.DLL")]
+		[DllImport("Shell32.DLL", CharSet = CharSet.Auto)]
 		public static extern int SHGetPathFromIDList(IntPtr pidl, StringBuilder pszPath);
 		[DllImport("Shell32.DLL", CharSet = CharSet.Auto)]
 		public static extern IntPtr SHBrowseForFolder(ref BrowseInfo lbi);
