@@ -180,7 +180,7 @@ namespace CodeSmith.Gui
 
 			// Non-digit characters are dropped. Backspace's character code equals Keys.Back, which
 			// is why it still gets through.
-			if(!Char.IsNumber(e.KeyChar) && keyCode != Keys.Home && keyCode != Keys.End && keyCode != Keys.Back && keyCode != Keys.Delete && keyCode != Keys.Left && keyCode != Keys.Right)
+			if(!Char.IsNumber(e.KeyChar) && keyCode != Keys.Back)
 				e.Handled = true;
 		}
 
