@@ -79,7 +79,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
 	public class GenerateOutputsCommand : ProjectContextCommandBase
 	{
         /// <summary>
-        /// Static, so each run replaces the domain of the previous one. It is disposed when
+        /// Static, so only one run holds a domain at a time. It is disposed and cleared when
         /// generation completes.
         /// </summary>
         private static CodeSmithDomainFactory _codeSmithDomain;
@@ -171,6 +171,9 @@ namespace CodeSmith.VisualStudio.Package.Commands
             Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "GenerateOutputsCommand.Invoke(object, IntPtr): Start.");
             try
             {
+                if (_codeSmithDomain != null)
+                    return;
+
                 // Saves all files first so the generator reads the current contents from disk.
                 ProjectService.SaveAll();
 
@@ -258,6 +261,11 @@ namespace CodeSmith.VisualStudio.Package.Commands
                 // stops the progress bar.
                 _otherProgress = _otherProgressTotal;
                 _templateProgress = _templateProgressTotal;
+                if (_codeSmithDomain != null)
+                {
+                    _codeSmithDomain.Dispose();
+                    _codeSmithDomain = null;
+                }
 
                 ServiceFactory.Logging.WriteError(ex);
             }
@@ -331,10 +339,11 @@ namespace CodeSmith.VisualStudio.Package.Commands
                 // early returns above.
                 _otherProgress = _otherProgressTotal;
                 _templateProgress = _templateProgressTotal;
-                if (_codeSmithDomain != null)
-                {
-                    _codeSmithDomain.Dispose();
-                }
+                // Cleared before the unload, which can end this thread when it is the generator's.
+                var codeSmithDomain = _codeSmithDomain;
+                _codeSmithDomain = null;
+                if (codeSmithDomain != null)
+                    codeSmithDomain.Dispose();
             }
             Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "GenerateOutputsCommand.generator_GeneratorComplete: End.");
         }
