@@ -399,8 +399,8 @@ namespace CodeSmith.VisualStudio.Package.Services
 				var queryEditQuerySave = (IVsQueryEditQuerySave2)Package.GetGlobalService(typeof(SVsQueryEditQuerySave));
 				uint verdict;
 				uint morInfo;
-				var rgf = new uint[1];
-				var rgfqef = new VSQEQS_FILE_ATTRIBUTE_DATA[1];
+				var rgf = new uint[files.Length];
+				var rgfqef = new VSQEQS_FILE_ATTRIBUTE_DATA[files.Length];
 
 				// Flags 0 permits the normal checkout prompt; only QER_EditOK counts as editable,
 				// so a denied or cancelled checkout returns false.
@@ -494,8 +494,11 @@ namespace CodeSmith.VisualStudio.Package.Services
                 Property itemTypeProperty = GetItemTypeProperty(item.Properties);
 
                 // The import stays while any other .csp file in the project still has the Generate
-                // item type; only top-level project items are scanned.
+                // item type; items inside folders are scanned as well.
                 if (item != project && itemTypeProperty != null && IsCspFile(item) && GenerateItemType.Equals(itemTypeProperty.Value.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    return false;
+
+                if (HasGenerateCspFile(item.ProjectItems, project))
                     return false;
             }
 
@@ -546,6 +549,24 @@ namespace CodeSmith.VisualStudio.Package.Services
         #endregion
 
         #region Private Methods
+
+        private static bool HasGenerateCspFile(ProjectItems items, ProjectItem exclude)
+        {
+            if (items == null)
+                return false;
+
+            foreach (ProjectItem item in items)
+            {
+                Property itemTypeProperty = GetItemTypeProperty(item.Properties);
+                if (item != exclude && itemTypeProperty != null && IsCspFile(item) && GenerateItemType.Equals(itemTypeProperty.Value.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    return true;
+
+                if (HasGenerateCspFile(item.ProjectItems, exclude))
+                    return true;
+            }
+
+            return false;
+        }
         
         private static string GetCodeSmithSafeImportPath()
         {
