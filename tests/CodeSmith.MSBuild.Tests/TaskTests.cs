@@ -117,6 +117,10 @@ namespace CodeSmith.MSBuild.Tests
 
 			// An item already in the project is not added again; without a parent it is no longer nested.
 			Assert.IsNull(ProjectUtility.AddItemToProject(project, Path.Combine(gen, "Old.cs")));
+			// So is one outside the project's folder, whose include has parent-folder steps.
+			string shared = Path.GetFullPath(Path.Combine(_dir, "..", "Shared.cs"));
+			Assert.IsNotNull(ProjectUtility.AddItemToProject(project, shared));
+			Assert.IsNull(ProjectUtility.AddItemToProject(project, shared));
 			project.Save();
 			string xml = File.ReadAllText(project.FullPath);
 			Assert.AreEqual(1, xml.Split(new[] { "Old.cs" }, StringSplitOptions.None).Length - 1);

@@ -125,7 +125,7 @@ namespace CodeSmith.MSBuild
 			{
 				// Item specs are resolved against the project folder before a case-insensitive
 				// comparison with the full path.
-				string itemName = Path.Combine(path, buildItem.FinalItemSpec);
+				string itemName = Path.GetFullPath(Path.Combine(path, buildItem.FinalItemSpec));
 				found = fullPathItemName.Equals(itemName, StringComparison.OrdinalIgnoreCase);
 				if (found)
 				{

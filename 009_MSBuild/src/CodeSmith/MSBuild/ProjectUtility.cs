@@ -74,9 +74,11 @@ namespace CodeSmith.MSBuild
 
 			foreach (var i in project.AllEvaluatedItems)
 			{
-				// Items are matched by their include joined to the project directory, compared
-				// case-insensitively; wildcard or rooted includes may not match.
+				// Items are matched by their include joined to the project directory, with parent-folder
+				// steps resolved, compared case-insensitively; wildcard or rooted includes may not match.
 				string path = Path.Combine(projectDirectory, i.EvaluatedInclude);
+				if (path.Contains(".."))
+					path = Path.GetFullPath(path);
 				bool contains = fullPathItemName.Equals(path, StringComparison.OrdinalIgnoreCase);
 
 				if (!contains)
