@@ -64,12 +64,12 @@ namespace ZaltaVex.Licensing.v5
 
             if (context != null && context.StackTrace != null)
             {
-                result = GetString(name, context.StackTrace, includeStackTrace, args);
+                result = GetString(name, context.StackTrace, includeStackTrace, null);
 
                 // A miss returns the stripped key unchanged, so only a different string counts as
                 // found. Otherwise the caller's own stack is searched.
                 if (result != name)
-                    return result;
+                    return (args != null && args.Length > 0) ? String.Format(result, args) : result;
             }
 
             // skip 1 stack frames to get to the caller, include that assembly first
