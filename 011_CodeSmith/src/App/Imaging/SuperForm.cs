@@ -1117,10 +1117,10 @@ namespace App.Imaging
         return (DialogResult)form.Invoke(new ShowDialogNoArgsInvoker(form.ShowDialog));
       if (InvokeRequired)
       {
-        if (form.IsHandleCreated)
+        if (!form.IsHandleCreated)
           return (DialogResult)Invoke(new ShowDialogInvoker(ShowChildDialog), form);
 
-        return form.ShowDialog(this);
+        return form.ShowDialog();
       }
       return form.ShowDialog(this);
     }
@@ -1474,7 +1474,7 @@ namespace App.Imaging
 
           if (label != null && label.ThemeColor != null)
             control.ForeColor = currentTheme.Colors["@", label.ThemeColor];
-          else if (label.Url == null)
+          else if (label == null || label.Url == null)
             control.ForeColor = currentTheme.Colors["FooterText", "Text"];
           else
             control.ForeColor = currentTheme.Colors["FooterLinkText", "FooterText", "Text"];
