@@ -60,7 +60,7 @@ namespace ZaltaVex.Licensing.v5
 
                 // look for escaped '}'
                 // if a double '}' is found it is escaped
-                while (endKey < result.Length - 1)
+                while (endKey != -1 && endKey < result.Length - 1)
                 {
                     if (result[endKey + 1] != '}')
                         break;
@@ -70,7 +70,7 @@ namespace ZaltaVex.Licensing.v5
                     result = sb.ToString();
 
                     // find next end key
-                    endKey = result.IndexOf('}', endKey);
+                    endKey = result.IndexOf('}', endKey + 1);
                 }
 
                 if (endKey == -1)
@@ -159,7 +159,7 @@ namespace ZaltaVex.Licensing.v5
             if (e == -1)
                 return source.Substring(0, s);
 
-            return source.Substring(0, s) + source.Substring(e + end.Length + 1);
+            return source.Substring(0, s) + source.Substring(Math.Min(e + end.Length + 1, source.Length));
         }
 
         /// <summary>
@@ -181,8 +181,8 @@ namespace ZaltaVex.Licensing.v5
             }
             else
             {
-                ids = (int)o;
-                o = ids + 1;
+                ids = (int)o + 1;
+                o = ids;
             }
 
             context.Items["__TemplateInstanceId"] = o;
