@@ -17,8 +17,8 @@ namespace App.Imaging
 		public enum ExecOption
 		{
 			Default = 0,
-			PromptUser = 2,
-			DontPromptUser = 1,
+			PromptUser = 1,
+			DontPromptUser = 2,
 			ShowHelp = 3
 		}
 		/// <summary>
@@ -88,7 +88,7 @@ namespace App.Imaging
 		public enum NavigationCommand
 		{
 			Forward = 1,
-			Back = 0,
+			Back = 2,
 			All = -1
 		}
 		/// <summary>
