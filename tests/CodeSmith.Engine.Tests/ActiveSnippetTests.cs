@@ -64,6 +64,11 @@ namespace CodeSmith.Engine.Tests
 			Assert.AreEqual(2, generator.Properties.Count, "arguments past the mapping's are dropped");
 			StringAssert.Contains("licen", errors.Single().ToLowerInvariant(), "the template compile stays behind the licence check");
 			Assert.That(output, Is.EqualTo(new[] { "Failed to compile ActiveSnippet template.\r\n", "Unable to create template instance.\r\n" }));
+
+			// The next snippet on the same generator takes its own arguments.
+			Assert.IsFalse(generator.GenerateSnippet("prop Total decimal", ".cs", out text));
+			Assert.AreEqual("Total", generator.Properties["Name"]);
+			Assert.AreEqual("decimal", generator.Properties["Type"]);
 		}
 
 		[Test]

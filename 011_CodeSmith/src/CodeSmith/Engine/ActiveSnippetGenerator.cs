@@ -63,8 +63,7 @@ namespace CodeSmith.Engine
 					return false;
 				}
 
-				if (Properties == null)
-					Properties = new Hashtable();
+				Properties = new Hashtable();
 				
 				// Arguments are matched to snippet arguments by position. Extra arguments are
 				// dropped, and missing ones stay unset. For example, three values against two
@@ -72,7 +71,7 @@ namespace CodeSmith.Engine
 				int argc = Math.Min(args.Length - 1, snippet.Arguments.Count);
 				
 				for (int i = 0; i < argc; i++)
-					Properties.Add(snippet.Arguments[i], args[i + 1]);
+					Properties[snippet.Arguments[i]] = args[i + 1];
 
 				bool success = Generate(indentValue, snippet, out output);
 				
