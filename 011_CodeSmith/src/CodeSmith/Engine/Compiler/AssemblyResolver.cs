@@ -91,7 +91,7 @@ namespace CodeSmith.Engine.Compiler
 			var references = new List<string>();
 
 			foreach (var q in assemblyNames)
-				if (_cache.TryGetValue(q, out var assemblyReference))
+				if (useCache && _cache.TryGetValue(q, out var assemblyReference))
 					result.Add(assemblyReference);
 				else
 					references.Add(q);
