@@ -96,7 +96,7 @@ namespace CodeSmith.Engine.Compiler
 			// a source file used to compile an assembly is deleted from the filesystem
 			// and we're using the OutputDirectory as the CacheDirectory.
 			if (useCacheAPI || String.IsNullOrEmpty(context.OutputDirectory))
-				context.OutputDirectory = context.CacheManager.GetCacheEntryDataDirectory(request.CacheKey);
+				context.OutputDirectory = context.CacheManager.GetCacheEntryDataDirectory(context.CacheKey);
 
 			// by default, don't keep the temp files
 			bool keepTempFiles = context.Request.KeepTempFiles.HasValue ? context.Request.KeepTempFiles.Value : (bool)context.Request.Debug;
