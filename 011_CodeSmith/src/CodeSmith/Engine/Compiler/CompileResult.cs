@@ -85,9 +85,9 @@ namespace CodeSmith.Engine.Compiler
 		/// <exception cref="InvalidOperationException">If <paramref name="typeName"/> does not exist in the compiled assembly.</exception>
 		public object CreateInstance(string typeName)
 		{
-			// Count includes warnings, unlike Success. A compile with only warnings still refuses
-			// to create instances.
-			if (Errors.Count > 0)
+			// Uses the same test as Success. A compile with only warnings can still create
+			// instances.
+			if (Errors.HasErrors)
 				throw new InvalidOperationException("Compile failed, can't create instance.");
 
 			// The type name is matched ignoring case. A missing type returns null here rather than
