@@ -34,6 +34,9 @@ namespace CodeSmith.Engine.Tests
 			Assert.IsNull(Util.GetMergeType("InsertClass"), "its assembly is not part of this code");
 			Assert.IsNull(Util.GetMergeType("Unknown"));
 			Assert.AreEqual(typeof(string), Util.GetMergeType("System.String"));
+			// The options' collection editor hands the edited list back as it is.
+			configuration.MergeStrategyAliases = configuration.MergeStrategyAliases;
+			Assert.AreEqual(typeof(InsertRegionMergeStrategy), Util.GetMergeType("InsertRegion"));
 			Assert.That(configuration.ConditionalCompilation, Does.Contain("CodeSmith80"));
 			Assert.AreEqual(typeof(XmlSchemaSerializer).FullName, configuration.PropertyDesignerMaps.Single(m => m.DataTypes.Contains("XmlSchema")).SerializerType);
 			Assert.IsTrue(Directory.Exists(Configuration.UserConfigurationDirectory));

@@ -342,9 +342,10 @@ namespace CodeSmith.Engine
 			if (String.IsNullOrEmpty(GetValue<string>("ProbingPath")))
 				ProbingPath = "bin;AddIns;SchemaProviders";
 
-			// Every LoadDefaults run turns this back on, including the one after a major or minor
-			// upgrade.
-			CustomerExperienceImprovementProgramEnabled = true;
+			// Turned on only when no value is stored, so a user's choice survives every
+			// LoadDefaults run, including the one after a major or minor upgrade.
+			if (String.IsNullOrEmpty(GetValue<string>("CustomerExperienceImprovementProgram")))
+				CustomerExperienceImprovementProgramEnabled = true;
 
 			_isLoadingDefaults = false;
 		}
@@ -612,6 +613,9 @@ namespace CodeSmith.Engine
 				if (value == null || value.Count == 0)
 					return;
 
+				if (ReferenceEquals(_mergeStrategyAliases, value))
+					return;
+
 				_mergeStrategyAliases.Clear();
 
 				foreach (MergeStrategyAlias mergeStrategyAlias in value)
@@ -696,6 +700,9 @@ namespace CodeSmith.Engine
 			{
 				if (ReferenceEquals(_conditionalCompilation, value))
 					return;
+
+				if (_conditionalCompilation == null)
+					_conditionalCompilation = new DelimitedStringCollection();
 
 				_conditionalCompilation.Clear();
 
