@@ -95,9 +95,9 @@ namespace CodeSmith.Engine
 		/// </summary>
 		public TimeSpan ElapsedTimeSpan
 		{
-			// TimeSpan ticks are 100 ns, so this matches real time only when the counter runs at
-			// 10,000,000 per second.
-			get { return new TimeSpan(ElapsedTicks); }
+			// TimeSpan ticks are 100 ns, so counter ticks are scaled by the counter frequency
+			// to match real time.
+			get { return new TimeSpan((long)(ElapsedSeconds * TimeSpan.TicksPerSecond)); }
 		}
 		
 		/// <summary>
