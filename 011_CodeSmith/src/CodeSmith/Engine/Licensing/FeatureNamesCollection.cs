@@ -46,7 +46,7 @@ namespace CodeSmith.Engine.Licensing
 		int GetArrayIndex(FeatureFlags flagOrFlags)
 		{
 			int result = -1;
-			for(int f = (int)flagOrFlags; 0 != f; f>>=1)
+			for(uint f = unchecked((uint)flagOrFlags); 0 != f; f>>=1)
 			{
 				++result;
 			}

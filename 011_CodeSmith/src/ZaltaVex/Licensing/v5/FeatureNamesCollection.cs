@@ -47,7 +47,7 @@ namespace ZaltaVex.Licensing.v5
         private int MapFlagIndex(FeatureFlags flag)
         {
             int index = -1;
-            for (int i = (int)flag; i != 0; i = i >> 1)
+            for (uint i = unchecked((uint)flag); i != 0; i = i >> 1)
             {
                 index++;
             }
