@@ -137,11 +137,10 @@ namespace ZaltaVex.Licensing.v5
 							//We read the base64 string as cdata.
 							//So we need to get past the EndElement
 							xmlReader.Read();
-							using(System.IO.MemoryStream stream = new System.IO.MemoryStream(buffer))
-							{
-								Image img = System.Drawing.Image.FromStream(stream);
-								this.Dictionary.Add(imageName, img);
-							}
+							// The stream must stay open for the lifetime of the image.
+							System.IO.MemoryStream stream = new System.IO.MemoryStream(buffer);
+							Image img = System.Drawing.Image.FromStream(stream);
+							this.Dictionary.Add(imageName, img);
 						}
 						break;
 					}
