@@ -48,7 +48,7 @@ namespace ZaltaVex.Licensing.v5
 		}
 
 		/// <summary>
-		/// Copies the edge sizes, scaling, text colour and push offsets. The bitmap reference is
+		/// Copies the edge sizes, scaling, text colour, text and push offsets. The bitmap reference is
 		/// shared, but the shadow is a fresh copy, so changing it does not affect the source skin.
 		/// </summary>
 		public Skin(Skin skin)
@@ -65,7 +65,11 @@ namespace ZaltaVex.Licensing.v5
 			_edgeScalingTop = skin._edgeScalingTop;
 			_edgeTopHeight = skin._edgeTopHeight;
 			_image = skin._image;
+			_imageEncoding = skin._imageEncoding;
+			_imageUrl = skin._imageUrl;
 			_textColor = skin._textColor;
+			_textOffsetX = skin._textOffsetX;
+			_textOffsetY = skin._textOffsetY;
 
 			_shadow.Changed -= OnShadowChanged;
 			// The copied shadow is subscribed, so its changes are forwarded through this skin's
@@ -363,7 +367,7 @@ namespace ZaltaVex.Licensing.v5
 				if (_downTextDeltaY != 1)
 					writer.WriteAttributeString("doy", XmlConvert.ToString(_downTextDeltaY));
 
-				if (_imageEncoding != null || _imageUrl != null)
+				if (_image != null || _imageEncoding != null || _imageUrl != null)
 				{
 					writer.WriteStartElement("Image"); // Image
 					// A URL takes precedence; when one is set, no inline image data is written.
@@ -397,7 +401,7 @@ namespace ZaltaVex.Licensing.v5
 		}
 
 		/// <summary>
-		/// Checks the cached encoding and URL, not the bitmap itself. includeSubObjects also counts
+		/// Checks the bitmap, the cached encoding and the URL. includeSubObjects also counts
 		/// a non-default shadow as custom.
 		/// </summary>
 		public bool ShouldSerialize(bool includeSubObjects)
@@ -416,6 +420,7 @@ namespace ZaltaVex.Licensing.v5
 			&& TextOffsetY == 0
 			&& DownTextDeltaX == 1
 			&& DownTextDeltaY == 1
+			&& _image == null
 			&& _imageEncoding == null
 			&& _imageUrl == null)
 			{
@@ -569,8 +574,8 @@ namespace ZaltaVex.Licensing.v5
 								// encoding the image again.
 								_imageEncoding = reader.ReadString();
 								reader.Read();
-								using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(_imageEncoding)))
-									_image = System.Drawing.Image.FromStream(stream) as Bitmap;
+								// The stream must stay open for the lifetime of the image.
+								_image = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(_imageEncoding))) as Bitmap;
 								reader.Read();
 							}
 							break;
