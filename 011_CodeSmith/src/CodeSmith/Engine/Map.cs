@@ -190,13 +190,19 @@ namespace CodeSmith.Engine
 			// listed twice when two of these folders coincide.
 			if (TemplateContext.Current != null && TemplateContext.Current.CodeTemplate != null)
 			{
-				fullPath = Path.Combine(TemplateContext.Current.CodeTemplate.CodeTemplateInfo.DirectoryName, mapName);
-				if (File.Exists(fullPath))
-					result.Add(fullPath);
+				if (TemplateContext.Current.CodeTemplate.CodeTemplateInfo != null)
+				{
+					fullPath = Path.Combine(TemplateContext.Current.CodeTemplate.CodeTemplateInfo.DirectoryName, mapName);
+					if (File.Exists(fullPath))
+						result.Add(fullPath);
+				}
 
-				fullPath = Path.Combine(TemplateContext.Current.RootCodeTemplate.CodeTemplateInfo.DirectoryName, mapName);
-				if (File.Exists(fullPath))
-					result.Add(fullPath);
+				if (TemplateContext.Current.RootCodeTemplate != null && TemplateContext.Current.RootCodeTemplate.CodeTemplateInfo != null)
+				{
+					fullPath = Path.Combine(TemplateContext.Current.RootCodeTemplate.CodeTemplateInfo.DirectoryName, mapName);
+					if (File.Exists(fullPath))
+						result.Add(fullPath);
+				}
 			}
 
 			// using a template data directory
