@@ -74,7 +74,11 @@ namespace CodeSmith.Engine
                 EnsureInnerDictionary();
                 return _description;
             }
-            set { _description = value; }
+            set
+            {
+                EnsureInnerDictionary();
+                _description = value;
+            }
         }
 
         public bool Reversed
@@ -89,10 +93,11 @@ namespace CodeSmith.Engine
                 EnsureInnerDictionary();
                 return _returnKeyWhenNotFound;
             }
-            // Not forcing the load here means a value set before first access is replaced when the
-            // file is parsed.
+            // Forcing the load here keeps a value set before first access from being replaced when
+            // the file is parsed.
             set
             {
+                EnsureInnerDictionary();
                 _returnKeyWhenNotFound = value;
             }
         }
