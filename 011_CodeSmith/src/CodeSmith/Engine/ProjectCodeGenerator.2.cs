@@ -612,9 +612,8 @@ namespace CodeSmith.Engine
                     if (!string.IsNullOrEmpty(replacedCSP.SingleOutput.Footer))
                         outputWriter.Write(StringUtil.NormalizeLineEndings(replacedCSP.SingleOutput.Footer));
 
-                    // A relative single-output path resolves against the current directory, which
-                    // was set to the project directory above.
-                    string path = Path.GetFullPath(replacedCSP.SingleOutput.Path);
+                    // A relative single-output path resolves against the project directory.
+                    string path = Path.GetFullPath(Path.Combine(rootDirectory, replacedCSP.SingleOutput.Path));
                     var preEventArgs = new OutputCancelEventArgs(path);
                     OnPreOutputWritten(preEventArgs);
                     // A PreOutputWritten handler can cancel the write, in which case no file is

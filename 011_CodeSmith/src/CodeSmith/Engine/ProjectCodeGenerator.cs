@@ -343,7 +343,7 @@ namespace CodeSmith.Engine
                     if (!String.IsNullOrEmpty(processedProject.SingleOutput.Footer))
                         innerMergedOutput.Write(StringUtil.NormalizeLineEndings(processedProject.SingleOutput.Footer));
                     
-                    string path = Path.GetFullPath(processedProject.SingleOutput.Path);
+                    string path = Path.GetFullPath(Path.Combine(currentTemplateDirectory, processedProject.SingleOutput.Path));
 
                     // Subscribers can cancel writing the combined file.
                     OutputCancelEventArgs ocea = new OutputCancelEventArgs(path);
