@@ -228,6 +228,10 @@ namespace CodeSmith.Engine
                                 OnOutputString("Failed to render output '{0}', path does not exist...\r\n", outputName);
 
                             failed++;
+                            success = false;
+
+                            if (project.StopOnError)
+                                break;
 
                             continue;
                         }
