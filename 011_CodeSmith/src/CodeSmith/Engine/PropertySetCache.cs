@@ -42,7 +42,7 @@ namespace CodeSmith.Engine
 
 		private static string GetCacheFile(CodeTemplate template)
 		{
-			if (template == null || template.CodeTemplateInfo == null)
+			if (template == null || template.CodeTemplateInfo == null || string.IsNullOrEmpty(template.CodeTemplateInfo.FullPath))
 				return null;
 
 			string propertySetCachePath = Configuration.Instance.PropertySetCacheDirectory;
