@@ -242,6 +242,7 @@ namespace CodeSmith.Engine.Remoting
 				var startInfo = new ProcessStartInfo(this.ExecutablePath, args);
 
 				this._remoteProcess = Process.Start(startInfo);
+				this._remoteProcess.EnableRaisingEvents = true;
 				this._remoteProcess.Exited += this.OnProcessExited;
 				
 				this._heartBeat.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
