@@ -123,7 +123,7 @@ namespace CodeSmith.Engine.Remoting
     public void SendMessageAsync(RemoteMessage message)
     {
       _queue.Enqueue(message);
-      Task.Factory.StartNew(SendMessage);
+      Task.Factory.StartNew(SendMessage).ContinueWith(t => RaiseProcessError(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public virtual void Start()
