@@ -144,6 +144,8 @@ namespace CodeSmith.Engine.Remoting
 			                             {
 				                             Logger.Log.Debug($"Generate() was called for file {TemplatePath}");
 
+				                             lock (_compileLock)
+				                             {
 				                             InternalCompile();
 
 				                             // Null here means the compile failed or produced no
@@ -255,6 +257,7 @@ namespace CodeSmith.Engine.Remoting
 				                             }
 
 				                             return result;
+				                             }
 			                             });
 		}
 
