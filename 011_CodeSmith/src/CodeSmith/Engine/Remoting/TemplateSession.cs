@@ -234,97 +234,100 @@ namespace CodeSmith.Engine.Remoting
             {
                 Logger.Log.Debug($"Generate() was called for file {TemplatePath}");
 
-                // Generate always goes through a compile first; null is returned when no usable
-                // template results.
-                InternalCompile();
-
-                if (Template == null || Template.CodeTemplateInfo == null) return null;
-
-                // Relative paths used by the template resolve against its own folder while it
-                // validates and renders; the previous directory is put back before returning.
-                var exe = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = Template.CodeTemplateInfo.DirectoryName;
-                Template.Validate();
-
-                var results = new GenerateTemplateResult
+                lock (_lock)
                 {
-                    ValidationErrors = Template.ValidationErrors,
-                    OutputType = Template.CodeTemplateInfo.OutputType,
-                    TemplatePath = TemplatePath,
-                    TemplatePropertySet = Template.SavePropertiesToXml(),
-                    Encoding = Template.GetEncoding(),
-                    Language = Template.CodeTemplateInfo.TargetLanguage
-                };
+                    // Generate always goes through a compile first; null is returned when no usable
+                    // template results.
+                    InternalCompile();
 
-                // Failures from GetFileName are ignored and DefaultFileName then stays unset.
-                try
-                {
-                    var defaultFileName = Template.GetFileName();
-                    if (!string.IsNullOrWhiteSpace(defaultFileName))
-                        results.DefaultFileName = defaultFileName;
-                }
-                catch { }
+                    if (Template == null || Template.CodeTemplateInfo == null) return null;
 
-                // Rendering is skipped when validation fails; the results carry the errors and no
-                // output.
-                if (Template.ValidationErrors.Count > 0)
-                {
-                    Environment.CurrentDirectory = exe;
+                    // Relative paths used by the template resolve against its own folder while it
+                    // validates and renders; the previous directory is put back before returning.
+                    var exe = Environment.CurrentDirectory;
+                    Environment.CurrentDirectory = Template.CodeTemplateInfo.DirectoryName;
+                    Template.Validate();
+
+                    var results = new GenerateTemplateResult
+                    {
+                        ValidationErrors = Template.ValidationErrors,
+                        OutputType = Template.CodeTemplateInfo.OutputType,
+                        TemplatePath = TemplatePath,
+                        TemplatePropertySet = Template.SavePropertiesToXml(),
+                        Encoding = Template.GetEncoding(),
+                        Language = Template.CodeTemplateInfo.TargetLanguage
+                    };
+
+                    // Failures from GetFileName are ignored and DefaultFileName then stays unset.
+                    try
+                    {
+                        var defaultFileName = Template.GetFileName();
+                        if (!string.IsNullOrWhiteSpace(defaultFileName))
+                            results.DefaultFileName = defaultFileName;
+                    }
+                    catch { }
+
+                    // Rendering is skipped when validation fails; the results carry the errors and no
+                    // output.
+                    if (Template.ValidationErrors.Count > 0)
+                    {
+                        Environment.CurrentDirectory = exe;
+                        return results;
+                    }
+                    Template.Progress.OnProgress += Process_OnProgress;
+                    Template.Progress.OnStatusChanged += Process_OnStatusChanged;
+                    try
+                    {
+                        results.Output = Template.RenderToString();
+                    }
+                    catch (CodeTemplateValidationException e)
+                    {
+                        // Errors raised during rendering are added to the template's list and Output
+                        // stays unset.
+                        foreach (ValidationError error in e.ValidationErrors)
+                            Template.ValidationErrors.Add(error);
+                    }
+                    catch (FileNotFoundException fnfe)
+                    {
+                        var match = _assemblyLoadRegex.Value.Match(fnfe.Message);
+                        // Only load failures that name an assembly and version are rewritten; others
+                        // rethrow unchanged.
+                        if (!match.Success) throw;
+
+                        var message = $"This template appears to use assemblies ({match.Groups["assembly"].Value} {match.Groups["ver"].Value}) that were designed for an earlier version of CodeSmith Generator. Please update to the latest version of the templates and / or update the assemblies.";
+                        var version = new Version(match.Groups["ver"].Value);
+
+                        // Replaced with an explanatory error only for this token and versions below
+                        // 6.0.0.0.
+                        if (fnfe.Message.Contains("9fd61cdb91609a7a") && version < new Version("6.0.0.0"))
+                            throw new ApplicationException(message, fnfe);
+
+                        throw;
+                    }
+                    catch (NotSupportedException e)
+                    {
+                        // One known legacy security policy failure is turned into guidance about files
+                        // flagged as downloaded.
+                        if (e.Message.Contains("In order to enable CAS policy for compatibility reasons") && e.Message.Contains("NetFx40_LegacySecurityPolicy"))
+                            throw new ApplicationException("One or more template resources may have been downloaded from the Web. If a archive or assembly has been downloaded from the Web, it is flagged by Windows as being a Web file, even if it resides on the local computer. This has prevented you from successfully generating. Please change this designation by changing the file properties and regenerate. See http://go.microsoft.com/fwlink/?LinkId=179545 for more information.", e);
+
+                        throw;
+                    }
+                    finally
+                    {
+                        // Handlers are detached and the directory restored even when rendering throws.
+                        Template.Progress.OnProgress -= Process_OnProgress;
+                        Template.Progress.OnStatusChanged -= Process_OnStatusChanged;
+                        Environment.CurrentDirectory = exe;
+                    }
+
+                    // Also reached after render-time validation errors, so that property set is cached
+                    // as well.
+                    if (UsePropertySetCache)
+                        PropertySetCache.SavePropertySetToCache(Template);
+
                     return results;
                 }
-                Template.Progress.OnProgress += Process_OnProgress;
-                Template.Progress.OnStatusChanged += Process_OnStatusChanged;
-                try
-                {
-                    results.Output = Template.RenderToString();
-                }
-                catch (CodeTemplateValidationException e)
-                {
-                    // Errors raised during rendering are added to the template's list and Output
-                    // stays unset.
-                    foreach (ValidationError error in e.ValidationErrors)
-                        Template.ValidationErrors.Add(error);
-                }
-                catch (FileNotFoundException fnfe)
-                {
-                    var match = _assemblyLoadRegex.Value.Match(fnfe.Message);
-                    // Only load failures that name an assembly and version are rewritten; others
-                    // rethrow unchanged.
-                    if (!match.Success) throw;
-
-                    var message = $"This template appears to use assemblies ({match.Groups["assembly"].Value} {match.Groups["ver"].Value}) that were designed for an earlier version of CodeSmith Generator. Please update to the latest version of the templates and / or update the assemblies.";
-                    var version = new Version(match.Groups["ver"].Value);
-
-                    // Replaced with an explanatory error only for this token and versions below
-                    // 6.0.0.0.
-                    if (fnfe.Message.Contains("9fd61cdb91609a7a") && version < new Version("6.0.0.0"))
-                        throw new ApplicationException(message, fnfe);
-
-                    throw;
-                }
-                catch (NotSupportedException e)
-                {
-                    // One known legacy security policy failure is turned into guidance about files
-                    // flagged as downloaded.
-                    if (e.Message.Contains("In order to enable CAS policy for compatibility reasons") && e.Message.Contains("NetFx40_LegacySecurityPolicy"))
-                        throw new ApplicationException("One or more template resources may have been downloaded from the Web. If a archive or assembly has been downloaded from the Web, it is flagged by Windows as being a Web file, even if it resides on the local computer. This has prevented you from successfully generating. Please change this designation by changing the file properties and regenerate. See http://go.microsoft.com/fwlink/?LinkId=179545 for more information.", e);
-
-                    throw;
-                }
-                finally
-                {
-                    // Handlers are detached and the directory restored even when rendering throws.
-                    Template.Progress.OnProgress -= Process_OnProgress;
-                    Template.Progress.OnStatusChanged -= Process_OnStatusChanged;
-                    Environment.CurrentDirectory = exe;
-                }
-
-                // Also reached after render-time validation errors, so that property set is cached
-                // as well.
-                if (UsePropertySetCache)
-                    PropertySetCache.SavePropertySetToCache(Template);
-
-                return results;
             });
         }
 
@@ -381,8 +384,11 @@ namespace CodeSmith.Engine.Remoting
 
                 // A fresh instance drops all current values; without a prior compile nothing
                 // changes.
-                if (LastCompileResult != null)
-                    Template = LastCompileResult.CreateTemplateInstance();
+                lock (_lock)
+                {
+                    if (LastCompileResult != null)
+                        Template = LastCompileResult.CreateTemplateInstance();
+                }
             });
         }
 
