@@ -110,6 +110,15 @@ namespace CodeSmith.Engine.Tests
 			fromString.FileName = path;
 			Assert.AreEqual(_folder.Path, CodeSmithProject.ReplaceVariables(fromString).PropertySets[0].Properties["Dir"].Value);
 			Assert.AreEqual("[Default Output (0)]", fromString.PropertySets[0].DisplayName);
+
+			// A variable's markup characters stay text, and a project with no sets saves.
+			CodeSmithProject marked = CodeSmithProject.LoadFromString(
+				$"<codeSmith xmlns=\"{Ns}\"><variables><add key=\"Password\" value=\"a&amp;b&lt;c\" /></variables>" +
+				"<propertySets><propertySet><property name=\"Password\">$(Password)</property></propertySet></propertySets></codeSmith>", false);
+			marked.FileName = path;
+			Assert.AreEqual("a&b<c", CodeSmithProject.ReplaceVariables(marked).PropertySets[0].Properties["Password"].Value);
+			new CodeSmithProject { FileName = saved }.SaveFile(saved);
+			Assert.AreEqual(0, CodeSmithProject.LoadFile(saved).PropertySets.Count);
 		}
 
 		[Test]

@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -316,9 +317,8 @@ namespace CodeSmith.Engine.Schema
                 _defaultTemplate.Path = PathHelper.RelativePathTo(basePath, _defaultTemplate.Path);
             }
 
-            // This loop and the other set loops assume _propertySets was created first, through
-            // the getter or by deserialization.
-            foreach (PropertySet propertySet in _propertySets)
+            // This loop reads through the getter, so the collection is created if missing.
+            foreach (PropertySet propertySet in PropertySets)
             {
                 if (!string.IsNullOrEmpty(propertySet.Output) && Path.IsPathRooted(propertySet.Output))
                 {
@@ -339,9 +339,9 @@ namespace CodeSmith.Engine.Schema
         /// </summary>
         public void UpdateDisplayNames()
         {
-            for (int index = 0; index < _propertySets.Count; index++)
+            for (int index = 0; index < PropertySets.Count; index++)
             {
-                var propertySet = _propertySets[index];
+                var propertySet = PropertySets[index];
                 if (!string.IsNullOrEmpty(propertySet.Name))
                 {
                     propertySet.DisplayName = propertySet.Name;
@@ -380,7 +380,7 @@ namespace CodeSmith.Engine.Schema
                 return;
 
             var removeList = new List<Property>();
-            foreach (PropertySet propertySet in _propertySets)
+            foreach (PropertySet propertySet in PropertySets)
             {
                 removeList.Clear();
                 foreach (Property property in propertySet.Properties)
@@ -519,11 +519,11 @@ namespace CodeSmith.Engine.Schema
                 csp.Variables["PropertiesFilePath"].Value = csp.FileName;
             }
 
-            // A value here is substituted as raw text into XML. A value holding markup characters
-            // changes the document that is parsed back.
+            // A value here is escaped before it is substituted into XML, so markup characters
+            // in it are kept as text.
             foreach (Variable variable in csp.Variables)
             {
-                sb.Replace(variable.KeyFormated, variable.Value);
+                sb.Replace(variable.KeyFormated, SecurityElement.Escape(variable.Value));
             }
 
             // The result is a new instance, and the reload passes false so this method is not
