@@ -15,7 +15,7 @@ namespace CodeSmith.Engine
         /// </summary>
         public static TemplateContext SetContext(CodeTemplate template)
         {
-            // Dispose nulls the shared field, so it must be rebuilt before use.
+            // Rebuild the shared field if it is missing before use.
             if (_templateContext == null)
                 _templateContext = new ThreadLocal<TemplateContext>();
 
@@ -85,20 +85,19 @@ namespace CodeSmith.Engine
         }
 
         /// <summary>
-        /// Pops one level; once the stack is empty the thread-local holder is disposed and cleared,
-        /// so Current then returns null.
+        /// Pops one level; once the stack is empty this thread's value in the holder is cleared,
+        /// so Current then returns null on this thread.
         /// </summary>
         public void Dispose()
         {
             if (_templateStack.Count > 0)
                 _templateStack.Pop();
 
-            // The holder is a single static field, so clearing it here drops the contexts of every
-            // thread, not just this one.
+            // The holder is a single static field, so only this thread's value is cleared here;
+            // other threads keep their contexts.
             if (_templateStack.Count == 0 && _templateContext != null)
             {
-                _templateContext.Dispose();
-                _templateContext = null;
+                _templateContext.Value = null;
             }            
         }
 
