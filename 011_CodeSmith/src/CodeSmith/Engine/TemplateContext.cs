@@ -94,12 +94,11 @@ namespace CodeSmith.Engine
 				if (Stack.Count > 0)
 					Stack.Pop();
 
-				// Once the stack empties the holder is cleared, and the next SetContext creates a
-				// new one.
+				// Once the stack empties this thread's context is cleared, and the next SetContext
+				// creates a new one.
 				if (Stack.Count == 0 && threadLocal != null)
 				{
-					threadLocal.Dispose();
-					threadLocal = null;
+					threadLocal.Value = null;
 				}
 			}
 		}
