@@ -311,9 +311,10 @@ namespace CodeSmith.Engine
 
             //check if an instance of this template file was already parsed
             //if so, return that one to prevent infinite loops!
-            if(!string.IsNullOrWhiteSpace(fullPath) && _parsedTemplates.ContainsKey(fullPath) && _parsedTemplates[fullPath].Target != null)
+            TemplateParseResult cachedResult;
+            if(!string.IsNullOrWhiteSpace(fullPath) && _parsedTemplates.ContainsKey(fullPath) && _parsedTemplates[fullPath].TryGetTarget(out cachedResult))
             {
-                return _parsedTemplates[fullPath].Target;
+                return cachedResult;
             }
 
             TemplateParseResult result = new TemplateParseResult();
@@ -393,7 +394,7 @@ namespace CodeSmith.Engine
                 // template keeps a null value in SubTemplates.
                 if(rootTemplateResult.Errors.Count(e => e.IsError) < 25)
                 {
-                    TemplateParseResult r = ParseCore(subTemplate, rootTemplateResult);
+                    TemplateParseResult r = ParseCore(fullPathToUse, rootTemplateResult);
                     rootTemplateResult.SubTemplates[fullPathToUse] = r;
                     result.SubTemplates[fullPathToUse] = r;
                 }
@@ -402,7 +403,7 @@ namespace CodeSmith.Engine
             // Registered only after its sub templates are parsed, so during the recursion above
             // this template is not yet in _parsedTemplates. Repeats among nested templates are
             // stopped by the SubTemplates check instead.
-            _parsedTemplates[fullPath] = result;
+            _parsedTemplates[fullPath] = new WeakReference<TemplateParseResult>(result);
 
             return result;
         }
