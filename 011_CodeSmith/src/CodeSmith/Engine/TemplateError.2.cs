@@ -220,8 +220,8 @@ namespace CodeSmith.Engine
 
         public override int GetHashCode()
         {
-            return (FilePath != null ? FilePath.GetHashCode() : 0) ^
-                   (Description != null ? Description.GetHashCode() : 0) ^
+            return (FilePath != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(FilePath) : 0) ^
+                   (Description != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Description) : 0) ^
                    PositionRange.GetHashCode() ^
                    Type.GetHashCode() ^
                    (ErrorNumber != null ? ErrorNumber.GetHashCode() : 0) ^

@@ -258,11 +258,11 @@ namespace CodeSmith.Engine
 		public override int GetHashCode()
 		{
 			return ((SourceFilePath != null ?
-				SourceFilePath.GetHashCode()
+				StringComparer.OrdinalIgnoreCase.GetHashCode(SourceFilePath)
 				: 0) ^ (FilePath != null
-					? FilePath.GetHashCode()
+					? StringComparer.OrdinalIgnoreCase.GetHashCode(FilePath)
 					: 0) ^ (Description != null
-						? Description.GetHashCode()
+						? StringComparer.OrdinalIgnoreCase.GetHashCode(Description)
 						: 0) ^ PositionRange.GetHashCode() ^ Type.GetHashCode() ^ (ErrorNumber != null
 							? ErrorNumber.GetHashCode()
 							: 0) ^ Level.GetHashCode());
