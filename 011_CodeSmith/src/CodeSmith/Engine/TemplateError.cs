@@ -24,6 +24,7 @@ namespace CodeSmith.Engine
 		{
 			SourceFilePath = !string.IsNullOrEmpty(filePath) ? filePath : error.SourceFilePath;
 			FilePath = string.IsNullOrEmpty(error.FilePath) ? filePath : error.FilePath;
+			ErrorNumber = error.ErrorNumber;
 			Description = error.Description;
 			Level = error.Level;
 			Type = error.Type;
