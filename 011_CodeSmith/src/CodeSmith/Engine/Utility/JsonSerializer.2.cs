@@ -3,6 +3,7 @@ using System.IO;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 
 namespace CodeSmith.Engine.Utility
 {
@@ -86,6 +87,7 @@ namespace CodeSmith.Engine.Utility
                 using (BsonReader reader = new BsonReader(stream))
                 {
                     Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
+                    reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
                     instance = serializer.Deserialize<T>(reader);
                 }
             }
@@ -97,11 +99,12 @@ namespace CodeSmith.Engine.Utility
         {
             T instance;
 
-            using (var stream = new FileStream(path, FileMode.Open))
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (BsonReader reader = new BsonReader(stream))
                 {
                     Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
+                    reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
                     instance = serializer.Deserialize<T>(reader);
                 }
             }
