@@ -474,10 +474,11 @@ namespace CodeSmith.Engine.Utility
 			if (subKey == null || destinationSubKey == null)
 				throw new ArgumentException("SubKey or NewSubKey is missing a value.");
 
-			// The source tree is deleted even when the copy returned null, so a failed copy still
-			// removes the original.
+			// The source tree is deleted only when the copy succeeded, so a failed copy keeps the
+			// original.
 			RegistryKey result = CopySubKey(hiveKey, subKey, destinationSubKey);
-			DeleteSubKeyTree(hiveKey, subKey);
+			if (result != null)
+				DeleteSubKeyTree(hiveKey, subKey);
 
 			return result;
 		}
@@ -675,10 +676,9 @@ namespace CodeSmith.Engine.Utility
 
 					foreach (string subKeyName in key.GetSubKeyNames())
 					{
-						// Each child is opened relative to hiveKey rather than key, and the path
-						// returned below is subKey + subKeyName with no separator, so only one
-						// level below subKey is searched.
-						using (RegistryKey k = hiveKey.OpenSubKey(subKeyName))
+						// Each child is opened relative to key, and only one level below subKey
+						// is searched.
+						using (RegistryKey k = key.OpenSubKey(subKeyName))
 						{
 							// Children with no values are skipped before their names are listed.
 							if (k == null || k.ValueCount == 0)
@@ -689,7 +689,7 @@ namespace CodeSmith.Engine.Utility
 							{
 								var keyValue = k.GetValue(name, "NOTFOUND");
 								if (keyValue != null && value == keyValue.ToString())
-									return subKey + subKeyName;
+									return String.IsNullOrEmpty(subKey) ? subKeyName : subKey + "\\" + subKeyName;
 							}
 
 							k.Close();
