@@ -527,7 +527,8 @@ namespace CodeSmith.Engine.Utility
             // source tree is removed.
             RegistryKey copy = CopySubKey(hiveKey, subKey, destinationSubKey);
 
-            DeleteSubKeyTree(hiveKey, subKey);
+            if (copy != null)
+                DeleteSubKeyTree(hiveKey, subKey);
 
             return copy;
 		}
@@ -733,7 +734,7 @@ namespace CodeSmith.Engine.Utility
 
                     foreach (string subkeyName in subKeys)
                     {
-                        using (RegistryKey sub = hiveKey.OpenSubKey(subkeyName))
+                        using (RegistryKey sub = registryKey.OpenSubKey(subkeyName))
                         {
                             if (sub == null || sub.ValueCount == 0)
                                 continue;
@@ -745,7 +746,7 @@ namespace CodeSmith.Engine.Utility
                                 object match = sub.GetValue(name, "NOTFOUND");
 
                                 if (match != null && value == match.ToString())
-                                    return subKey + subkeyName;
+                                    return string.IsNullOrEmpty(subKey) ? subkeyName : subKey + @"\" + subkeyName;
                             }
 
                             sub.Close();
