@@ -82,6 +82,10 @@ namespace CodeSmith.Engine.Tests
 			StringAssert.Contains("public partial class Order", result.Source);
 			StringAssert.Contains("public class StringCollection : System.Collections.Generic.List<string>", result.Source);
 			StringAssert.DoesNotContain("namespace _CST", result.Source, "the types alone");
+
+			// Names beyond ASCII are kept.
+			result = XsdHelper.GenerateCodeForSchemaTypes(null, OrderSchema.Replace("\"Item\"", "\"Straße\""), OutputLanguage.CS, error => Assert.Fail(error.Description));
+			StringAssert.Contains("Straße", result.Source);
 		}
 
 		[Test]

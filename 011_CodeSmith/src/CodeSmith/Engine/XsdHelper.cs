@@ -279,8 +279,8 @@ namespace CodeSmith.Engine
 			}
 			else
 			{
-				// Characters outside ASCII become '?' under this encoding before parsing.
-				using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(content)))
+				// The content is encoded as UTF-8 before parsing so all characters are kept.
+				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(content)))
 				using (var reader = CreateSafeReader(stream))
 				{
 					schema = XmlSchema.Read(reader, null);
