@@ -103,7 +103,7 @@ namespace Directives
             var attributes = new List<AttributeDefinition>();
 
             attributes.Add(new AttributeDefinition("Name", @"The name of the XML property.", CompletionInfo.None, true));
-            attributes.Add(new AttributeDefinition("Schema", @"The XSD schema to use for the XML property. (If not specified, XmlDocument will be used.)", CompletionInfo.FilteredFilePath(""), true));
+            attributes.Add(new AttributeDefinition("Schema", @"The XSD schema to use for the XML property. (If not specified, XmlDocument will be used.)", CompletionInfo.FilteredFilePath(""), false));
             attributes.Add(new AttributeDefinition("Default", @"Default value of the property.", CompletionInfo.InitializerExpression, false));
             attributes.Add(new AttributeDefinition("Optional", @"Whether the property is optional or not.", CompletionInfo.Boolean, false));
             attributes.Add(new AttributeDefinition("Category", @"Category for the template property.", CompletionInfo.Category, false));
