@@ -1015,9 +1015,9 @@ namespace ZaltaVex.Licensing.v5
 				else if (InvokeRequired)
 				{
 					if (form.IsHandleCreated)
-						return (DialogResult)Invoke(new ShowDialogWithEffectsDelegate(ShowDialogWithEffects), form);
+						return form.ShowDialog();
 					else
-						return form.ShowDialog(this);
+						return (DialogResult)Invoke(new ShowDialogWithEffectsDelegate(ShowDialogWithEffects), form);
 				}
 				else
 					return form.ShowDialog(this);
