@@ -76,7 +76,10 @@ namespace ZaltaVex.Licensing.v5
             foreach (System.Collections.DictionaryEntry entry in theme._properties.Dictionary)
                 _properties.Dictionary.Add(entry.Key, entry.Value);
 			if (theme._buttonSkin != null)
+			{
 				_buttonSkin = new Skin(theme._buttonSkin);
+				_buttonSkin.Changed += new EventHandler(_buttonSkin_Changed);
+			}
 
 			if (newBase != Color.Empty)
 				this.SetBaseColor(newBase, false);
@@ -243,6 +246,7 @@ namespace ZaltaVex.Licensing.v5
 			reader.MoveToContent();
 			// A missing attribute yields null, which clears any earlier location.
 			_formIconLocation = reader.GetAttribute("formIconLocation");
+			_formIcon = null;
 			if (reader.Name == "Theme" && !reader.IsEmptyElement)
 			{
 				reader.Read();
