@@ -221,16 +221,20 @@ namespace CodeSmith.Insight.Client.Configuration
 
 			using (var reader = XmlReader.Create(stream))
 			{
-				while (reader.Read())
+				while (!reader.EOF)
 				{
-					if (reader.NodeType != XmlNodeType.Element) continue;
+					if (reader.NodeType != XmlNodeType.Element || (reader.Name != "configuration" && reader.Name != "rule"))
+					{
+						reader.Read();
+						continue;
+					}
 
 					switch (reader.Name)
 					{
 						case "configuration":
 							var name = reader.GetAttribute("name");
-							// This moves the reader past the element. The loop's next Read then
-							// continues from there.
+							// This moves the reader past the element. The loop then continues
+							// from the node it lands on.
 							var value = reader.ReadElementContentAsString();
 
 							// Inside the switch, continue moves on to the next node of the while
