@@ -35,7 +35,7 @@ namespace CodeSmith.Insight.Client.Diagnostics
             var limit = InsightManager.Current.Configuration.RecentHistoryLogLimit;
             InnerList.Enqueue(message);
 
-            while (InnerList.Count > limit)
+            while (InnerList.Count > 0 && InnerList.Count > limit)
             {
                 InnerList.Dequeue();
             }
