@@ -75,6 +75,18 @@ namespace CodeSmith.Insight.Client.Tests
 		}
 
 		[Test]
+		public void FeedbackWithNoDescriptionStaysOnItsStepAndSendsNothing()
+		{
+			Fixture.Find<TextBox>(SearchControl).Text = "No detail";
+			Next();
+			int sent = Fixture.Server.Cases.Count();
+			Next();
+
+			Assert.IsTrue(_dialog.Visible);
+			Assert.AreEqual(sent, Fixture.Server.Cases.Count());
+		}
+
+		[Test]
 		public void SearchFindsCasesOfTheTabsTypeAndVotingCountsAVote()
 		{
 			SubmitFeedback(0, "Export the schema to PDF");

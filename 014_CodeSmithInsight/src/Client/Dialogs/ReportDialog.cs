@@ -143,7 +143,9 @@ namespace CodeSmith.Insight.Client.Dialogs
 
 		private bool SendFeedback()
 		{
-			if (!_submitReportControl.Validate())
+			// Title and description are required: every box shows its error, and the step stays
+			// while either is empty.
+			if (!_submitReportControl.ValidateChildren() || _submitReportControl.titleTextBox.TextLength == 0 || _submitReportControl.descriptionTextBox.TextLength == 0)
 				return false;
 
 			var data = InsightManager.Current.CreateCase();
