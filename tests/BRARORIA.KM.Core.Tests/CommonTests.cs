@@ -44,6 +44,11 @@ namespace BRARORIA.KM.Core.Tests
                 Assert.AreEqual("Cabinet", copy.Name);
                 Assert.AreEqual("first", copy.Desc);
             }
+
+            // Text beyond ASCII comes back as it was.
+            var named = new CabinetInfo { ID = Guid.NewGuid(), Name = "文件柜", Desc = "Café" };
+            Assert.AreEqual("文件柜", Serializer<CabinetInfo>.DeserializeFromXml(Serializer<CabinetInfo>.SerializeToXml(named)).Name);
+            Assert.AreEqual("Café", Utility.JsonToDataContract<CabinetInfo>(Utility.DataContractToJson(named)).Desc);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace BRARORIA.KM.Core.Common
             MemoryStream ms = new MemoryStream();
             xsSubmit.Serialize(ms, instance);
             byte[] bytes = ms.ToArray();
-            // Decoding as ASCII turns non-ASCII text into '?'.
-            resultXml = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
+            // The serializer writes UTF-8, so decode as UTF-8 to keep non-ASCII text.
+            resultXml = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             ms.Close();
             return resultXml;
         }
@@ -30,8 +30,8 @@ namespace BRARORIA.KM.Core.Common
             T t = default(T);
 
             XmlSerializer xsrs = new XmlSerializer(typeof(T));
-            // Non-ASCII characters become '?' before parsing.
-            var buffer = System.Text.Encoding.ASCII.GetBytes(xmlString);
+            // Encoded as UTF-8 so non-ASCII characters survive parsing.
+            var buffer = System.Text.Encoding.UTF8.GetBytes(xmlString);
             MemoryStream ms = new MemoryStream(buffer);
             t = (T)xsrs.Deserialize(ms);
             ms.Close();
