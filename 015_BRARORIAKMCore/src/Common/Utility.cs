@@ -45,9 +45,9 @@ namespace BRARORIA.KM.Core.Common
             T t = default(T);
 
             DataContractJsonSerializer dcrs = new DataContractJsonSerializer(typeof(T));
-            // Input is encoded as ASCII, so any character outside that range becomes '?' before
-            // parsing.
-            var buffer = System.Text.Encoding.ASCII.GetBytes(value);
+            // Input is encoded as UTF-8, so characters outside the ASCII range are kept intact
+            // for parsing.
+            var buffer = System.Text.Encoding.UTF8.GetBytes(value);
             MemoryStream ms = new MemoryStream(buffer);
             t = (T)dcrs.ReadObject(ms);
             ms.Close();
