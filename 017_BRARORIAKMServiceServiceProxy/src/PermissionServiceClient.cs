@@ -122,40 +122,56 @@ namespace BRARORIA.KM.Service.ServiceProxy
             var proxy = new PermissionServiceClient();
             GetOwnershipResourceListResponse responseForOwnershipResourceList;
             Guid objectID = request.Body.ResourceID;
-            if (ownershipResourceListResponses.ContainsKey(objectID))
-            {
-                responseForOwnershipResourceList = ownershipResourceListResponses[objectID];
-            }
-            else
-            {
-                GetOwnershipResourceListRequest requestForOwnershipResourceList = new GetOwnershipResourceListRequest();
-                requestForOwnershipResourceList.Body = new GetOwnershipResourceListCriteria { ResourceID = objectID };
-                responseForOwnershipResourceList = proxy.GetOwnershipResourceList(requestForOwnershipResourceList);
-                // The response is cached even when it is null, so a null answer for a resource
-                // sticks for the life of this instance.
-                ownershipResourceListResponses.Add(objectID, responseForOwnershipResourceList);
-            }
-
             // Starts empty so that a user with no position data simply matches no user, position
             // or post entries.
             List<UserPositionInfo> positions = new List<UserPositionInfo>();
             Guid userID = request.Body.UserID;
-            if (userPositions.ContainsKey(userID))
+            try
             {
-                positions = userPositions[userID];
-            }
-            else
-            {
-                Request<Guid> userPositionListRequest = new Request<Guid>();
-                userPositionListRequest.Body = userID;
-                Response<List<UserPositionInfo>> userPositionListResponse = proxy.GetUserPositionList(userPositionListRequest);
-                // The cache entry is written only for a non-null body, so a failed or empty lookup
-                // is retried on the next call.
-                if (userPositionListResponse != null && userPositionListResponse.Body != null)
+                if (ownershipResourceListResponses.ContainsKey(objectID))
                 {
-                    userPositions.Add(userID, userPositionListResponse.Body);
-                    positions = userPositionListResponse.Body;
+                    responseForOwnershipResourceList = ownershipResourceListResponses[objectID];
                 }
+                else
+                {
+                    GetOwnershipResourceListRequest requestForOwnershipResourceList = new GetOwnershipResourceListRequest();
+                    requestForOwnershipResourceList.Body = new GetOwnershipResourceListCriteria { ResourceID = objectID };
+                    responseForOwnershipResourceList = proxy.GetOwnershipResourceList(requestForOwnershipResourceList);
+                    // The response is cached even when it is null, so a null answer for a resource
+                    // sticks for the life of this instance.
+                    ownershipResourceListResponses.Add(objectID, responseForOwnershipResourceList);
+                }
+
+                List<UserPositionInfo> cachedPositions;
+                bool isCached;
+                lock (userPositions)
+                {
+                    isCached = userPositions.TryGetValue(userID, out cachedPositions);
+                }
+                if (isCached)
+                {
+                    positions = cachedPositions;
+                }
+                else
+                {
+                    Request<Guid> userPositionListRequest = new Request<Guid>();
+                    userPositionListRequest.Body = userID;
+                    Response<List<UserPositionInfo>> userPositionListResponse = proxy.GetUserPositionList(userPositionListRequest);
+                    // The cache entry is written only for a non-null body, so a failed or empty lookup
+                    // is retried on the next call.
+                    if (userPositionListResponse != null && userPositionListResponse.Body != null)
+                    {
+                        lock (userPositions)
+                        {
+                            userPositions[userID] = userPositionListResponse.Body;
+                        }
+                        positions = userPositionListResponse.Body;
+                    }
+                }
+            }
+            finally
+            {
+                CloseProxy(proxy);
             }
 
             bool hasPermission = false;
@@ -315,6 +331,27 @@ namespace BRARORIA.KM.Service.ServiceProxy
             }
             // Reached only when no entry decided, so hasPermission is still false.
             return new HasPermissionResponse { Body = new HasPermissionResponse.HasPermissionBody { Result = hasPermission} };
+        }
+
+        private static void CloseProxy(PermissionServiceClient proxy)
+        {
+            if (proxy.State == CommunicationState.Faulted)
+            {
+                proxy.Abort();
+                return;
+            }
+            try
+            {
+                proxy.Close();
+            }
+            catch (CommunicationException)
+            {
+                proxy.Abort();
+            }
+            catch (TimeoutException)
+            {
+                proxy.Abort();
+            }
         }
 
         public GetPermissionListResponse GetPermissionList(GetPermissionListRequest request)
