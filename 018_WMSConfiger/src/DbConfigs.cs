@@ -166,20 +166,20 @@ namespace WMSConfiger
         /// <returns>是否成功</returns>
         public static bool TryConnection(DbType dbtype, string connstr)
         {
-            // Constructing the connection is outside the try, so a malformed connection string
-            // throws instead of returning false.
-            System.Data.Common.DbConnection conn;
-            // Only Access selects OleDb. Every other type is treated as SQL Server.
-            if (dbtype == DbType.Access)
-            {
-                conn = new System.Data.OleDb.OleDbConnection(connstr);
-            }
-            else
-            {
-                conn = new System.Data.SqlClient.SqlConnection(connstr);
-            }
+            // Constructing the connection is inside the try, so a malformed connection string
+            // returns false.
+            System.Data.Common.DbConnection conn = null;
             try
             {
+                // Only Access selects OleDb. Every other type is treated as SQL Server.
+                if (dbtype == DbType.Access)
+                {
+                    conn = new System.Data.OleDb.OleDbConnection(connstr);
+                }
+                else
+                {
+                    conn = new System.Data.SqlClient.SqlConnection(connstr);
+                }
                 conn.Open();
                 return true;
             }
@@ -190,7 +190,10 @@ namespace WMSConfiger
             finally
             {
                 // Runs on success too, after the return value is decided.
-                conn.Close();
+                if (conn != null)
+                {
+                    conn.Close();
+                }
             }
         }
 
@@ -257,9 +260,10 @@ namespace WMSConfiger
             sqlString.AppendFormat("CREATE DATABASE [{0}] ON  PRIMARY (NAME = N'{2}', FILENAME = N'{1}\\{2}.mdf',SIZE = 2304KB , MAXSIZE = UNLIMITED, FILEGROWTH = 1024KB)", quotedName, literalPath, literalName);
             sqlString.AppendFormat(" LOG ON (NAME = N'{0}_log', FILENAME = N'{1}\\{0}_log.ldf',SIZE = 576KB ,MAXSIZE = 2GB, FILEGROWTH =10%)", literalName, literalPath);
 
-            SqlConnection sqlconn = new SqlConnection(connString.ToString());
+            SqlConnection sqlconn = null;
             try
             {
+                sqlconn = new SqlConnection(connString.ToString());
                 sqlconn.Open();
                 SqlCommand sqlcmd = new SqlCommand();
                 sqlcmd.Connection = sqlconn;
@@ -277,7 +281,8 @@ namespace WMSConfiger
             }
             finally
             {
-                sqlconn.Close();
+                if (sqlconn != null)
+                    sqlconn.Close();
             }
         }
         #endregion

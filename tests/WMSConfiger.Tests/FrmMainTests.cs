@@ -153,6 +153,8 @@ namespace WMSConfiger.Tests
             Assert.AreEqual(new[] { "测试连接失败" }, Dialogs.Answer(() => Click(form, "btnTry")));
             Fill(form, dataSource, User, Password, "nodb_" + Suffix, "FP_");
             Assert.AreEqual(new[] { "测试连接失败" }, Dialogs.Answer(() => Click(form, "btnTry")));
+            Fill(form, dataSource, User, Password, Db + ";Bogus=1", "FP_");
+            Assert.AreEqual(new[] { "测试连接失败" }, Dialogs.Answer(() => Click(form, "btnTry")));
         }
 
         [Test]
