@@ -36,8 +36,8 @@ namespace CodeSmith.Gui
 				[DllImport("user32.dll", CharSet = CharSet.Ansi)]
 				internal static extern IntPtr CreateWindowEx(int exStyle, string className, string windowName, int style, int posX, int posY, int width, int height, IntPtr parent, IntPtr menu, IntPtr instance, IntPtr param);
 				#endregion
-				private IntPtr messageBoxHanlde = IntPtr.Zero;
-				private IntPtr btnDontAskAgainHanlde = IntPtr.Zero;
+				private IntPtr messageBoxHandle = IntPtr.Zero;
+				private IntPtr btnDontAskAgainHandle = IntPtr.Zero;
 				private bool dontAskAgainChanged = false;
 				/// <summary>
 				/// The watcher created here is replaced by BindEvents before it is ever used, so
@@ -281,7 +281,7 @@ namespace CodeSmith.Gui
 						if (e.IsDialog)
 						{
 								recursing = false;
-								messageBoxHanlde = e.Handle;
+								messageBoxHandle = e.Handle;
 						}
 
 				}
@@ -291,20 +291,20 @@ namespace CodeSmith.Gui
 				/// </summary>
 				private void hookMessage(object o, WindowEventArgs e)
 				{
-						if ((IntPtr)e.Handle == messageBoxHanlde)
+						if (e.Handle == messageBoxHandle)
 						{
 								recursing = false;
-								messageBoxHanlde = IntPtr.Zero;
+								messageBoxHandle = IntPtr.Zero;
 								// 0x00F0 queries the check state, and 1 means checked. The ticked
 								// flag is only ever set to true here, never cleared.
 								// On Mono the check box is a control of this program (see unHookMessage).
-								CheckBox checkBox = Control.FromHandle(btnDontAskAgainHanlde) as CheckBox;
+								CheckBox checkBox = Control.FromHandle(btnDontAskAgainHandle) as CheckBox;
 								if (checkBox != null)
 								{
 										if (checkBox.Checked) dontAskAgainChanged = true;
 								}
 								else
-								if (1 == (int)SendMessage(btnDontAskAgainHanlde, 0x00F0, IntPtr.Zero, IntPtr.Zero))
+								if (1 == (int)SendMessage(btnDontAskAgainHandle, 0x00F0, IntPtr.Zero, IntPtr.Zero))
 								{
 										dontAskAgainChanged = true;
 								}
@@ -318,7 +318,7 @@ namespace CodeSmith.Gui
 				/// </summary>
 				private void unHookMessage(object o, WindowEventArgs e)
 				{
-						if ((IntPtr)messageBoxHanlde != e.Handle)
+						if (messageBoxHandle != e.Handle)
 								return;
 						if (recursing) return;
 						recursing = true;
@@ -327,82 +327,82 @@ namespace CodeSmith.Gui
 						// Dialog item 0xffff is read first for the font, with the dialog's own
 						// font as the fallback, so the checkbox text uses the font of the message
 						// box contents.
-						IntPtr hItemFont = GetDlgItem(messageBoxHanlde, 0xffff);
+						IntPtr hItemFont = GetDlgItem(messageBoxHandle, 0xffff);
 						if (hItemFont != IntPtr.Zero)
 						{
 								hFont = SendMessage(hItemFont, 0x0031, IntPtr.Zero, IntPtr.Zero);
 						}
 						else
 						{
-								hFont = SendMessage(messageBoxHanlde, 0x0031, IntPtr.Zero, IntPtr.Zero);
+								hFont = SendMessage(messageBoxHandle, 0x0031, IntPtr.Zero, IntPtr.Zero);
 						}
 						Font font = Font.FromHfont(hFont);
 
-						int itemHeight = 0;
+						int checkBoxLeft = 0;
 
 						// When item 0x14 exists, its left edge in dialog client coordinates
 						// becomes the checkbox's left offset; otherwise one font height is used as
 						// the indent.
-						IntPtr itemHanlde = GetDlgItem(messageBoxHanlde, 0x14);
+						IntPtr itemHandle = GetDlgItem(messageBoxHandle, 0x14);
 
-						if(itemHanlde != IntPtr.Zero)
+						if(itemHandle != IntPtr.Zero)
 						{
 								Rect rcButton = new Rect();
-								GetWindowRect(itemHanlde, rcButton);
-								Point p1 = new Point();
-								p1.X = rcButton.Left;
-								p1.Y = rcButton.Top;
+								GetWindowRect(itemHandle, rcButton);
+								Point topLeft = new Point();
+								topLeft.X = rcButton.Left;
+								topLeft.Y = rcButton.Top;
 								// The Point passed here is a class marshalled by reference, so
-								// ScreenToClient writes the converted coordinates back into p1.
-								ScreenToClient(messageBoxHanlde,p1);
-								itemHeight = p1.X;
+								// ScreenToClient writes the converted coordinates back into topLeft.
+								ScreenToClient(messageBoxHandle,topLeft);
+								checkBoxLeft = topLeft.X;
 						}
 						else
 						{
-								itemHeight = (int)font.GetHeight();
+								checkBoxLeft = (int)font.GetHeight();
 						}
 
 
 						Rect rcDlg = new Rect();
-						GetClientRect(messageBoxHanlde, rcDlg);
+						GetClientRect(messageBoxHandle, rcDlg);
 						// The checkbox top is the old client height, so it sits just below the
 						// original contents. It has to be read before MoveWindow makes the dialog
 						// taller.
 						int chkboxTop = rcDlg.Bottom - rcDlg.Top;
 
-						GetWindowRect(messageBoxHanlde, rcDlg);	
+						GetWindowRect(messageBoxHandle, rcDlg);	
 						// Grows the dialog by two font heights to make room for the one-line
 						// checkbox. With a 13 pixel font the window is 26 pixels taller.
-						MoveWindow(messageBoxHanlde, rcDlg.Left, rcDlg.Top,
+						MoveWindow(messageBoxHandle, rcDlg.Left, rcDlg.Top,
 							rcDlg.Right - rcDlg.Left, rcDlg.Bottom - rcDlg.Top + (int)font.GetHeight()*2, true);
 
 
 						// The checkbox width is the outer window width minus the left offset.
 						// rcDlg still holds the window rect read before the resize, and the width
 						// does not change.
-						btnDontAskAgainHanlde = CreateWindowEx(0, "BUTTON", dontAskAgainMessage,
+						btnDontAskAgainHandle = CreateWindowEx(0, "BUTTON", dontAskAgainMessage,
 																									 WS_VISIBLE | WS_CHILD | WS_TABSTOP | BS_AUTOCHECKBOX,
-																									 itemHeight, chkboxTop,
-																									 (rcDlg.Right - rcDlg.Left - itemHeight),
+																									 checkBoxLeft, chkboxTop,
+																									 (rcDlg.Right - rcDlg.Left - checkBoxLeft),
 																									 (int)(font.GetHeight()),
-																									 messageBoxHanlde, IntPtr.Zero,
+																									 messageBoxHandle, IntPtr.Zero,
 																									 IntPtr.Zero, IntPtr.Zero);
 
 						// 0x0030 sets the button's font to the dialog font, and the 1 in lParam
 						// asks it to redraw at once.
-						SendMessage(btnDontAskAgainHanlde, 0x0030, hFont, new IntPtr(1));
+						SendMessage(btnDontAskAgainHandle, 0x0030, hFont, new IntPtr(1));
 						}
 						catch (TypeLoadException)
 						{
 								// Mono's user32 lacks these calls, and its message box is a form of this
 								// program: it gets the same check box below its contents.
-								Form form = (Form)Control.FromHandle(messageBoxHanlde);
+								Form form = (Form)Control.FromHandle(messageBoxHandle);
 								CheckBox checkBox = new CheckBox();
 								checkBox.Text = dontAskAgainMessage;
 								checkBox.SetBounds(form.Font.Height, form.ClientSize.Height, form.ClientSize.Width - form.Font.Height, form.Font.Height + 4);
 								form.Height += form.Font.Height * 2;
 								form.Controls.Add(checkBox);
-								btnDontAskAgainHanlde = checkBox.Handle;
+								btnDontAskAgainHandle = checkBox.Handle;
 						}
 				}
 
