@@ -54,10 +54,10 @@ namespace KMService
         public bool SetState<T>(SetStateInfo state) where T : class
         {
             T row = Find<T>(state.ID);
-            var flag = typeof(T).GetProperty("IsValid");
-            if (row != null && flag != null)
+            var isValidProperty = typeof(T).GetProperty("IsValid");
+            if (row != null && isValidProperty != null)
             {
-                flag.SetValue(row, state.IsValid, null);
+                isValidProperty.SetValue(row, state.IsValid, null);
             }
             else if (row != null && !state.IsValid)
             {

@@ -102,9 +102,9 @@ namespace KMService
             var positions = store.Rows<UserPositionInfo>().Where(p => p.UserID == b.UserID).ToList();
             var grants = store.Rows<OwnershipResourceInfo>().Where(o => o.ResourceID == b.ResourceID && (o.OwnershipID == b.UserID
                 || positions.Any(p => o.OwnershipID == p.PositionID || o.OwnershipID == p.PostID || o.OwnershipID == p.DeptID))).ToList();
-            var flag = grants.SelectMany(o => o.Permissions ?? new List<OwnershipResourceInfo.OwnershipResourcePermissionInfo>())
+            var isRejected = grants.SelectMany(o => o.Permissions ?? new List<OwnershipResourceInfo.OwnershipResourcePermissionInfo>())
                 .Where(p => p.PermissionName == b.Permission).Select(p => p.IsReject ?? p.IsRejectForInherit).FirstOrDefault(f => f != null);
-            bool result = grants.Any(o => o.IsOwner && o.OwnershipID == b.UserID) || flag == false;
+            bool result = grants.Any(o => o.IsOwner && o.OwnershipID == b.UserID) || isRejected == false;
             return new HasPermissionResponse { Body = new HasPermissionResponse.HasPermissionBody { Result = result } };
         }
 
