@@ -567,9 +567,7 @@ namespace CodeSmith.Gui
 			if (m.Msg == 0x112)  // WM_SYSCOMMAND
 			{
 				// Check if the added system menu item was picked
-				IntPtr wParam = m.WParam;
-				int wParam32 = wParam.ToInt32();
-				if (wParam32 == 1000)
+				if (m.WParam.ToInt32() == 1000)
 				{
 					About ab = new About();
 					ab.ShowDialog(this);
