@@ -36,16 +36,12 @@ namespace CodeSmith.Engine
 
 		public object ReadPropertyXml(PropertySerializerContext context, XmlNode propertyValue)
 		{
-			string xsdFile = propertyValue.InnerText;
-			XmlSchema schema = LoadSchema(xsdFile, context.WorkingDirectory);
-			return schema;
+			return LoadSchema(propertyValue.InnerText, context.WorkingDirectory);
 		}
 
 		public object ParseDefaultValue(PropertySerializerContext context, string defaultValue)
 		{
-			string xsdFile = defaultValue;
-			XmlSchema schema = LoadSchema(xsdFile, context.WorkingDirectory);
-			return schema;
+			return LoadSchema(defaultValue, context.WorkingDirectory);
 		}
 
 		/// <summary>
