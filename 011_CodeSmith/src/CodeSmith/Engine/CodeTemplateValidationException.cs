@@ -20,10 +20,10 @@ namespace CodeSmith.Engine
         /// </summary>
         private static string GenerateMessage(ValidationErrorCollection validationErrorCollection)
         {
-            string str = "Template is not valid.";
+            string message = "Template is not valid.";
             for (int i = 0; i < validationErrorCollection.Count; i++)
-                str = str + " " + validationErrorCollection[i].Message;
-            return str;
+                message = message + " " + validationErrorCollection[i].Message;
+            return message;
         }
         
         private readonly ValidationErrorCollection _validationErrors;

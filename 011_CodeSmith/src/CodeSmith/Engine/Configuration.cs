@@ -738,11 +738,11 @@ namespace CodeSmith.Engine
 				bool exists = key != null && RegistryUtil.Exists(key, "Installer");
 				if (exists)
 				{
-					string s = RegistryUtil.GetString(key, "Installer", "ApplicationDirectory");
+					string registeredDirectory = RegistryUtil.GetString(key, "Installer", "ApplicationDirectory");
 					// The registered folder is accepted only if it exists and contains cs.exe.
 					// Otherwise this throws, and every caller of ApplicationDirectory sees it.
-					if (!string.IsNullOrEmpty(s) && Directory.Exists(s) && File.Exists(Path.Combine(s, "cs.exe")))
-						return _applicationDirectory = s;
+					if (!string.IsNullOrEmpty(registeredDirectory) && Directory.Exists(registeredDirectory) && File.Exists(Path.Combine(registeredDirectory, "cs.exe")))
+						return _applicationDirectory = registeredDirectory;
 				}
 
 				throw new ApplicationException("Unable to resolve application directory");

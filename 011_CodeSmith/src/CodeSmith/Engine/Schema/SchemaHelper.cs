@@ -137,9 +137,9 @@ namespace CodeSmith.Engine.Schema
 					return;
 				}
 
-				CodeTemplate template1 = templateCompiler.CreateInstance();
+				CodeTemplate codeTemplate = templateCompiler.CreateInstance();
 
-				string outputPath = template1.GetFileName();
+				string outputPath = codeTemplate.GetFileName();
 				string extension = Path.GetExtension(outputPath).ToLowerInvariant();
 
 				project.SingleOutput = new SingleOutput { Path = outputPath, Enabled = true };

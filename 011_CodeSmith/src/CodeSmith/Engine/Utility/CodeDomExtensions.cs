@@ -59,32 +59,32 @@ public static class CodeDomExtensions
         string[] lines = value.Split('\n');
         for (int i = 0; i < lines.Length; ++i)
         {
-            string line1 = lines[i];
+            string piece = lines[i];
             // Escaping runs before quoting, so the quotes added next are never passed to
             // PrepareStatement.
             if (escaped)
-                line1 = StringUtil.PrepareStatement(line1);
+                piece = StringUtil.PrepareStatement(piece);
 
             // Empty pieces are left unquoted, so their empty snippet produces a WriteLine call
             // with no argument.
-            if (quoted && line1.Length > 0)
-                line1 = "\"" + line1 + "\"";
+            if (quoted && piece.Length > 0)
+                piece = "\"" + piece + "\"";
 
             if (i != lines.Length - 1)
             {
                 CodeExpressionStatement statement = new CodeExpressionStatement(
                     new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("writer"), "WriteLine",
-                                                   new CodeSnippetExpression(line1)));
+                                                   new CodeSnippetExpression(piece)));
                 // don't line directive dynamic lines
                 if (!quoted && !string.IsNullOrEmpty(file) && line >= 0)
                     statement.LinePragma = new CodeLinePragma(file, line + i);
                 method.Statements.Add(statement);
             }
-            else if (line1.Length > 0)
+            else if (piece.Length > 0)
             {
                 CodeExpressionStatement statement = new CodeExpressionStatement(
                     new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("writer"), "Write",
-                                                   new CodeSnippetExpression(line1)));
+                                                   new CodeSnippetExpression(piece)));
 
                 // don't line directive dynamic lines
                 if (!quoted && !string.IsNullOrEmpty(file) && line >= 0)
