@@ -50,8 +50,8 @@ namespace CodeSmith.Gui
 				Graphics g = Graphics.FromHdc(hDC);
 
 				//Draw our custom border
-				Pen pen = new Pen(SystemColors.ControlDark);
-				Pen pen2 = new Pen(SystemColors.Window);
+				Pen outerPen = new Pen(SystemColors.ControlDark);
+				Pen innerPen = new Pen(SystemColors.Window);
 
 				int width  = Bounds.Width  - 1;
 				int height = Bounds.Height - 1;
@@ -64,11 +64,11 @@ namespace CodeSmith.Gui
 					height= GetHiWord((int)m.LParam);
 				}
 				
-				g.DrawRectangle(pen, 0, 0, width, height);
-				g.DrawRectangle(pen2, 1, 1, width - 2, height - 2);
+				g.DrawRectangle(outerPen, 0, 0, width, height);
+				g.DrawRectangle(innerPen, 1, 1, width - 2, height - 2);
 
-				pen.Dispose();
-				pen2.Dispose();
+				outerPen.Dispose();
+				innerPen.Dispose();
 				g.Dispose();
 				// Every DC taken from GetWindowDC is handed back here, once per message.
 				ReleaseDC(m.HWnd, hDC);
