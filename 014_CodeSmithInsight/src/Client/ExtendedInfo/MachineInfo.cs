@@ -338,13 +338,13 @@ namespace CodeSmith.Insight.Client.ExtendedInfo
             // Detect whether the current process is a 32-bit process 
             // running on a 64-bit system.
 
-            bool flag;
+            bool isWow64;
             // The export is looked up first because calling a function kernel32 does not export
             // would fail. Where it is absent, the system counts as 32-bit.
             bool methodExists = NativeMethods.MethodExists("kernel32.dll", "IsWow64Process");
             // True only when the call succeeds and reports WOW64; a failed call also counts as
             // 32-bit.
-            return methodExists && NativeMethods.IsWow64Process(NativeMethods.GetCurrentProcess(), out flag) && flag;
+            return methodExists && NativeMethods.IsWow64Process(NativeMethods.GetCurrentProcess(), out isWow64) && isWow64;
         }
 	
         #endregion
