@@ -860,27 +860,27 @@ namespace CodeSmith.Insight.Client
 		{
 			add
 			{
-				System.ComponentModel.PropertyChangedEventHandler h1;
-				System.ComponentModel.PropertyChangedEventHandler h2 = this.propertyChangedField;
+				System.ComponentModel.PropertyChangedEventHandler original;
+				System.ComponentModel.PropertyChangedEventHandler current = this.propertyChangedField;
 				do
 				{
-					h1 = h2;
-					System.ComponentModel.PropertyChangedEventHandler h3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(h1, value)));
-					h2 = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, h3, h1);
+					original = current;
+					System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(original, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updated, original);
 				}
-				while ((h1 != h2));
+				while ((original != current));
 			}
 			remove
 			{
-				System.ComponentModel.PropertyChangedEventHandler h1;
-				System.ComponentModel.PropertyChangedEventHandler h2 = this.propertyChangedField;
+				System.ComponentModel.PropertyChangedEventHandler original;
+				System.ComponentModel.PropertyChangedEventHandler current = this.propertyChangedField;
 				do
 				{
-					h1 = h2;
-					System.ComponentModel.PropertyChangedEventHandler h3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(h1, value)));
-					h2 = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, h3, h1);
+					original = current;
+					System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(original, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updated, original);
 				}
-				while ((h1 != h2));
+				while ((original != current));
 			}
 		}
 		
@@ -972,27 +972,27 @@ namespace CodeSmith.Insight.Client
 		{
 			add
 			{
-				System.ComponentModel.PropertyChangedEventHandler h1;
-				System.ComponentModel.PropertyChangedEventHandler h2 = this.propertyChangedField;
+				System.ComponentModel.PropertyChangedEventHandler original;
+				System.ComponentModel.PropertyChangedEventHandler current = this.propertyChangedField;
 				do
 				{
-					h1 = h2;
-					System.ComponentModel.PropertyChangedEventHandler h3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(h1, value)));
-					h2 = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, h3, h1);
+					original = current;
+					System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(original, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updated, original);
 				}
-				while ((h1 != h2));
+				while ((original != current));
 			}
 			remove
 			{
-				System.ComponentModel.PropertyChangedEventHandler h1;
-				System.ComponentModel.PropertyChangedEventHandler h2 = this.propertyChangedField;
+				System.ComponentModel.PropertyChangedEventHandler original;
+				System.ComponentModel.PropertyChangedEventHandler current = this.propertyChangedField;
 				do
 				{
-					h1 = h2;
-					System.ComponentModel.PropertyChangedEventHandler h3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(h1, value)));
-					h2 = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, h3, h1);
+					original = current;
+					System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(original, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, updated, original);
 				}
-				while ((h1 != h2));
+				while ((original != current));
 			}
 		}
 		
