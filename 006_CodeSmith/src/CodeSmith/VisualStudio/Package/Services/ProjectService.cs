@@ -488,19 +488,10 @@ namespace CodeSmith.VisualStudio.Package.Services
             if (project == null || project.ContainingProject == null)
                 return false;
 
-            // search for CSP files
-            foreach (ProjectItem item in project.ContainingProject.ProjectItems)
-            {
-                Property itemTypeProperty = GetItemTypeProperty(item.Properties);
-
-                // The import stays while any other .csp file in the project still has the Generate
-                // item type; items inside folders are scanned as well.
-                if (item != project && itemTypeProperty != null && IsCspFile(item) && GenerateItemType.Equals(itemTypeProperty.Value.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                    return false;
-
-                if (HasGenerateCspFile(item.ProjectItems, project))
-                    return false;
-            }
+            // The import stays while any other .csp file in the project still has the Generate
+            // item type; items inside folders are scanned as well.
+            if (HasGenerateCspFile(project.ContainingProject.ProjectItems, project))
+                return false;
 
             // no other file dependant on import 
             var doc = new XmlDocument();
