@@ -261,11 +261,7 @@ namespace CodeSmith.VisualStudio.Package.Commands
                 // stops the progress bar.
                 _otherProgress = _otherProgressTotal;
                 _templateProgress = _templateProgressTotal;
-                if (_codeSmithDomain != null)
-                {
-                    _codeSmithDomain.Dispose();
-                    _codeSmithDomain = null;
-                }
+                ReleaseDomain();
 
                 ServiceFactory.Logging.WriteError(ex);
             }
@@ -339,13 +335,21 @@ namespace CodeSmith.VisualStudio.Package.Commands
                 // early returns above.
                 _otherProgress = _otherProgressTotal;
                 _templateProgress = _templateProgressTotal;
-                // Cleared before the unload, which can end this thread when it is the generator's.
-                var codeSmithDomain = _codeSmithDomain;
-                _codeSmithDomain = null;
-                if (codeSmithDomain != null)
-                    codeSmithDomain.Dispose();
+                ReleaseDomain();
             }
             Trace.WriteLineIf(CodeSmithTraceSwitch.Current.TraceInfo, "GenerateOutputsCommand.generator_GeneratorComplete: End.");
+        }
+
+        /// <summary>
+        /// Clears the run's domain before unloading it: the unload can end the calling thread when
+        /// it is the generator's, and the next run starts only once the field is null.
+        /// </summary>
+        private static void ReleaseDomain()
+        {
+            var codeSmithDomain = _codeSmithDomain;
+            _codeSmithDomain = null;
+            if (codeSmithDomain != null)
+                codeSmithDomain.Dispose();
         }
 
         private static ProjectItem GetItemFromGeneratedCodeSmithProject(string cspFileName)
