@@ -55,6 +55,16 @@ namespace CodeSmith.Engine.Tests
 			Assert.IsEmpty(_messages);
 			Assert.Throws<NoLicenseException>(() => _generator.GenerateCode(Job("<MasterTemplate />", "<Templates><Template>Entity.cst</Template></Templates>")));
 			Assert.AreEqual(new[] { "Compiling template " + Path.Combine(_folder.Path, "Entity.cst") + "..." }, _messages);
+
+			// A master template that an earlier run compiled is taken from the cache, not compiled again.
+			string master = Path.Combine(_folder.Path, "Entity.cst");
+			var compiler = new CodeTemplateCompiler(master);
+			typeof(CodeTemplateCompiler).GetField("_compileResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			                            .SetValue(compiler, _folder.Compile("Entity.cst"));
+			((Hashtable)typeof(BatchCodeGenerator).GetField("_templates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			                                      .GetValue(_generator))[master] = compiler;
+			Assert.IsTrue(_generator.GenerateCode(Job("<MasterTemplate>Entity.cst</MasterTemplate>", "<RenderJobs><RenderJob><OutputDirectory>out.txt</OutputDirectory></RenderJob></RenderJobs>")));
+			Assert.AreEqual("x", File.ReadAllText(Path.Combine(_folder.Path, "out.txt")));
 		}
 
 		[Test]

@@ -64,8 +64,8 @@ namespace CodeSmith.Engine
 				              ? Path.Combine(inputFileInfo.DirectoryName, masterTemplateXmlElement.Value)
 				              : string.Empty;
 			// A master template that fails to compile is not cached, and the error flag skips
-			// every later step.
-			if(masterTemplatePath.Length > 0)
+			// every later step. One already cached by an earlier run is not compiled again.
+			if((masterTemplatePath.Length > 0) && (!_templates.ContainsKey(masterTemplatePath)))
 			{
 				compiler = new CodeTemplateCompiler(masterTemplatePath);
 
