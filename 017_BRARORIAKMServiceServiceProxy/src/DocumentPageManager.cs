@@ -76,7 +76,15 @@ namespace BRARORIA.KM.Service.ServiceProxy
         private void InitDocumentCache(GetDocumentListCriteria c)
         {
             IDocumentService proxy = ServiceProxyFactory.GetService<IDocumentService>();
-            GetDocumentListResponse response = proxy.GetDocumentList(new GetDocumentListRequest { Body = c });
+            GetDocumentListResponse response;
+            try
+            {
+                response = proxy.GetDocumentList(new GetDocumentListRequest { Body = c });
+            }
+            finally
+            {
+                CloseProxy((ICommunicationObject)proxy);
+            }
 
             lock (this)
             {
@@ -107,13 +115,43 @@ namespace BRARORIA.KM.Service.ServiceProxy
         private DocumentInfo GetDocumentInfo(Guid id)
         {
             DocumentServiceClient client = new DocumentServiceClient();
-            GetDocumentInfoResponse response = client.GetDocumentInfo(new GetDocumentInfoRequest { Body = new GetDocumentInfoCriteria { ID = id, ViewByID = currentUserID } });
+            GetDocumentInfoResponse response;
+            try
+            {
+                response = client.GetDocumentInfo(new GetDocumentInfoRequest { Body = new GetDocumentInfoCriteria { ID = id, ViewByID = currentUserID } });
+            }
+            finally
+            {
+                CloseProxy(client);
+            }
             if (response.Body != null)
             {
                 response.Body.NextPage = NextPageInfo;
                 response.Body.PrePage = PrePageInfo;
             }
             return response.Body;
+        }
+
+        /// <summary>
+        /// Closes the connector after its call, or aborts it when it faulted or cannot close.
+        /// </summary>
+        private static void CloseProxy(ICommunicationObject proxy)
+        {
+            try
+            {
+                if (proxy.State != CommunicationState.Faulted)
+                {
+                    proxy.Close();
+                    return;
+                }
+            }
+            catch (CommunicationException)
+            {
+            }
+            catch (TimeoutException)
+            {
+            }
+            proxy.Abort();
         }
 
         /// <summary>
