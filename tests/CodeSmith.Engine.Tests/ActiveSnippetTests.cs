@@ -143,6 +143,14 @@ namespace CodeSmith.Engine.Tests
 				ActiveSnippetMapping customEvent = configuration.Find("cv", ".cs");
 				Assert.AreEqual(Path.Combine(csharp, "CustomEvent.cst"), customEvent.TemplateFile);
 				Assert.AreEqual("cv <EventName> <Arguments>", customEvent.SnippetUsage);
+
+				// The HTML defaults, too, keep a user's mapping of their alias for another extension.
+				Directory.CreateDirectory(Path.Combine(samples, "Templates", "ActiveSnippets", "HTML"));
+				var bootstrap = new ActiveSnippetMapping { Alias = "bsa", TargetExtensions = ".cs", TemplateFile = _property.TemplateFile };
+				configuration.SnippetMappings.Add(bootstrap);
+				configuration.LoadDefaults();
+				CollectionAssert.Contains(configuration.SnippetMappings, bootstrap);
+				Assert.AreEqual(".cshtml", configuration.Find("bsa", ".cshtml").TargetExtensions);
 			}
 			finally
 			{

@@ -349,7 +349,7 @@ namespace CodeSmith.Engine
 			if (!Directory.Exists(templatePath))
 				return;
 
-			SnippetMappings.Remove(Find("bsa", ".cshtml"));
+			SnippetMappings.Remove(Find("bsa", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsa",
@@ -360,7 +360,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Title", "Message" }
 								});
 
-			SnippetMappings.Remove(Find("bsbc", ".cshtml"));
+			SnippetMappings.Remove(Find("bsbc", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsbc",
@@ -371,7 +371,7 @@ namespace CodeSmith.Engine
 									Arguments = { "BreadCrumbs" }
 								});
 
-			SnippetMappings.Remove(Find("bsbd", ".cshtml"));
+			SnippetMappings.Remove(Find("bsbd", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsbd",
@@ -382,7 +382,7 @@ namespace CodeSmith.Engine
 									Arguments = { "MenuItems", "IncludeDividers" }
 								});
 
-			SnippetMappings.Remove(Find("bsbg", ".cshtml"));
+			SnippetMappings.Remove(Find("bsbg", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsbg",
@@ -393,7 +393,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Buttons" }
 								});
 
-			SnippetMappings.Remove(Find("bsd", ".cshtml"));
+			SnippetMappings.Remove(Find("bsd", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsd",
@@ -404,7 +404,7 @@ namespace CodeSmith.Engine
 									Arguments = { "MenuItems", "IncludeDividers" }
 								});
 
-			SnippetMappings.Remove(Find("bsh", ".cshtml"));
+			SnippetMappings.Remove(Find("bsh", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsh",
@@ -415,7 +415,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Header", "Content", "IncludeFooter" }
 								});
 
-			SnippetMappings.Remove(Find("bsj", ".cshtml"));
+			SnippetMappings.Remove(Find("bsj", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsj",
@@ -426,7 +426,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Title", "Content" }
 								});
 
-			SnippetMappings.Remove(Find("bslg", ".cshtml"));
+			SnippetMappings.Remove(Find("bslg", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bslg",
@@ -437,7 +437,7 @@ namespace CodeSmith.Engine
 									Arguments = { "ListGroupItems" }
 								});
 
-			SnippetMappings.Remove(Find("bsm", ".cshtml"));
+			SnippetMappings.Remove(Find("bsm", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsm",
@@ -448,7 +448,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Source", "Title", "Description" }
 								});
 
-			SnippetMappings.Remove(Find("bspg", ".cshtml"));
+			SnippetMappings.Remove(Find("bspg", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bspg",
@@ -459,7 +459,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Start", "End" }
 								});
 
-			SnippetMappings.Remove(Find("bsp", ".cshtml"));
+			SnippetMappings.Remove(Find("bsp", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bsp",
@@ -470,7 +470,7 @@ namespace CodeSmith.Engine
 									Arguments = { "PercentComplete" }
 								});
 
-			SnippetMappings.Remove(Find("bst", ".cshtml"));
+			SnippetMappings.Remove(Find("bst", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bst",
@@ -481,7 +481,7 @@ namespace CodeSmith.Engine
 									Arguments = { "Tabs" }
 								});
 
-			SnippetMappings.Remove(Find("bstb", ".cshtml"));
+			SnippetMappings.Remove(Find("bstb", ".cshtml", true));
 			SnippetMappings.Add(new ActiveSnippetMapping
 								{
 									Alias = "bstb",
