@@ -83,7 +83,7 @@ namespace BRARORIA.KM.Service.ServiceProxy
             }
             finally
             {
-                CloseProxy((ICommunicationObject)proxy);
+                PermissionServiceClient.CloseProxy((ICommunicationObject)proxy);
             }
 
             lock (this)
@@ -122,7 +122,7 @@ namespace BRARORIA.KM.Service.ServiceProxy
             }
             finally
             {
-                CloseProxy(client);
+                PermissionServiceClient.CloseProxy(client);
             }
             if (response.Body != null)
             {
@@ -130,28 +130,6 @@ namespace BRARORIA.KM.Service.ServiceProxy
                 response.Body.PrePage = PrePageInfo;
             }
             return response.Body;
-        }
-
-        /// <summary>
-        /// Closes the connector after its call, or aborts it when it faulted or cannot close.
-        /// </summary>
-        private static void CloseProxy(ICommunicationObject proxy)
-        {
-            try
-            {
-                if (proxy.State != CommunicationState.Faulted)
-                {
-                    proxy.Close();
-                    return;
-                }
-            }
-            catch (CommunicationException)
-            {
-            }
-            catch (TimeoutException)
-            {
-            }
-            proxy.Abort();
         }
 
         /// <summary>

@@ -333,7 +333,7 @@ namespace BRARORIA.KM.Service.ServiceProxy
             return new HasPermissionResponse { Body = new HasPermissionResponse.HasPermissionBody { Result = hasPermission} };
         }
 
-        private static void CloseProxy(PermissionServiceClient proxy)
+        internal static void CloseProxy(ICommunicationObject proxy)
         {
             if (proxy.State == CommunicationState.Faulted)
             {
