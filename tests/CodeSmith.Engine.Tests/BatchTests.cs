@@ -18,6 +18,7 @@ namespace CodeSmith.Engine.Tests
 	{
 		private TemplateFolder _folder;
 		private BatchCodeGenerator _generator;
+		private Hashtable _templates;
 		private List<string> _messages;
 
 		[SetUp]
@@ -26,7 +27,7 @@ namespace CodeSmith.Engine.Tests
 			_folder = new TemplateFolder();
 			_generator = (BatchCodeGenerator)FormatterServices.GetUninitializedObject(typeof(BatchCodeGenerator));
 			typeof(BatchCodeGenerator).GetField("_templates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			                          .SetValue(_generator, new Hashtable(StringComparer.InvariantCultureIgnoreCase));
+			                          .SetValue(_generator, _templates = new Hashtable(StringComparer.InvariantCultureIgnoreCase));
 			_messages = new List<string>();
 			_generator.OutputString += (s, e) => _messages.Add(e.Message);
 			_generator.GeneratorError += (s, e) => _messages.Add("error: " + e.Message);
@@ -61,8 +62,7 @@ namespace CodeSmith.Engine.Tests
 			var compiler = new CodeTemplateCompiler(master);
 			typeof(CodeTemplateCompiler).GetField("_compileResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 			                            .SetValue(compiler, _folder.Compile("Entity.cst"));
-			((Hashtable)typeof(BatchCodeGenerator).GetField("_templates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			                                      .GetValue(_generator))[master] = compiler;
+			_templates[master] = compiler;
 			Assert.IsTrue(_generator.GenerateCode(Job("<MasterTemplate>Entity.cst</MasterTemplate>", "<RenderJobs><RenderJob><OutputDirectory>out.txt</OutputDirectory></RenderJob></RenderJobs>")));
 			Assert.AreEqual("x", File.ReadAllText(Path.Combine(_folder.Path, "out.txt")));
 		}
