@@ -6,7 +6,7 @@ set -u
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 rm -f TestResult.xml
-if ! dotnet build All.sln -c Release -nologo -v q -clp:ErrorsOnly; then
+if ! timeout 1800 dotnet build All.sln -c Release -nologo -v q -clp:ErrorsOnly; then
   echo "0 passed, 0 failed (build failed)"
   exit 1
 fi
@@ -16,7 +16,8 @@ for proj in $(dotnet sln All.sln list | grep -E 'Tests\.csproj$'); do
   name=$(basename "$proj" .csproj)
   dlls+=("$(dirname "$proj")/bin/Release/net48/$name.dll")
 done
-xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --agents=1 --noheader --result=TestResult.xml
+# Each test is named before it runs; a run that outlasts 40 minutes is stopped.
+timeout -k 30 2400 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --agents=1 --noheader --labels=Before --result=TestResult.xml
 status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
