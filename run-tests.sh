@@ -16,9 +16,13 @@ for proj in $(dotnet sln All.sln list | grep -E 'Tests\.csproj$'); do
   name=$(basename "$proj" .csproj)
   dlls+=("$(dirname "$proj")/bin/Release/net48/$name.dll")
 done
-# Each test is named before it runs; a run that outlasts 40 minutes is stopped.
-timeout -k 30 2400 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --agents=1 --noheader --labels=Before --result=TestResult.xml
+# Each test is named before it runs; a run that outlasts 40 minutes is stopped. The tests get a
+# home folder of their own: Mono's file dialog opens where the home's settings last left it, and
+# a folder since deleted stops it on a message box.
+home=$(mktemp -d)
+HOME="$home" timeout -k 30 2400 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "${dlls[@]}" --agents=1 --noheader --labels=Before --result=TestResult.xml
 status=$?
+rm -rf "$home"
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
 try:
